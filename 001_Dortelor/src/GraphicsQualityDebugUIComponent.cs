@@ -1,0 +1,56 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Dortelor
+{
+    /// <summary>
+    /// For handling inputs from the debug graphics preview menu.
+    /// </summary>
+    public class GraphicsQualityDebugUIComponent : MonoBehaviour
+    {
+        /// <summary>
+        /// The effects the debug menu can toggle.
+        /// </summary>
+        public enum EPostProcessEffect
+        {
+            Bloom,
+            ColorGrading
+        }
+
+        /// <summary>
+        /// Returns straight away when toggle is null; the effect is not read for a non-null toggle.
+        /// </summary>
+        public void TogglePostProcessEffect(EPostProcessEffect effect, Toggle toggle)
+        {
+            if (toggle == null)
+            {
+                return;
+            }
+        }
+
+        public void ToggleColorGrading(Toggle toggle)
+        {
+            TogglePostProcessEffect(EPostProcessEffect.ColorGrading, toggle);
+        }
+
+        public void ToggleBloom(Toggle toggle)
+        {
+            TogglePostProcessEffect(EPostProcessEffect.Bloom, toggle);
+        }
+
+        /// <summary>
+        /// Flips the active state of the given object; it must not be null.
+        /// </summary>
+        public void ToggleGameObjectActive(GameObject other)
+        {
+            other.SetActive(!other.activeSelf);
+        }
+
+
+        // Start is called before the first frame update
+        void Start()
+        {
+
+        }
+    }
+}

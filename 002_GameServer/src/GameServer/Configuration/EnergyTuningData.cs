@@ -1,0 +1,12 @@
+using dortelor.tech;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer.Configuration
+{
+    public class EnergyTuningData
+    {
+        public int MaxCount;
+        public int InitialCount;
+        public int TimeToNext;
+    }
+}

@@ -1,0 +1,9 @@
+using dortelor.tech;
+
+namespace GameServer.Configuration
+{
+    public class MatchTuningData
+    {
+        public hhDictionary<string, int> PointMap;
+    }
+}

@@ -1,0 +1,11 @@
+namespace GameServer
+{
+    /// <summary>
+    /// This holds the outcome of the last match together with its rewards.
+    /// </summary>
+    public class MatchResultStateData
+    {
+        public MatchRecord result;
+        public string rewards;
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+internal class EnemyDataView 
+{
+    /// <summary>
+    /// Has no effect; the argument is ignored.
+    /// </summary>
+    public void SetDisableTooltips(bool foo)
+    {
+    }
+}
