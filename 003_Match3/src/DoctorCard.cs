@@ -56,23 +56,23 @@ public class DoctorCard : MonoBehaviour {
 		// An unknown color logs and returns early, leaving the model, lock and labels from the
 		// card's previous use.
 		switch( GameServerManager.Tuning.doctors.Doctors[doctorId].Color ) {
-			case CandyColor.BLUE:
+			case CandyColor.Blue:
 				bgPanel.sprite = SpriteAtlasManagerBehaviour
 					.GetSprite( "ui_doctor_panelC", SpriteAtlasManagerBehaviour.AtlasType.GUI );
 				break;
-			case CandyColor.GREEN:
+			case CandyColor.Green:
 				bgPanel.sprite = SpriteAtlasManagerBehaviour
 					.GetSprite( "ui_doctor_panelA", SpriteAtlasManagerBehaviour.AtlasType.GUI );
 				break;
-			case CandyColor.RED:
+			case CandyColor.Red:
 				bgPanel.sprite = SpriteAtlasManagerBehaviour
 					.GetSprite( "ui_doctor_panelE", SpriteAtlasManagerBehaviour.AtlasType.GUI );
 				break;
-			case CandyColor.YELLOW:
+			case CandyColor.Yellow:
 				bgPanel.sprite = SpriteAtlasManagerBehaviour
 					.GetSprite( "ui_doctor_panelB", SpriteAtlasManagerBehaviour.AtlasType.GUI );
 				break;
-			case CandyColor.PURPLE:
+			case CandyColor.Purple:
 				bgPanel.sprite = SpriteAtlasManagerBehaviour
 					.GetSprite( "ui_doctor_panelD", SpriteAtlasManagerBehaviour.AtlasType.GUI );
 				break;

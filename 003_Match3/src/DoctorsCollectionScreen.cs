@@ -45,7 +45,7 @@ public class DoctorsCollectionScreen : GameMenu<DoctorsCollectionScreen>
     {
         base.Awake();
         
-        selectedType = CandyColor.RED;
+        selectedType = CandyColor.Red;
         
         // bind tabs to pip widget
         for (int i = 0; i < 5; i++)
@@ -182,27 +182,27 @@ public class DoctorsCollectionScreen : GameMenu<DoctorsCollectionScreen>
 
     public void OnBlueTabPressed()
     {
-        OnColorTabPressed(CandyColor.BLUE);
+        OnColorTabPressed(CandyColor.Blue);
     }
 
     public void OnYellowTabPressed()
     {
-        OnColorTabPressed(CandyColor.YELLOW);
+        OnColorTabPressed(CandyColor.Yellow);
     }
 
     public void OnRedTabPressed()
     {
-        OnColorTabPressed(CandyColor.RED);
+        OnColorTabPressed(CandyColor.Red);
     }
 
     public void OnPurpleTabPressed()
     {
-        OnColorTabPressed(CandyColor.PURPLE);
+        OnColorTabPressed(CandyColor.Purple);
     }
 
     public void OnGreenTabPressed()
     {
-        OnColorTabPressed(CandyColor.GREEN);
+        OnColorTabPressed(CandyColor.Green);
     }
 
     public void OnColorTabPressed(CandyColor color)
@@ -221,19 +221,19 @@ public class DoctorsCollectionScreen : GameMenu<DoctorsCollectionScreen>
 
         switch (color)
         {
-            case CandyColor.BLUE:
+            case CandyColor.Blue:
                 headerLabel.text = Loc.Get("BLUE_DOCTORS_LABEL");
                 break;
-            case CandyColor.RED:
+            case CandyColor.Red:
                 headerLabel.text = Loc.Get("RED_DOCTORS_LABEL");
                 break;
-            case CandyColor.YELLOW:
+            case CandyColor.Yellow:
                 headerLabel.text = Loc.Get("YELLOW_DOCTORS_LABEL");
                 break;
-            case CandyColor.PURPLE:
+            case CandyColor.Purple:
                 headerLabel.text = Loc.Get("PURPLE_DOCTORS_LABEL");
                 break;
-            case CandyColor.GREEN:
+            case CandyColor.Green:
                 headerLabel.text = Loc.Get("GREEN_DOCTORS_LABEL");
                 break;
         }

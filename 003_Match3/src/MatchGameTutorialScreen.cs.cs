@@ -507,7 +507,7 @@ public class MatchGameScreenTutorialView : BaseTutorialView
     /// </summary>
     public void OnGameEnd(PuzzleResult puzzleResult, Action exitMatchCommand = null, Action openHubCommand = null)
     {
-        if (puzzleResult == PuzzleResult.Solved)
+        if (puzzleResult == PuzzleResult.Win)
         {
             var (levelSequence, dialogData) = gamestate.Tutorial.GetActiveStoryDialog(storyData => (storyData.LevelNum == MenuSystem.Menu<MatchGameScreen>.Instance.LevelNum) && (storyData.Screen == "SagaMapScreen"));
             if (dialogData != null && dialogData.DialogDescriptions.Count > 0)
@@ -536,7 +536,7 @@ public class MatchGameScreenTutorialView : BaseTutorialView
             case "VirusMechanic":
                 // These steps finish by winning the level. A loss may send the player back to an
                 // earlier key step.
-                if (puzzleResult == PuzzleResult.Solved)
+                if (puzzleResult == PuzzleResult.Win)
                 {
                     AdvanceStep();
                 }
@@ -549,7 +549,7 @@ public class MatchGameScreenTutorialView : BaseTutorialView
             default:
                 // Other steps move on from their own events, so here only a failure can roll them
                 // back.
-                if (puzzleResult == PuzzleResult.Failed)
+                if (puzzleResult == PuzzleResult.Loss)
                 {
                     RollbackToKeyStepIfNeeded();
                 }

@@ -130,7 +130,7 @@ namespace GameServer
                     throw new InvalidCommandException(String.Format("Not enough duplicates '{0}'.", cardId));
                 }
 
-                CardsTuningData.CardData cardData = context.tuning.cards.Cards[cardId];
+                CardsTuningData.CardDef cardData = context.tuning.cards.Cards[cardId];
 
                 CardsTuningData.LevelUpgradeRequirements requirements = cardFunctions.GetCardLevelUpgradeRequirements(cardId);
 
@@ -414,7 +414,7 @@ namespace GameServer
 
                 CurrencyFunctions currencyFunctions = CurrencyFunctions.Create(gs, context.tuning);
 
-                DoctorsTuningData.DoctorData DoctorData = context.tuning.doctors.Doctors[DoctorId];
+                DoctorsTuningData.DoctorDef DoctorData = context.tuning.doctors.Doctors[DoctorId];
 
                 DoctorsTuningData.LevelUpgradeRequirements requirements = DoctorFunctions.GetDoctorLevelUpgradeRequirements(DoctorId);
                 CurrencyDict currencyToSubtract = requirements.Price;
@@ -462,7 +462,10 @@ namespace GameServer
                 }
 
                 Doctor.DoctorLevel++;
-                Doctor.Duplicates -= requirements.Duplicates;
+                if (!UseDoctorUpgradeToken)
+                {
+                    Doctor.Duplicates -= requirements.Duplicates;
+                }
 
                 currencyFunctions.SubtractFromBalance(context, currencyToSubtract);
 
@@ -617,6 +620,16 @@ namespace GameServer
 
 			    gs.Tutorial = new TutorialStateData();
 			    gs.Tutorial.Create(context);
+
+			    gs.Cards = new CardsStateData();
+			    gs.Cards.Create(context);
+
+			    gs.Crates = new CrateStateData();
+			    gs.Crates.Create(context);
+
+			    gs.Trophies = new TrophyStateData();
+			    gs.MatchResult = new MatchResultStateData();
+			    gs.WeeklyTournament = new TournamentStateData();
 
 			    return;
 

@@ -1,7 +1,5 @@
 using System;
-using GameServer.Database;
 using GameServer.Util;
-using GameServer.Validation;
 
 namespace GameServer {
   /// BaseCommand serves as a simple common root for commands, which are distinguished as generic ResultCommand<TRESULT> and

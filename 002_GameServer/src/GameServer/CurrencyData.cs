@@ -51,7 +51,7 @@ namespace GameServer
             SetBalance("", tuningBalance, false, null);
         }
 
-        internal void AddToBalance(string teamid, CurrencyDict currencyChange, bool fireChangedEvent, Action<string, CurrencyDict, CurrencyDict> onCurrencyBalaceChangedOneShot)
+        internal void AddToBalance(string teamid, CurrencyDict currencyChange, bool fireChangedEvent = true, Action<string, CurrencyDict, CurrencyDict> onCurrencyBalaceChangedOneShot = null)
         {
             // A null change is ignored and neither the event nor the callback fires.
             if (currencyChange == null) { return; }
@@ -63,7 +63,7 @@ namespace GameServer
             if (onCurrencyBalaceChangedOneShot != null) { onCurrencyBalaceChangedOneShot(teamid, beforeBalance, balance); }
         }
 
-        internal void SubtractFromBalance(string teamid, CurrencyDict currencyChange, bool fireChangedEvent, Action<string, CurrencyDict, CurrencyDict> onCurrencyBalaceChangedOneShot)
+        internal void SubtractFromBalance(string teamid, CurrencyDict currencyChange, bool fireChangedEvent = true, Action<string, CurrencyDict, CurrencyDict> onCurrencyBalaceChangedOneShot = null)
         {
             var beforeBalance = new CurrencyDict(balance);
             balance.SubtractCurrency(currencyChange);

@@ -22,7 +22,7 @@ namespace GameServer
         public MatchInputStateData()
         {}
 
-        public MatchInputStateData(string opponentId, string matchId, string matchType, string tournamentId, CurrencyDict wager, Dictionary<MatchResult, int> trophyReward)
+        public MatchInputStateData(string opponentId, string matchId, string matchType, string tournamentId, CurrencyDict wager, Dictionary<MatchResult, int> trophyReward = null)
         {
             this.opponentId = opponentId;
             this.matchId = matchId;

@@ -5,7 +5,7 @@ namespace GameServer
     /// </summary>
     public class MatchResultStateData
     {
-        public MatchRecord result;
+        public MatchRecord result = new MatchRecord();
         public string rewards;
     }
 }

@@ -383,9 +383,7 @@ namespace GameServer
         internal static bool GrantCurrency(CommandContext context, CurrencyFunctions currencyFn, string currencyName, int count, ref GrantedRewards grantedRewards)
         {
             currencyFn.AddToBalance(context, currencyName, count);
-            // Expects grantedRewards.currency to exist already; AddCurrency or SetCurrency must
-            // have set it first.
-            grantedRewards.currency.ChangeCurrency(currencyName, count);
+            grantedRewards.AddCurrency(new CurrencyDict(currencyName, count));
             return true;
         }
 

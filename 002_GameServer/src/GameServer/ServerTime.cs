@@ -1,4 +1,3 @@
-using GameServer.Configuration;
 using dortelor.tech;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,5 @@
 using System;
+using dortelor.tech;
 
 namespace GameServer
 {

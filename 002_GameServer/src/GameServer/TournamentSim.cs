@@ -6,7 +6,6 @@ using dortelor.tech;
 using Newtonsoft.Json.Linq;
 using static GameServer.SimUtil;
 using Newtonsoft.Json.Serialization;
-using dortelor.tech.security;
 
 namespace GameServer{
     public class DailyTrophyTeam : SimUtil.SimTeam
@@ -42,7 +41,7 @@ namespace GameServer{
         /// This converts an absolute time to seconds since the tournament start. A time before the
         /// start gives a negative value, so no games are counted.
         /// </summary>
-        public static SimState UpdateDailyTrophy(GameStateData gs, GameServer.Configuration.TuningData tuning, DateTime time, string tournamentId, bool addUserScore = true)
+        public static SimState UpdateDailyTrophy(GameStateData gs, GameServer.TuningData tuning, DateTime time, string tournamentId, bool addUserScore = true)
         {
             var tournaments = gs.WeeklyTournament;
             if(tournaments == null)
@@ -64,7 +63,7 @@ namespace GameServer{
         /// same time always gives the same table. The call order of r must not change, or every
         /// saved tournament would replay differently.
         /// </summary>
-        public static SimState UpdateDailyTrophy(GameStateData gs, GameServer.Configuration.TuningData tuning, string tournamentId, double? timeSinceStart = null, bool addUserScore = true)
+        public static SimState UpdateDailyTrophy(GameStateData gs, GameServer.TuningData tuning, string tournamentId, double? timeSinceStart = null, bool addUserScore = true)
         {
             var tournaments = gs.WeeklyTournament;
             if(tournaments == null)

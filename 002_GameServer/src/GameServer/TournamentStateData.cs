@@ -22,6 +22,8 @@ namespace GameServer
         {
             Regular = 0,
             Beginner,
+            SpecialEdition,
+            Golden,
 
             Count
         }

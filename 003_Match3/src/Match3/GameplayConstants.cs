@@ -195,6 +195,30 @@ namespace Match3
 		Tail
 	}
 
+	public enum CandyColor
+	{
+		Blue,
+		Green,
+		Purple,
+		Red,
+		Yellow,
+		Orange,
+		Null
+	}
+
+	public enum BoosterType
+	{
+		Lollipop,
+		Bomb,
+		ColorBomb,
+		RowBomb,
+		ColumnBomb,
+		Switch,
+		Direct,
+		Skill,
+		SwitchSkill
+	}
+
 	public static class GameplayConstants
 	{
 		public const float TimeBetweenRandomMatchSuggestions = 5.0f;

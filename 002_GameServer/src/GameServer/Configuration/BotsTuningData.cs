@@ -1,7 +1,7 @@
 using dortelor.tech;
 using System.Collections.Generic;
 
-namespace GameServer.Configuration
+namespace GameServer
 {
     public class BotsTuningData
     {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using dortelor.tech;
 
-namespace GameServer.Configuration
+namespace GameServer
 {
     public class CardsTuningData
     {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using dortelor.tech;
 
-namespace GameServer.Configuration
+namespace GameServer
 {
     public class CrateTuningData
     {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Match3;
 using dortelor.tech;
 
-namespace GameServer.Configuration
+namespace GameServer
 {
     public class DoctorsTuningData
     {

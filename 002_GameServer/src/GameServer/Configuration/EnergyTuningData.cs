@@ -1,7 +1,7 @@
 using dortelor.tech;
 using Newtonsoft.Json.Linq;
 
-namespace GameServer.Configuration
+namespace GameServer
 {
     public class EnergyTuningData
     {

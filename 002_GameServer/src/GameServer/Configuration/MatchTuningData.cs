@@ -1,6 +1,6 @@
 using dortelor.tech;
 
-namespace GameServer.Configuration
+namespace GameServer
 {
     public class MatchTuningData
     {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using dortelor.tech;
 using RandomExtensions;
 
-namespace GameServer.Configuration
+namespace GameServer
 {
     public class PuzzlesTuningData
     {

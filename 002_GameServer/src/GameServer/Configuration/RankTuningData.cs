@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace GameServer.Configuration
+namespace GameServer
 {
     public class RankTuningData
     {

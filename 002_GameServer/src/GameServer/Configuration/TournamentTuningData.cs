@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using dortelor.tech;
 using static GameServer.SimUtil;
 
-namespace GameServer.Configuration
+namespace GameServer
 {
     public class TournamentTuningData
     {

@@ -150,6 +150,7 @@ public class hhSortedDictionary<
   > : SortedDictionary<TKey, TVal> {
 
   public hhSortedDictionary():base(){}
+  public hhSortedDictionary(IDictionary<TKey, TVal> source):base(source){}
 
   /// <summary>
   /// The same hiding rules as hhDictionary's indexer apply here.
