@@ -7,7 +7,6 @@ using Archon.SwissArmyLib.Utils;
 using AnimationCurve = UnityEngine.AnimationCurve;
 using Object = UnityEngine.Object;
 using GameServer;
-using GameServer.Models;
 using Archon.SwissArmyLib.Automata;
 
 public static class TuningLoader
