@@ -159,6 +159,38 @@ namespace Match3
     }
 
     [Serializable]
+    public class CollectSpecialBlockGoal : Goal
+    {
+        public SpecialBlockType specialBlockType;
+        public int amount;
+
+        public override bool IsComplete(GameState state)
+        {
+            return state.collectedSpecialBlocks[specialBlockType] >= amount;
+        }
+
+        public override string ToString()
+        {
+            return $"Collect {amount} {specialBlockType}";
+        }
+
+        public override Texture2D GetIcon()
+        {
+            return Resources.Load($"Game/{specialBlockType}") as Texture2D;
+        }
+
+        public override int GetValue()
+        {
+            return amount;
+        }
+
+        public override string GetDisplayText()
+        {
+            return amount.ToString();
+        }
+    }
+
+    [Serializable]
     public class CollectCollectableGoal : Goal
     {
         public CollectableType collectableType;

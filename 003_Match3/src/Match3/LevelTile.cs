@@ -12,11 +12,11 @@ namespace Match3
         public MonsterPartType monsterPartType;
         
         /// <summary>
-        /// Only Head, Leg and Tail count as monster parts here.
+        /// Only the three monster part elements count as monster parts here.
         /// </summary>
         public static bool IsMonsterPart(ElementType type)
         {
-            return type == ElementType.Head || type == ElementType.Leg || type == ElementType.Tail;
+            return type == ElementType.MonsterPart0 || type == ElementType.MonsterPart1 || type == ElementType.MonsterPart2;
         }
         
         /// <summary>
