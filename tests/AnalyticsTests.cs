@@ -27,9 +27,10 @@ public class AnalyticsTests
         return target + "." + call.Method + "(" + string.Join(",", args) + ")";
     }
 
-    // Waits for the worker thread: the calls made after journal entry `start` (constructions
-    // left out) on `root` and the objects its calls returned, or on any object if root is null.
-    static List<string> CallsAfter(int start, int count, AndroidJavaObject root = null)
+    // Waits for the worker thread until `done`: the calls made after journal entry `start`
+    // (constructions left out) on `root` and the objects its calls returned, or on any object if
+    // root is null.
+    static List<string> CallsAfter(int start, Func<List<string>, bool> done, AndroidJavaObject root = null)
     {
         var deadline = DateTime.UtcNow.AddSeconds(10);
         while (true)
@@ -44,7 +45,7 @@ public class AnalyticsTests
                     calls.Add(Describe(call));
                 }
             }
-            if (calls.Count >= count || DateTime.UtcNow > deadline)
+            if (done(calls) || DateTime.UtcNow > deadline)
             {
                 return calls;
             }
@@ -55,8 +56,10 @@ public class AnalyticsTests
     [Fact]
     public void TutorialStepPuzzleStartAndCommandsReachTheNativeSdkInOrder()
     {
+        // Opens the session first, so that its own calls come before `start`.
+        var warmUp = AndroidJavaObject.Journal.Length;
         Analytics.tutorialStart();
-        CallsAfter(0, 2);
+        CallsAfter(warmUp, c => c.Contains("ftueStep.record()"));
         var start = AndroidJavaObject.Journal.Length;
         var commands = ServerHelper.NewPlayer(out _);
 
@@ -76,7 +79,7 @@ public class AnalyticsTests
             "Helios.missionStart(Level_1)", "missionStart.record()",
             "Helios.newEvent(command,null)", "newEvent.addParameter(name,EndPuzzle)", "addParameter.addParameter(result,true)", "addParameter.record()",
             "Helios.missionEnd(Level_1)", "missionEnd.record()",
-        }, CallsAfter(start, 13));
+        }, CallsAfter(start, c => c.Count >= 13));
     }
 
     [Fact]
@@ -91,7 +94,7 @@ public class AnalyticsTests
         {
             $"Helios.configureDevice({SystemInfo.deviceUniqueIdentifier},{SystemInfo.deviceModel},{SystemInfo.operatingSystem},Android,null,False)",
             "Helios.gameLaunch()",
-        }, CallsAfter(0, 2, native.Target).Take(2));
+        }, CallsAfter(0, c => c.Count >= 2, native.Target).Take(2));
     }
 
     // The same calls on the wrapper (_Helios, or Helios through the worker) given.
@@ -114,7 +117,7 @@ public class AnalyticsTests
         var direct = new AndroidJavaObject(HeliosClass);
         var start = AndroidJavaObject.Journal.Length;
         MakeCalls(new _Helios(direct));
-        var expected = CallsAfter(start, 0, direct);
+        var expected = CallsAfter(start, c => true, direct);
 
         start = AndroidJavaObject.Journal.Length;
         MakeCalls(new Helios("app", "key"));
@@ -123,6 +126,6 @@ public class AnalyticsTests
         Assert.Equal(20, expected.Count);
         Assert.Equal("Helios.newEvent(e,i)", expected[1]);
         Assert.Equal("addRegularCurrencyChange.record()", expected[9]);
-        Assert.Equal(expected, CallsAfter(start, expected.Count, native));
+        Assert.Equal(expected, CallsAfter(start, c => c.Count >= expected.Count, native));
     }
 }
