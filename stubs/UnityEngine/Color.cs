@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Color (an RGBA colour), which no registry serves. Called members only.
 namespace UnityEngine
 {
+    [System.Serializable]
     public struct Color
     {
         public float r, g, b, a;

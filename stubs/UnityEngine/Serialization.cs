@@ -25,13 +25,38 @@ namespace UnityEngine
         private static readonly Dictionary<Type, FieldInfo[]> _fields = new Dictionary<Type, FieldInfo[]>();
         private static readonly Dictionary<string, Type> _types = new Dictionary<string, Type>();
 
+        [ThreadStatic] private static int _depth;
+
+        /// <summary>
+        /// A new object as Unity makes it: its constructor when it has one without arguments, and
+        /// every serialized string, array, list or serializable class field that is still null
+        /// created empty (to a depth of 7, as Unity stops nesting).
+        /// </summary>
         internal static object Construct(Type type)
         {
-            if (type.IsValueType || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+            object result = type.IsValueType || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(type, true)
+                : RuntimeHelpers.GetUninitializedObject(type);
+            if (_depth < 7 && ElementType(type) == null)
             {
-                return Activator.CreateInstance(type, true);
+                _depth++;
+                try
+                {
+                    foreach (FieldInfo f in SerializedFields(type))
+                    {
+                        Type t = f.FieldType;
+                        if (f.GetValue(result) == null && !typeof(Object).IsAssignableFrom(t))
+                        {
+                            f.SetValue(result, t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : Construct(t));
+                        }
+                    }
+                }
+                finally
+                {
+                    _depth--;
+                }
             }
-            return RuntimeHelpers.GetUninitializedObject(type);
+            return result;
         }
 
         internal static FieldInfo[] SerializedFields(Type type)
