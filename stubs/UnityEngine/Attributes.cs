@@ -8,7 +8,6 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute { }
 
-    [AttributeUsage(AttributeTargets.Field)]
     public sealed class HideInInspector : Attribute { }
 
     public abstract class PropertyAttribute : Attribute { }
@@ -105,7 +104,7 @@ namespace UnityEngine
 
         public static ScriptableObject CreateInstance(Type type)
         {
-            var so = (ScriptableObject)Serialization.Construct(type);
+            var so = (ScriptableObject)Serializer.Construct(type);
             Engine.Send(so, "Awake");
             Engine.Send(so, "OnEnable");
             return so;

@@ -118,7 +118,7 @@ namespace UnityEngine
                     AddComponent(r.m_Type0);
                 }
             }
-            Component c = Serialization.Construct(componentType) as Component;
+            Component c = Serializer.Construct(componentType) as Component;
             if (c is Transform)
             {
                 // A RectTransform takes the place of the plain Transform, keeping its place in the tree.

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Object (the base of Unity's assets and components), which no registry
 // serves. A destroyed object compares equal to null, as in Unity; Instantiate clones through
-// Serialization, Destroy goes through the frame loop (Engine). Called members only.
+// Serializer, Destroy goes through the frame loop (Engine). Called members only.
 using System;
 
 namespace UnityEngine
@@ -79,17 +79,17 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object
         {
-            return (T)Serialization.Clone(original, null);
+            return (T)Serializer.Clone(original, null);
         }
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
-            return (T)Serialization.Clone(original, parent);
+            return (T)Serializer.Clone(original, parent);
         }
 
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
         {
-            return (T)Serialization.Clone(original, parent);
+            return (T)Serializer.Clone(original, parent);
         }
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
@@ -99,7 +99,7 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
         {
-            T clone = (T)Serialization.Clone(original, parent);
+            T clone = (T)Serializer.Clone(original, parent);
             var go = clone as GameObject ?? (clone as Component)?.gameObject;
             if (go != null)
             {

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.Resources (assets loaded by path), which no registry serves. Like Unity,
 // it merges every folder named Resources under Application.dataPath; a path names a file there
 // without its extension. A JSON file whose "$type" names a ScriptableObject or a GameObject view
-// gives that object (see Serialization), any other file a TextAsset; a missing path gives null.
+// gives that object (see Serializer), any other file a TextAsset; a missing path gives null.
 // Each asset is loaded once and then shared, as in Unity. Called members only.
 using System;
 using System.Collections.Generic;
@@ -70,7 +70,7 @@ namespace UnityEngine
             {
                 return null;
             }
-            return json is JObject ? Serialization.LoadAsset((JObject)json) : null;
+            return json is JObject ? Serializer.LoadAsset((JObject)json) : null;
         }
 
         private static string Find(string path)

@@ -20,7 +20,7 @@ using Newtonsoft.Json.Linq;
 
 namespace UnityEngine
 {
-    internal static class Serialization
+    internal static class Serializer
     {
         private static readonly Dictionary<Type, FieldInfo[]> _fields = new Dictionary<Type, FieldInfo[]>();
         private static readonly Dictionary<string, Type> _types = new Dictionary<string, Type>();
