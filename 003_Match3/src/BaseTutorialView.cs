@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using MenuSystem;
 using DG.Tweening;
 using System;
-using GameAnalyticsSDK;
 using Archon.SwissArmyLib.Coroutines;
 
 using static GameServer.TutorialFunctions;

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.SceneManagement;
 
-using static GameEvents;
+using GameEvents;
 using MenuSystem;
 
 public class BootScreen : MonoBehaviour

@@ -3,12 +3,11 @@ using Archon.SwissArmyLib.Automata;
 using Archon.SwissArmyLib.Coroutines;
 using GameServer;
 using MenuSystem;
-using StackedPromise;
 using TMPro;
 using UnityEngine;
 
 using static GameServer.TuningAccessors;
-using static GameEvents;
+using GameEvents;
 using static GameServer.CommandApi;
 
 public class DebugScreen : GameMenu<DebugScreen>

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using GameServer;
-using Unity.Analytics;
 using UnityEngine.EventSystems;
 
 /// <summary>

@@ -1,9 +1,8 @@
 using System.Collections;
 using Archon.SwissArmyLib.Coroutines;
 using DG.Tweening;
-using GameServer.DoctorsTuningData;
+using static GameServer.DoctorsTuningData;
 using MenuSystem;
-using SagaSchema.Uitilities;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

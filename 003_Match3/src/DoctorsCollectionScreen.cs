@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using DG.Tweening;
 using Match3;
 using MenuSystem;
-using SagaSchema.Uitilities;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

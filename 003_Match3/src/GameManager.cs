@@ -1,6 +1,5 @@
 using System;
 using dortelor.game;
-using dortelor.games.match3;
 using dortelor.tech;
 using Match3;
 using UnityEngine;
@@ -80,7 +79,7 @@ public class GameManager : PersistentSingleton<GameManager> {
         // Add custom event since there's no yes button
         GenericPopupScreen.SetOnNoAction(() => { CopyToClipboard(desc); });
 
-        GamePopup<GenericPopupScreen>.Show(type.ToString(), desc);
+        GenericPopupScreen.Show(type.ToString(), desc);
     }
 
     /// <summary>

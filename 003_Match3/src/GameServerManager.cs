@@ -20,7 +20,7 @@ public class GameServerManager : MonoBehaviour {
     private CommandSystem[] commandSystem = new CommandSystem[NUM_PLAYERS];
 
     // Interfaces
-    public GameStateApi GetGameStateApi(int playerIndex)
+    public GameStateApi GetGameStateApi(int playerIndex = 0)
     {
 		// Built lazily on first request and cached per player index.
 		if (serverApis[playerIndex] == null)
@@ -147,6 +147,7 @@ public class GameServerManager : MonoBehaviour {
 			gs[i] = GameServer.GameStateData.CreateEmpty();
 			var commandContext = GameServer.CommandContext.Create(rand.Next(), tuning);
 			commandSystem[i] = new GameServer.CommandSystem(gs[i], commandContext);
+			serverApis[i] = null;
 
 			// Seed
 			commandSystem[i].Execute(new GameServer.CommandApi.CreateNewGameState());

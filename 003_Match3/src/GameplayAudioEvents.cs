@@ -1,4 +1,3 @@
-using dortelor.games.baseball;
 using UnityEngine;
 
 /// <summary>

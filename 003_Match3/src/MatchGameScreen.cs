@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
 using GameServer;
-using GameServer.CommandApi;
+using static GameServer.CommandApi;
 using MenuSystem;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -4,7 +4,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-using static GameEvents;
+using GameEvents;
 
 /// <summary>
 /// Card icon that shows level, rarity, cost, progress and swap, lock, found and upgrade states for

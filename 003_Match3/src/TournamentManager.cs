@@ -5,14 +5,13 @@ using Archon.SwissArmyLib;
 using Archon.SwissArmyLib.Coroutines;
 using Archon.SwissArmyLib.Events;
 using Archon.SwissArmyLib.Utils;
-using CSP;
 using DG.Tweening;
 using UnityEngine;
 using Newtonsoft.Json;
 using Object = UnityEngine.Object;
 using GameServer;
 
-using static GameEvents;
+using GameEvents;
 using Archon.SwissArmyLib.Automata;
 
 public static class TournamentManager

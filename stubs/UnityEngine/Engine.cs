@@ -87,6 +87,7 @@ namespace UnityEngine
 
         private static void EndOfFrame()
         {
+            Input.EndFrame();
             foreach (var pending in _destroyQueue.ToList())
             {
                 if (pending.Value <= Time.time)

@@ -114,6 +114,26 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) { return mouseButtons[button]; }
         public static bool GetMouseButtonDown(int button) { return mouseButtonsDown[button]; }
         public static bool GetMouseButtonUp(int button) { return mouseButtonsUp[button]; }
+
+        // Keys pressed since the last frame.
+        public static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
+
+        public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
+
+        // The presses and releases last one frame.
+        internal static void EndFrame()
+        {
+            keysDown.Clear();
+            for (int i = 0; i < 3; i++)
+            {
+                mouseButtonsDown[i] = mouseButtonsUp[i] = false;
+            }
+        }
+    }
+
+    public enum KeyCode
+    {
+        Escape = 27
     }
 
     public static class Random

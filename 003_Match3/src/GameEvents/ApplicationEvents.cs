@@ -1,6 +1,6 @@
 using UnityEngine;
 using GameServer;
-using EventManager;
+using static EventManager;
 
 namespace GameEvents
 {

@@ -20,7 +20,7 @@ namespace dortelor.tech
 			if(Application.temporaryCachePath.Contains("\\"))
 				return '\\';
 			
-			return Path.PathSeparator;
+			return Path.DirectorySeparatorChar;
 		}
 		
 		/** Load a file from StreamingAssets on all platforms */
