@@ -43,8 +43,7 @@ namespace Host
             Engine.RegisterScene(BootScene, BuildBootScene);
             Engine.RegisterScene(MasterScene, BuildMasterScene);
 
-            RunStartupMethods(RuntimeInitializeLoadType.BeforeSceneLoad);
-            Engine.LoadSceneNow(BootScene);
+            Engine.LoadSceneNow(BootScene, () => RunStartupMethods(RuntimeInitializeLoadType.BeforeSceneLoad));
             RunStartupMethods(RuntimeInitializeLoadType.AfterSceneLoad);
         }
 

@@ -9,6 +9,6 @@ public static class MyLogger
     [Conditional("USE_LOGGER")]
     public static void Log(string text)
     {
-        Debug.Log(text);
+        UnityEngine.Debug.Log(text);
     }
 }

@@ -95,7 +95,23 @@ namespace UnityEngine
         internal static void Log(string message, LogType type)
         {
             Console.WriteLine(type == LogType.Log ? message : type + ": " + message);
-            logMessageReceived?.Invoke(message, type == LogType.Log ? "" : Environment.StackTrace, type);
+            LogCallback handlers = logMessageReceived;
+            if (handlers == null)
+            {
+                return;
+            }
+            // As in Unity, a handler that throws is reported and the others still run.
+            foreach (LogCallback handler in handlers.GetInvocationList())
+            {
+                try
+                {
+                    handler(message, type == LogType.Log ? "" : Environment.StackTrace, type);
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine("Exception in a log handler: " + e);
+                }
+            }
         }
     }
 

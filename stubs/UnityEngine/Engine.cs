@@ -32,14 +32,18 @@ namespace UnityEngine
             _sceneBuilders[name] = build;
         }
 
-        /// <summary>Creates a scene's objects at once (the first scene of the player).</summary>
-        public static void LoadSceneNow(string name)
+        /// <summary>
+        /// Replaces the scene at once (the player's first scene; LoadScene waits for the end of the
+        /// frame). Objects made by beforeSceneLoad (the BeforeSceneLoad methods) join the new scene.
+        /// </summary>
+        public static void LoadSceneNow(string name, Action beforeSceneLoad = null)
         {
             foreach (GameObject go in Roots().Where(g => !g.keepOnLoad).ToList())
             {
                 DestroyNow(go);
             }
             activeScene = name;
+            beforeSceneLoad?.Invoke();
             Action build;
             if (!_sceneBuilders.TryGetValue(name, out build))
             {

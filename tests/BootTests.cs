@@ -1,0 +1,130 @@
+using System;
+using System.IO;
+using System.Linq;
+using dortelor.game;
+using GameEvents;
+using GameServer;
+using Host;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>
+/// The program's start through the host's own steps (Host.Player), in a fresh persistent-data
+/// folder per test.
+/// </summary>
+public class BootTests : IDisposable
+{
+    readonly string data = Path.Combine(Path.GetTempPath(), "boot-" + Guid.NewGuid().ToString("N"));
+
+    public void Dispose()
+    {
+        Engine.DestroyAll();
+        Directory.Delete(data, true);
+    }
+
+    // Starts the player and runs frames until the master scene is loaded.
+    public static int Boot(string persistentData)
+    {
+        Engine.DestroyAll();
+        Player.Start(Player.FindCheckout(), persistentData);
+        int frames = 0;
+        while (SceneManager.GetActiveScene().name != Player.MasterScene && frames < 10)
+        {
+            Player.Frame();
+            frames++;
+        }
+        return frames;
+    }
+
+    [Fact]
+    public void TheBootReachesTheMasterSceneWithANewPlayer()
+    {
+        bool complete = false;
+        EventManager.EventDelegate<BootCompleteEvent> onComplete = (e, t) => complete = true;
+        EventManager.AddListener(onComplete);
+        try
+        {
+            Boot(data);
+        }
+        finally
+        {
+            EventManager.RemoveListener(onComplete);
+        }
+
+        Assert.True(complete);
+        Assert.Equal("Master", SceneManager.GetActiveScene().name);
+        Assert.True(GameServerManager.IsReady);
+        var api = GameServerManager.Instance.GetGameStateApi();
+        Assert.Equal(GameServerManager.Tuning.userConfig.StartCurrency[StaticCurrencies.Regular], api.Currency.GetBalance(StaticCurrencies.Regular));
+        Assert.True(BootManager.Instance != null && GameManager.Instance != null);
+    }
+
+    [Fact]
+    public void PausingSavesTheGameAndTheNextBootLoadsIt()
+    {
+        Boot(data);
+        var result = GameServerManager.Instance.GetGameStateApi().ExecuteCommand(new CommandApi.UpdatePlayerName("Kept"));
+        Assert.True(result.success);
+
+        Engine.SendToAll("OnApplicationPause", true);
+        string saved = Path.Combine(data, "server", "gamestate0.json");
+        Assert.Contains("Kept", File.ReadAllText(saved));
+
+        Player.Stop();
+        Boot(data);
+        Assert.Equal("Kept", GameServerManager.Instance.GetGameStateApi().User.GetName());
+    }
+
+    [Fact]
+    public void BuildConfigComesFromStreamingAssetsOrDefaults()
+    {
+        Application.streamingAssetsPath = Path.Combine(Player.FindCheckout(), "003_Match3", "StreamingAssets");
+        BuildConfig.Load();
+        Assert.Equal("local-dev-app", BuildConfig.HeliosAppId);
+        Assert.True(BuildConfig.IsDevBuild);
+
+        Application.streamingAssetsPath = data;
+        Directory.CreateDirectory(data);
+        BuildConfig.Load();
+        Assert.Equal("see buildconfig.json", BuildConfig.HeliosAppId);
+    }
+
+    static bool LogHooked()
+    {
+        var field = typeof(Application).GetField("logMessageReceived", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+        var hooks = (Delegate)field.GetValue(null);
+        return hooks != null && hooks.GetInvocationList().Any(d => d.Target is GameManager && d.Method.Name == "HandleLog");
+    }
+
+    [Fact]
+    public void ADevBuildSendsLoggedErrorsToTheGameManagerUntilItIsDestroyed()
+    {
+        Boot(data);
+        Assert.True(LogHooked());
+
+        Player.Stop();
+        Assert.False(LogHooked());
+    }
+}
+
+public class EventManagerTests
+{
+    [Fact]
+    public void AListenerGetsOnlyItsEventTypeUntilItIsRemoved()
+    {
+        int paused = 0, focused = 0;
+        EventManager.EventDelegate<ApplicationPaused> onPaused = (e, t) => paused++;
+        EventManager.EventDelegate<ApplicationFocused> onFocused = (e, t) => focused++;
+        EventManager.AddListener(onPaused);
+        EventManager.AddListener(onFocused);
+
+        EventManager.Raise(new ApplicationPaused(true, 1f));
+        EventManager.RemoveListener(onPaused);
+        EventManager.Raise(new ApplicationPaused(false, 1f));
+        EventManager.RemoveListener(onFocused);
+
+        Assert.Equal(1, paused);
+        Assert.Equal(0, focused);
+    }
+}
