@@ -9,8 +9,12 @@ namespace UnityEngine.UI
     public abstract class Graphic : UIBehaviour
     {
         [SerializeField] private Color m_Color = Color.white;
+        [SerializeField] private Material m_Material;
 
         public Color color { get { return m_Color; } set { m_Color = value; } }
+
+        /// <summary>The material set on the graphic, or null for the default UI material.</summary>
+        public virtual Material material { get { return m_Material; } set { m_Material = value; } }
 
         public RectTransform rectTransform
         {
@@ -21,8 +25,12 @@ namespace UnityEngine.UI
     public class Image : Graphic
     {
         [SerializeField] private Sprite m_Sprite;
+        [SerializeField] private float m_FillAmount = 1f;
 
         public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
+
+        /// <summary>How much of a filled image shows, kept within 0..1.</summary>
+        public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
     }
 
     public class RawImage : Graphic

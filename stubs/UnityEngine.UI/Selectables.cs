@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.UI's controls (Selectable, Button, Toggle, ScrollRect), which no
 // registry serves. No pointer reaches them: a tap on a button is onClick.Invoke(), a tap on a
-// toggle sets isOn, which tells onValueChanged when the value changes. Called members only.
+// toggle sets isOn, which tells onValueChanged when the value changes. Button.OnPointerClick is
+// there for subclasses that override it, as in Unity. Called members only.
 #pragma warning disable 0649 // serialized fields: set by the serializer
 using System;
 using UnityEngine.Events;
@@ -22,7 +23,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Button : Selectable
+    public class Button : Selectable, IPointerClickHandler
     {
         [Serializable]
         public class ButtonClickedEvent : UnityEvent
@@ -32,6 +33,16 @@ namespace UnityEngine.UI
         [SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
 
         public ButtonClickedEvent onClick { get { return m_OnClick; } }
+
+        /// <summary>A click on an active, interactable button invokes onClick.</summary>
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (!IsActive() || !interactable)
+            {
+                return;
+            }
+            m_OnClick.Invoke();
+        }
     }
 
     public class Toggle : Selectable
