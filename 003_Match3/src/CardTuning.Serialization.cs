@@ -111,7 +111,7 @@ public class CardUpgrades : System.Collections.Generic.IEnumerable<NumericUpgrad
     {
         foreach (string name in upgradeNames)
         {
-            yield return upgradeById.getValue(name);
+            yield return upgradeById.get(name);
         }
     }
 

@@ -40,6 +40,10 @@ public class NumericUpgrade
 
 	private ValueFormat valueFormat = ValueFormat.Float;
 
+	public NumericUpgrade()
+	{
+	}
+
 	public NumericUpgrade(float[] values)
 	{
 		this.values = values;

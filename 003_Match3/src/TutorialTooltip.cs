@@ -8,7 +8,7 @@ public class TutorialTooltip : DoctorDialog {
     public void Show (List<List<string>> descriptions, Vector3 position, bool showOkButton = false, System.Action onClose = null) {
         doAnimate = false;
         AudioManager.Instance.Events.hubScreen.toolTipPopUpHud.Play();
-        base.Show(descriptions, showOkButton, onClose);
+        base.Show(descriptions, showOkButton, onClose, false);
         transform.localPosition = position;
         gameObject.SetActive(true);
     }
