@@ -44,7 +44,7 @@ public class DoctorCard : MonoBehaviour {
 	/// level greater than 0 means owned; level 0 or less shows the card locked and ignores equipped
 	/// and canUpgrade.
 	/// </summary>
-	public void Populate( string doctorId, int level, bool equipped,  bool canUpgrade, bool newDoctor, Action equipCmd )
+	public void Populate( string doctorId, int level, bool equipped,  bool canUpgrade, bool newDoctor, Action equipCmd = null )
 	{
 		transform.localScale = Vector3.one;
 		heroId = doctorId;

@@ -21,7 +21,7 @@ public class Loc : PersistentSingleton<Loc> {
     /// Builds a TextMeshPro sprite tag, e.g. key "gold" and amount 50 gives the gold sprite
     /// followed by "50"; a null amount gives the icon alone.
     /// </summary>
-    public static string GetCurrencyTextWithIcon(string key, int? amount) {
+    public static string GetCurrencyTextWithIcon(string key, int? amount = null) {
         string res = "<sprite name=\"" + key + "\">";
         if(amount != null) {
             res += amount.Value.ToString();

@@ -44,7 +44,7 @@ public class PuzzleSelectPopupScreenTutorialView : BaseTutorialView
 
             case "DoctorUpgradeTapProfile":
                 Canvas doctorCanvas = MenuSystem.Menu<PuzzleSelectPopupScreen>.Instance.GetDoctorCanvas("Doctor_001");
-                FocusCanvas(doctorCanvas, overrideSortOrder: 26);
+                FocusCanvas(doctorCanvas, sortOrder: 26);
                 // Closing this tooltip turns the forced upgrade off again and puts the canvas back
                 // before moving on.
                 ShowTutorialTooltips(new Vector3(0, -700), false, () =>
