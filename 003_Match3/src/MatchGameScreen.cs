@@ -614,10 +614,10 @@ public class MatchGameScreen : GameMenu<MatchGameScreen>
 		GameServer.PuzzlesTuningData tuningData = GameServerManager.Tuning.puzzles;
 		// This throws if the level number, or the bonus id the level references, is missing from
 		// server tuning.
-		PuzzlesTuningData.PuzzleDef levelData = tuningData.Puzzles[levelNum];
+		PuzzleData levelData = tuningData.Puzzles[levelNum];
 
 		string movesBonusId = levelData.RemainingMovesBonusId;
-		PuzzlesTuningData.RemainingMovesBonusDef movesBonusData = tuningData.RemainingMovesBonuses[movesBonusId];
+		RemainingMovesBonuses movesBonusData = tuningData.RemainingMovesBonuses[movesBonusId];
 
 		float collectableScaler = movesBonusData.CollectableScaler;
 

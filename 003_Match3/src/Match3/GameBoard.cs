@@ -4663,7 +4663,7 @@ namespace Match3
         GameObject newTile = null;
 
         // create special candy
-        if ( level.awardedSpecialCandyType == SpecialCandyType.Special_Striped )
+        if ( level.awardedSpecialCandyType == AwardedSpecialCandyType.Striped )
         {
           if ( (rng.Next(0, 2) % 2) == 0 )
             newTile = CreateHorizontalStripedTile( rnd % level.width, rnd / level.width, GetRandomCandyColor() );
