@@ -60,8 +60,9 @@ namespace Host
                     Thread.Sleep(ahead);
                 }
             }
+            string scene = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
             Player.Stop();
-            Console.WriteLine("Stopped after {0} frames ({1:F1} s of game time).", Engine.frameCount, Time.time);
+            Console.WriteLine("Stopped in scene {0} after {1} frames ({2:F1} s of game time).", scene, Engine.frameCount, Time.time);
             return 0;
         }
     }

@@ -20,7 +20,10 @@ public class BootTests : IDisposable
     public void Dispose()
     {
         Engine.DestroyAll();
-        Directory.Delete(data, true);
+        if (Directory.Exists(data))
+        {
+            Directory.Delete(data, true);
+        }
     }
 
     // Starts the player and runs frames until the master scene is loaded.
@@ -74,6 +77,48 @@ public class BootTests : IDisposable
         Player.Stop();
         Boot(data);
         Assert.Equal("Kept", GameServerManager.Instance.GetGameStateApi().User.GetName());
+    }
+
+    [Fact]
+    public void AfterAResetCallersWorkOnTheStateThatIsSaved()
+    {
+        Boot(data);
+        var server = GameServerManager.Instance;
+        server.GetGameStateApi().ExecuteCommand(new CommandApi.UpdatePlayerName("Before"));
+
+        server.ResetData();
+        server.GetGameStateApi().ExecuteCommand(new CommandApi.UpdatePlayerName("After"));
+        server.Save();
+
+        Assert.Contains("After", File.ReadAllText(Path.Combine(data, "server", "gamestate0.json")));
+    }
+
+    [Fact]
+    public void ASecondManagerPrefabIsDestroyedAndTheFirstStays()
+    {
+        Boot(data);
+        BootManager first = BootManager.Instance;
+
+        var second = UnityEngine.Object.Instantiate(Resources.Load<BootManager>("Views/BootManager"));
+        Player.Frame();
+
+        Assert.True(second == null);
+        Assert.Same(first, BootManager.Instance);
+        Assert.True(GameServerManager.IsReady);
+    }
+
+    [Fact]
+    public void APathWithoutSeparatorsFallsBackToTheDirectorySeparator()
+    {
+        Application.temporaryCachePath = "cache";
+        try
+        {
+            Assert.Equal(Path.DirectorySeparatorChar, dortelor.tech.FileUtil.GetPathSeparator());
+        }
+        finally
+        {
+            Application.temporaryCachePath = null;
+        }
     }
 
     [Fact]

@@ -24,7 +24,7 @@ public class NewGameStateTests
         Assert.Equal("Doctor_003", deck[CandyColor.Red]);
         Assert.Empty(gs.Doctors.NewDoctors);
         Assert.Equal(TutorialStep.Intro, gs.Tutorial.Step);
-        Assert.True(TutorialFunctions.Create(gs, Tuning).IsTutorialActive());
+        Assert.True(TutorialFunctions.Create(gs, ServerHelper.Tuning).IsTutorialActive());
     }
 
     [Fact]
@@ -41,7 +41,7 @@ public class NewGameStateTests
         var match = commands.Execute(new CommandApi.EndMatch(new double[] { 2, 1 }));
         Assert.Equal(3, match.currency["Trophy"]);
         Assert.Equal(1, gs.MatchResult.result.Wins);
-        Assert.Equal(3, TrophyFunctions.Create(gs, Tuning).GetMaxTrophyCount());
+        Assert.Equal(3, TrophyFunctions.Create(gs, ServerHelper.Tuning).GetMaxTrophyCount());
     }
 }
 
@@ -61,16 +61,16 @@ public class PuzzleTests
         Assert.True(firstWin);
         Assert.Equal(2, gs.Puzzle.unlockedLevel);
         Assert.Equal(5, gs.Currency.balance["Energy"]);
-        var result = PuzzleFunctions.Create(gs, Tuning).GetPuzzleResultStateData();
+        var result = PuzzleFunctions.Create(gs, ServerHelper.Tuning).GetPuzzleResultStateData();
         Assert.Equal(PuzzleResultDetailed.FirstWin, result.puzzleResultDetailed);
         Assert.Equal(2, result.collectionRewards["GachaToken"]);
         Assert.Equal(30, result.completionBonusRewards["Regular"]);
-        Assert.Equal(2, PuzzleFunctions.Create(gs, Tuning).GetRequiredLootBoxOpenings());
+        Assert.Equal(2, PuzzleFunctions.Create(gs, ServerHelper.Tuning).GetRequiredLootBoxOpenings());
 
         commands.Execute(new CommandApi.ClaimPuzzleResultRewards());
         Assert.Equal(550, gs.Currency.balance["Regular"]);
         Assert.Equal(2, gs.Currency.balance["GachaToken"]);
-        Assert.False(PuzzleFunctions.Create(gs, Tuning).HasUnclaimedPuzzleRewards());
+        Assert.False(PuzzleFunctions.Create(gs, ServerHelper.Tuning).HasUnclaimedPuzzleRewards());
     }
 
     [Fact]
@@ -122,7 +122,7 @@ public class LootTests
         commands.Execute(new CommandApi.OpenNextLootBox());
         Assert.Equal(0, gs.Currency.balance["GachaToken"]);
         Assert.Equal("Doctor_004", gs.Doctors.Decks[0][CandyColor.Yellow]);
-        Assert.True(DoctorFunctions.Create(gs, Tuning).IsNewDoctor("Doctor_004"));
+        Assert.True(DoctorFunctions.Create(gs, ServerHelper.Tuning).IsNewDoctor("Doctor_004"));
         commands.Execute(new CommandApi.ViewedNewDoctor("Doctor_004"));
         Assert.Empty(gs.Doctors.NewDoctors);
 
@@ -171,8 +171,8 @@ public class DoctorTests
         commands.Execute(new CommandApi.EquipDoctor("Doctor_007"));
 
         Assert.Equal("Doctor_007", gs.Doctors.Decks[0][CandyColor.Blue]);
-        Assert.True(DoctorFunctions.Create(gs, Tuning).IsInActiveDeck("Doctor_007"));
-        Assert.False(DoctorFunctions.Create(gs, Tuning).IsInActiveDeck("Doctor_001"));
+        Assert.True(DoctorFunctions.Create(gs, ServerHelper.Tuning).IsInActiveDeck("Doctor_007"));
+        Assert.False(DoctorFunctions.Create(gs, ServerHelper.Tuning).IsInActiveDeck("Doctor_001"));
     }
 
     [Fact]
@@ -188,10 +188,10 @@ public class DoctorTests
         Assert.Equal(0, gs.Doctors.Owned["Doctor_001"].Duplicates);
         Assert.Equal(450, gs.Currency.balance["Regular"]);
         Assert.Equal(10, gs.Currency.balance["UpgradeA"]);
-        Assert.Equal(12, DoctorFunctions.Create(gs, Tuning).GetHealingPower("Doctor_001"));
+        Assert.Equal(12, DoctorFunctions.Create(gs, ServerHelper.Tuning).GetHealingPower("Doctor_001"));
 
         commands.Execute(new CommandApi.Debug_AddCurrency("Regular", -450));
-        Assert.False(DoctorFunctions.Create(gs, Tuning).CanAffordCurrencyForUpgrade("Doctor_002"));
+        Assert.False(DoctorFunctions.Create(gs, ServerHelper.Tuning).CanAffordCurrencyForUpgrade("Doctor_002"));
         Assert.Throws<InvalidCommandException>(() => commands.Execute(new CommandApi.LevelUpDoctor("Doctor_002")));
         Assert.Equal(1, gs.Doctors.Owned["Doctor_002"].DoctorLevel);
     }
@@ -232,7 +232,7 @@ public class CurrencyAndEnergyTests
     public void ConversionRoundsUpToTensAndCanAffordChecksEveryCurrency()
     {
         NewPlayer(out var gs);
-        var currency = CurrencyFunctions.Create(gs, Tuning);
+        var currency = CurrencyFunctions.Create(gs, ServerHelper.Tuning);
 
         Assert.Equal(20, currency.GetConvertedRegularCurrencyAmount("UpgradeA", 3));
         Assert.Equal(60, currency.GetConvertedRegularCurrencyAmount("UpgradeB", 3));
@@ -260,7 +260,7 @@ public class CurrencyAndEnergyTests
             commands.Execute(new CommandApi.StartPuzzle(1));
         }
         Assert.Equal(3, gs.Currency.balance["Energy"]);
-        Assert.Equal(start.AddMinutes(10), EnergyFunctions.Create(gs, Tuning).GetNextEnergyTime());
+        Assert.Equal(start.AddMinutes(10), EnergyFunctions.Create(gs, ServerHelper.Tuning).GetNextEnergyTime());
 
         using (new ServerTime.FreezeGun(start.AddMinutes(25)))
         {
@@ -268,7 +268,7 @@ public class CurrencyAndEnergyTests
             commands.Execute(new CommandApi.SetEnergyCount(2));
         }
         Assert.Equal(5, gs.Currency.balance["Energy"]);
-        Assert.Equal(start.AddMinutes(35), EnergyFunctions.Create(gs, Tuning).GetNextEnergyTime());
+        Assert.Equal(start.AddMinutes(35), EnergyFunctions.Create(gs, ServerHelper.Tuning).GetNextEnergyTime());
 
         using (new ServerTime.FreezeGun(start.AddMinutes(55)))
         {
@@ -305,7 +305,7 @@ public class ProfileAndTutorialTests
     public void TutorialAdvancesRollsBackToTheKeyStepAndCompletes()
     {
         var commands = NewPlayer(out var gs);
-        var tutorial = TutorialFunctions.Create(gs, Tuning);
+        var tutorial = TutorialFunctions.Create(gs, ServerHelper.Tuning);
 
         commands.Execute(new CommandApi.SetTutorialSequenceLastKeyStep());
         Assert.Equal(TutorialStep.Intro, gs.Tutorial.Step);
@@ -334,7 +334,7 @@ public class ProfileAndTutorialTests
     public void StorySequencesShowUntilViewedAndQueueForTheSagaMap()
     {
         var commands = NewPlayer(out var gs);
-        var tutorial = TutorialFunctions.Create(gs, Tuning);
+        var tutorial = TutorialFunctions.Create(gs, ServerHelper.Tuning);
         TutorialFunctions.StoryTriggerCondition onSagaMapLevel3 = d => d.LevelNum == 3 && d.Screen == "SagaMapScreen";
 
         var (story, dialog) = tutorial.GetActiveStoryDialog(onSagaMapLevel3);
@@ -366,7 +366,7 @@ public class CommandErrorTests
         Assert.Throws<InvalidCommandException>(() => commands.Execute(new CommandApi.ClaimLootRewards()));
 
         for (int i = 0; i < 5; i++) { commands.Execute(new CommandApi.StartPuzzle(1)); }
-        Assert.False(PuzzleFunctions.Create(gs, Tuning).GetCanAfford(1));
+        Assert.False(PuzzleFunctions.Create(gs, ServerHelper.Tuning).GetCanAfford(1));
         Assert.Throws<InvalidCommandException>(() => commands.Execute(new CommandApi.StartPuzzle(1)));
         Assert.Equal(0, gs.Currency.balance["Energy"]);
     }
@@ -390,9 +390,9 @@ public class SaveLoadTests
         Assert.Equal(2, loaded.Puzzle.unlockedLevel);
         Assert.Equal("Doctor_001", loaded.Doctors.Decks[0][CandyColor.Blue]);
         Assert.Equal(2, loaded.Puzzle.puzzleResult.lootRewards.Count);
-        Assert.Equal(EnergyFunctions.Create(gs, Tuning).GetNextEnergyTime(), EnergyFunctions.Create(loaded, Tuning).GetNextEnergyTime());
+        Assert.Equal(EnergyFunctions.Create(gs, ServerHelper.Tuning).GetNextEnergyTime(), EnergyFunctions.Create(loaded, ServerHelper.Tuning).GetNextEnergyTime());
 
-        var reloaded = new CommandSystem(loaded, CommandContext.Create(3, Tuning));
+        var reloaded = new CommandSystem(loaded, CommandContext.Create(3, ServerHelper.Tuning));
         reloaded.Execute(new CommandApi.ClaimPuzzleResultRewards());
         reloaded.Execute(new CommandApi.ClaimLootRewards());
         Assert.True(loaded.Doctors.Owned.ContainsKey("Doctor_004"));
