@@ -62,7 +62,10 @@ namespace UnityEngine
         {
             frameCount++;
             Time.Advance(deltaTime);
-            foreach (Component c in Behaviours())
+            // One walk of the tree serves the frame: what a Start or an Update makes this frame is
+            // not started, so it waits for the next frame anyway.
+            List<Component> behaviours = Behaviours();
+            foreach (Component c in behaviours)
             {
                 if (!c.started && c.awoken && ((Behaviour)c).isActiveAndEnabled && !c.destroyed)
                 {
@@ -70,7 +73,7 @@ namespace UnityEngine
                     Send(c, "Start");
                 }
             }
-            foreach (Component c in Behaviours())
+            foreach (Component c in behaviours)
             {
                 if (c.started && ((Behaviour)c).isActiveAndEnabled && !c.destroyed)
                 {
@@ -79,7 +82,7 @@ namespace UnityEngine
             }
             CoroutineUpdate?.Invoke();
             TweenUpdate?.Invoke();
-            foreach (Component c in Behaviours())
+            foreach (Component c in behaviours)
             {
                 if (c.started && ((Behaviour)c).isActiveAndEnabled && !c.destroyed)
                 {
