@@ -41,12 +41,12 @@ namespace Match3
 
         public ObjectPool GetCandyExplosion(CandyColor color)
         {
-            return ByColor(candyExplosions, color);
+            return ObjectPool.At(candyExplosions, (int)color, color);
         }
 
         public ObjectPool GetChargeSkillEffects(CandyColor color)
         {
-            return ByColor(chargeSkillEffects, color);
+            return ObjectPool.At(chargeSkillEffects, (int)color, color);
         }
 
         public ObjectPool GetStripeExplosion(StripeDirection direction)
@@ -84,17 +84,6 @@ namespace Match3
                 default:
                     throw new ArgumentOutOfRangeException("type", type, "No explosion for this special block.");
             }
-        }
-
-        private static ObjectPool ByColor(ObjectPool[] pools, CandyColor color)
-        {
-            int index = (int)color;
-            if (pools == null || index < 0 || index >= pools.Length || pools[index] == null)
-            {
-                throw new ArgumentOutOfRangeException("color", color, "No pool for this colour.");
-            }
-
-            return pools[index];
         }
     }
 }

@@ -16,6 +16,20 @@ namespace Match3
         private readonly List<GameObject> instances = new List<GameObject>();
 
         /// <summary>
+        /// The pool for one kind (a colour, a collectable...) in a list indexed by that kind; a
+        /// kind without a pool throws.
+        /// </summary>
+        public static ObjectPool At(ObjectPool[] pools, int index, object kind)
+        {
+            if (pools == null || index < 0 || index >= pools.Length || pools[index] == null)
+            {
+                throw new System.ArgumentOutOfRangeException("kind", kind, "No pool for this kind.");
+            }
+
+            return pools[index];
+        }
+
+        /// <summary>
         /// Makes copies up to the initial size; calling it again only makes up what is missing.
         /// </summary>
         public void Initialize()

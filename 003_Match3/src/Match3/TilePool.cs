@@ -45,7 +45,7 @@ namespace Match3
 
         public ObjectPool GetCandyPool(CandyColor color)
         {
-            return ByIndex(candyPools, (int)color, color);
+            return ObjectPool.At(candyPools, (int)color, color);
         }
 
         /// <summary>
@@ -65,18 +65,18 @@ namespace Match3
         public ObjectPool GetStripedCandyPool(StripeDirection direction, CandyColor color)
         {
             return direction == StripeDirection.Horizontal
-                ? ByIndex(horizontalStripedCandyPools, (int)color, color)
-                : ByIndex(verticalStripedCandyPools, (int)color, color);
+                ? ObjectPool.At(horizontalStripedCandyPools, (int)color, color)
+                : ObjectPool.At(verticalStripedCandyPools, (int)color, color);
         }
 
         public ObjectPool GetWrappedCandyPool(CandyColor color)
         {
-            return ByIndex(wrappedCandyPools, (int)color, color);
+            return ObjectPool.At(wrappedCandyPools, (int)color, color);
         }
 
         public ObjectPool GetColorBombPool(CandyColor color)
         {
-            return ByIndex(colorBombPools, (int)color, color);
+            return ObjectPool.At(colorBombPools, (int)color, color);
         }
 
         public ObjectPool GetSpecialBlockPool(SpecialBlockType type)
@@ -96,17 +96,7 @@ namespace Match3
 
         public ObjectPool GetCollectablePool(CollectableType type)
         {
-            return ByIndex(collectablePools, (int)type, type);
-        }
-
-        private static ObjectPool ByIndex(ObjectPool[] pools, int index, object kind)
-        {
-            if (pools == null || index < 0 || index >= pools.Length || pools[index] == null)
-            {
-                throw new ArgumentOutOfRangeException("kind", kind, "No pool for this kind of tile.");
-            }
-
-            return pools[index];
+            return ObjectPool.At(collectablePools, (int)type, type);
         }
     }
 }
