@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using UnityEngine;
 
 namespace Match3
 {
@@ -14,46 +13,7 @@ namespace Match3
     {
         public override List<Match> DetectMatches(GameBoard board)
         {
-            List<Match> matches = new List<Match>();
-            for (int x = 0; x < board.level.width; x++)
-            {
-                int y = 0;
-                while (y < board.level.height)
-                {
-                    CandyColor color = ColorAt(board, x, y);
-                    int end = y + 1;
-                    if (color != CandyColor.Null)
-                    {
-                        while (end < board.level.height && ColorAt(board, x, end) == color)
-                        {
-                            end++;
-                        }
-
-                        if (end - y >= 3)
-                        {
-                            Match match = new Match();
-                            match.type = MatchType.Vertical;
-                            for (int i = y; i < end; i++)
-                            {
-                                match.AddTile(board.GetTile(x, i), x, i);
-                            }
-                            matches.Add(match);
-                        }
-                    }
-                    y = end;
-                }
-            }
-            return matches;
-        }
-
-        /// <summary>
-        /// Cells without a candy read as Null, which never matches.
-        /// </summary>
-        private static CandyColor ColorAt(GameBoard board, int x, int y)
-        {
-            GameObject tile = board.GetTile(x, y);
-            Candy candy = tile != null ? tile.GetComponent<Candy>() : null;
-            return candy != null ? candy.color : CandyColor.Null;
+            return DetectRuns(board, MatchType.Vertical);
         }
     }
 }
