@@ -1,6 +1,6 @@
 // Stand-in for the FMOD low-level API's managed types (namespace FMOD), which no registry serves.
-// The game's own FMOD/DEBUG.cs binds two native calls of the FMOD library; it needs these types to
-// build, and those calls fail with DllNotFoundException here, as there is no FMOD library.
+// The game's own FMOD/DEBUG.cs binds two native calls of the FMOD library; it needs these types, and
+// its calls reach the native stand-in fmod.c, which Stubs.csproj builds into libfmod.so.
 // Called members only.
 using System;
 using System.Text;
