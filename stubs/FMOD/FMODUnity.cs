@@ -6,8 +6,8 @@
 // - events under "event:/Music/" and all snapshots loop (isOneshot is false); every other event is
 //   a one-shot; no event is 3D;
 // - every path that starts with "bus:/" names a bus (any other path throws ArgumentException);
-//   "bus:/" is the master bus and routes every event, "bus:/A/B" the events under "event:/A/B/"
-//   (so "bus:/Music" the music).
+//   "bus:/" is the master bus and routes every event, "bus:/SoundEffects" every event outside
+//   "event:/Music/", "bus:/A/B" the events under "event:/A/B/" (so "bus:/Music" the music).
 // For tests, RuntimeManager.StartedEvents is the journal of every start (event paths, in order) and
 // PlayingEvents the paths of the live instances that play now. Called members only.
 using System;

@@ -45,10 +45,15 @@ namespace FMOD.Studio
         internal string path;
         internal bool mute;
 
-        /// <summary>"bus:/" routes every event; "bus:/A/B" the events under "event:/A/B/".</summary>
+        /// <summary>"bus:/" routes every event; "bus:/SoundEffects" every event outside the music;
+        /// "bus:/A/B" the events under "event:/A/B/".</summary>
         internal bool Routes(string eventPath)
         {
             string folder = path.Substring("bus:/".Length).TrimEnd('/');
+            if (folder == "SoundEffects")
+            {
+                return eventPath.StartsWith("event:/", StringComparison.Ordinal) && !eventPath.StartsWith("event:/Music/", StringComparison.Ordinal);
+            }
             return eventPath.StartsWith("event:/", StringComparison.Ordinal)
                 && (folder.Length == 0 || eventPath.StartsWith("event:/" + folder + "/", StringComparison.Ordinal));
         }
