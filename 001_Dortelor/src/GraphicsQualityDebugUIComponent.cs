@@ -18,13 +18,23 @@ namespace Dortelor
         }
 
         /// <summary>
-        /// Returns straight away when toggle is null; the effect is not read for a non-null toggle.
+        /// Returns straight away when toggle is null; otherwise switches the effect on every
+        /// post-process to the toggle's state.
         /// </summary>
         public void TogglePostProcessEffect(EPostProcessEffect effect, Toggle toggle)
         {
             if (toggle == null)
             {
                 return;
+            }
+
+            if (effect == EPostProcessEffect.Bloom)
+            {
+                QualitySettingsManager.Instance.SetPostBloomEnabled(toggle.isOn);
+            }
+            else
+            {
+                QualitySettingsManager.Instance.SetPostColorGradingEnabled(toggle.isOn);
             }
         }
 

@@ -199,8 +199,8 @@ namespace Dortelor
                 if (profileStack.Contains(currentProfile.ParentProfile))
                 {
                     Debug.LogWarningFormat("Quality Settings: circular reference: {0} references {1}", 
-                        profile.name,
-                        profile.ParentProfile.name);
+                        currentProfile.name,
+                        currentProfile.ParentProfile.name);
                     break;
                 }
                 
@@ -336,6 +336,7 @@ namespace Dortelor
         
 		public void SetShadowResolution(int shadowResolution)
 		{
+			QualitySettings.shadowResolution = (ShadowResolution)shadowResolution;
 		}
 		
 		public void SetShadowNumCascades(int numCascades)
@@ -346,9 +347,17 @@ namespace Dortelor
 
         public void SetPostBloomEnabled(bool enabled)
         {
+            foreach (DortelorPostProcess postProcess in FindObjectsOfType<DortelorPostProcess>())
+            {
+                postProcess.UseBloom = enabled;
+            }
         }
         public void SetPostColorGradingEnabled(bool enabled)
         {
+            foreach (DortelorPostProcess postProcess in FindObjectsOfType<DortelorPostProcess>())
+            {
+                postProcess.useColorGrading = enabled;
+            }
         }
 
 

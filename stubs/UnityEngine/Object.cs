@@ -2,6 +2,7 @@
 // serves. A destroyed object compares equal to null, as in Unity; Instantiate clones through
 // Serializer, Destroy goes through the frame loop (Engine). Called members only.
 using System;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -128,6 +129,12 @@ namespace UnityEngine
                 }
             }
             return null;
+        }
+
+        /// <summary>The components of that type on every active object of the scenes.</summary>
+        public static T[] FindObjectsOfType<T>() where T : Object
+        {
+            return Engine.SceneObjects().Where(go => go.activeInHierarchy).SelectMany(go => go.GetComponents<T>()).ToArray();
         }
     }
 }

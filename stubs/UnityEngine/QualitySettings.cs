@@ -15,6 +15,14 @@ namespace UnityEngine
         All = 2
     }
 
+    public enum ShadowResolution
+    {
+        Low = 0,
+        Medium = 1,
+        High = 2,
+        VeryHigh = 3
+    }
+
     public static class QualitySettings
     {
         /// <summary>One quality level of the project, with the values it brings.</summary>
@@ -22,6 +30,7 @@ namespace UnityEngine
         {
             public string name;
             public ShadowQuality shadows;
+            public ShadowResolution shadowResolution;
             public int shadowCascades;
             public int vSyncCount;
         }
@@ -30,9 +39,9 @@ namespace UnityEngine
 
         public static List<Level> levels = new List<Level>
         {
-            new Level { name = "Low", shadows = ShadowQuality.Disable, shadowCascades = 1, vSyncCount = 0 },
-            new Level { name = "Medium", shadows = ShadowQuality.HardOnly, shadowCascades = 1, vSyncCount = 1 },
-            new Level { name = "High", shadows = ShadowQuality.All, shadowCascades = 2, vSyncCount = 1 }
+            new Level { name = "Low", shadows = ShadowQuality.Disable, shadowResolution = ShadowResolution.Low, shadowCascades = 1, vSyncCount = 0 },
+            new Level { name = "Medium", shadows = ShadowQuality.HardOnly, shadowResolution = ShadowResolution.Medium, shadowCascades = 1, vSyncCount = 1 },
+            new Level { name = "High", shadows = ShadowQuality.All, shadowResolution = ShadowResolution.High, shadowCascades = 2, vSyncCount = 1 }
         };
 
         private static int _level = -1;
@@ -43,6 +52,8 @@ namespace UnityEngine
         }
 
         public static ShadowQuality shadows { get; set; }
+
+        public static ShadowResolution shadowResolution { get; set; }
 
         public static int shadowCascades { get; set; }
 
@@ -67,6 +78,7 @@ namespace UnityEngine
             }
             _level = index;
             shadows = levels[index].shadows;
+            shadowResolution = levels[index].shadowResolution;
             shadowCascades = levels[index].shadowCascades;
             vSyncCount = levels[index].vSyncCount;
         }
