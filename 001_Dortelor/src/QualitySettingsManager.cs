@@ -199,8 +199,8 @@ namespace Dortelor
                 if (profileStack.Contains(currentProfile.ParentProfile))
                 {
                     Debug.LogWarningFormat("Quality Settings: circular reference: {0} references {1}", 
-                        currentProfile.name,
-                        currentProfile.ParentProfile.name);
+                        profile.name,
+                        profile.ParentProfile.name);
                     break;
                 }
                 
