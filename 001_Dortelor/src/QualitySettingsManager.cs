@@ -336,6 +336,7 @@ namespace Dortelor
         
 		public void SetShadowResolution(int shadowResolution)
 		{
+			QualitySettings.shadowResolution = (ShadowResolution)shadowResolution;
 		}
 		
 		public void SetShadowNumCascades(int numCascades)
@@ -346,9 +347,17 @@ namespace Dortelor
 
         public void SetPostBloomEnabled(bool enabled)
         {
+            foreach (DortelorPostProcess postProcess in FindObjectsOfType<DortelorPostProcess>())
+            {
+                postProcess.UseBloom = enabled;
+            }
         }
         public void SetPostColorGradingEnabled(bool enabled)
         {
+            foreach (DortelorPostProcess postProcess in FindObjectsOfType<DortelorPostProcess>())
+            {
+                postProcess.useColorGrading = enabled;
+            }
         }
 
 
