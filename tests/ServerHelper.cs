@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using GameServer;
 using Xunit;
 
@@ -8,7 +10,8 @@ using Xunit;
 
 /// <summary>
 /// Reads the server tuning as TuningLoader does (one file per TuningData property, through
-/// TuningDeserializer) and starts a new player the way GameServerManager does.
+/// TuningDeserializer), merges the cards of CardTuning into it as GameServerManager.InitGameServer
+/// does, and starts a new player the way GameServerManager does.
 /// </summary>
 public static class ServerHelper
 {
@@ -38,6 +41,12 @@ public static class ServerHelper
             deserializer.Call(text);
             property.SetValue(tuningData, deserializer.data);
         }
+        string dataPath = UnityEngine.Application.dataPath;
+        UnityEngine.Application.dataPath = Root;
+        global::Tuning.Init();
+        UnityEngine.Application.dataPath = dataPath;
+        typeof(GameServerManager).GetMethod("MergeWithUnityTuning", BindingFlags.NonPublic | BindingFlags.Instance)
+            .Invoke(RuntimeHelpers.GetUninitializedObject(typeof(GameServerManager)), new object[] { tuningData });
         return tuningData;
     }
 

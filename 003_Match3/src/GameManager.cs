@@ -15,7 +15,7 @@ public class GameManager : PersistentSingleton<GameManager> {
     public RenderTexture screenshotRenderTexture;
 
     /// <summary>
-    /// Two slots for player indices 0 and 1, though the server side is sized for a single player.
+    /// Two slots for player indices 0 and 1: the player and the bot opponent.
     /// </summary>
     List<string[]> playersLoadout = new List<string[]>(){ null, null };
 
@@ -41,6 +41,7 @@ public class GameManager : PersistentSingleton<GameManager> {
             Application.logMessageReceived -= HandleLog;
         }
         EventManager.RemoveListener<GameEvents.GameServerReadyEvent>(OnGameServerReady);
+        BetterCoroutines.Stop(tournamentPollId);
         base.OnDestroy();
     }
 
@@ -48,8 +49,11 @@ public class GameManager : PersistentSingleton<GameManager> {
     {
     }
 
+    private int tournamentPollId;
+
     private void OnGameServerReady(GameEvents.GameServerReadyEvent e, object target)
     {
+        tournamentPollId = BetterCoroutines.Start(TournamentManager.Update(GameServerManager.Instance.GetGameStateApi(), () => EventManager.Raise(new GameEvents.TournamentCompletedEvent())));
     }
 
     //Copy the clipboardText string to the clipboard.
@@ -118,20 +122,21 @@ public class GameManager : PersistentSingleton<GameManager> {
 
     public void LoadCardDeck(int playerIndex)
     {
-        // An empty active deck falls back to the tuned deck size.
-        int size = GameServerManager.Instance.GetGameStateApi(playerIndex).Cards.ActiveDeckCards().Count;
+        // An empty active deck falls back to the first cards of the full card list, as many as the
+        // tuned deck size.
+        List<string> deck = GameServerManager.Instance.GetGameStateApi(playerIndex).Cards.ActiveDeckCards();
+        int size = deck.Count;
 		if (size == 0)
 		{
 			size = GameServerManager.Tuning.cards.Deck.Size;
+			deck = Tuning.cards.GetAllCards();
 		}
 
         playersLoadout[playerIndex] = new string[size];
 
         for(int i=0; i<size; i++)
         {
-            // Takes the first size cards from the full card list, not the player's active deck;
-            // needs at least size cards.
-            playersLoadout[playerIndex][i] = Tuning.cards.GetAllCards()[i];
+            playersLoadout[playerIndex][i] = deck[i];
         }
     }
     

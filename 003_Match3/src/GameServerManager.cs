@@ -14,7 +14,7 @@ using GameServer;
 /// persistent data.
 /// </summary>
 public class GameServerManager : MonoBehaviour {
-    public const int NUM_PLAYERS = 1;
+    public const int NUM_PLAYERS = 2;
 
     private GameStateData[] gs = new GameStateData[NUM_PLAYERS];
     private CommandSystem[] commandSystem = new CommandSystem[NUM_PLAYERS];
@@ -114,6 +114,7 @@ public class GameServerManager : MonoBehaviour {
 		tuningPath = String.Format("{0}/server_tuning", Application.streamingAssetsPath);
 		serverDocPath = String.Format("{0}/server", Application.persistentDataPath);
 		gamestatePath[0] = String.Format("{0}/gamestate0.json", serverDocPath);
+		gamestatePath[1] = String.Format("{0}/gamestate1.json", serverDocPath);
 		serverTuningDocPath = String.Format("{0}/tuning", serverDocPath);
 
         MyLogger.Log(String.Format(">>> tuningPath {0}", tuningPath));
@@ -380,7 +381,7 @@ public class GameServerManager : MonoBehaviour {
 
         public GameStateApi Opponent
         {
-            // Index math assumes two players; with one player the opponent slot is out of range.
+            // Player 0 plays the bot opponent in slot 1, and the bot's opponent is player 0.
             get { return Instance.GetGameStateApi((playerIndex + 1) % 2); }
         }
 

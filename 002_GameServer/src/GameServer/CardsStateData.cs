@@ -26,6 +26,7 @@ namespace GameServer
         internal void Create(CommandContext context)
         {
             Owned = new hhDictionary<string, Card>();
+            BattingOrder = new List<int>();
             Decks = new List<List<string>>()
             {
                 new List<string>(),

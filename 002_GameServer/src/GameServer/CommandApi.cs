@@ -623,6 +623,8 @@ namespace GameServer
 
 			    gs.Cards = new CardsStateData();
 			    gs.Cards.Create(context);
+			    RewardFunctions.GrantCards(gs.Cards, context.tuning.cards, context.tuning.cards.StarterCards.ConvertAll(cardId => Tuple.Create(cardId, 1)), ref rewards);
+			    gs.Cards.Decks[gs.Cards.ActiveDeck].AddRange(context.tuning.cards.StarterCards);
 
 			    gs.Crates = new CrateStateData();
 			    gs.Crates.Create(context);
