@@ -153,9 +153,6 @@ public class ServerJobsTests : IDisposable
         {
             var commands = NewPlayer(out var gs);
             var crates = CrateFunctions.Create(gs, ServerHelper.Tuning);
-            commands.Execute(new CommandApi.StartMatch("bot", "m0", "Ranked", new CurrencyDict()));
-            commands.Execute(new CommandApi.EndMatch(new double[] { 1, 0 }));
-            // The first crate's wait is backdated at the start; it is due only once a tick has passed.
             Assert.False(crates.IsDestructionCrateActive());
 
             using (new ServerTime.FreezeGun(T0.AddSeconds(1)))
@@ -214,6 +211,13 @@ public class ServerJobsTests : IDisposable
         api.ExecuteCommand(new CommandApi.StartMatch(bot.User.GetName(), "m2", "Ranked", new CurrencyDict()));
         api.ExecuteCommand(new CommandApi.EndMatch(new double[] { 0, 2 }));
         api.ExecuteCommand(new CommandApi.StartMatch(bot.User.GetName(), "m3", "Ranked", new CurrencyDict()));
+
+        // The match in progress is saved when the game pauses and ends after the next start.
+        Player.Stop();
+        BootTests.Boot(data);
+        api = GameServerManager.Instance.GetGameStateApi();
+        Assert.Equal(tournament, GameServerManager.Instance.GetGameState(0).MatchInput.tournamentId);
+        Assert.Equal(bot.User.GetName(), api.Opponent.User.GetName());
         api.ExecuteCommand(new CommandApi.EndMatch(new double[] { 1, 1 }));
 
         Assert.Equal(3, won.currency["Trophy"]);

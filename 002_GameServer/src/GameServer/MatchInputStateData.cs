@@ -16,12 +16,16 @@ namespace GameServer
         public readonly string tournamentId;
 
         /// <summary>
-        /// This parameterless constructor leaves every field null; serializers need it to build an
-        /// instance before filling the readonly fields.
+        /// This parameterless constructor leaves every field null.
         /// </summary>
         public MatchInputStateData()
         {}
 
+        /// <summary>
+        /// A saved match in progress is read back through this constructor, since the fields are
+        /// readonly.
+        /// </summary>
+        [Newtonsoft.Json.JsonConstructor]
         public MatchInputStateData(string opponentId, string matchId, string matchType, string tournamentId, CurrencyDict wager, Dictionary<MatchResult, int> trophyReward = null)
         {
             this.opponentId = opponentId;
