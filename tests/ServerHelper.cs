@@ -15,21 +15,11 @@ using Xunit;
 /// </summary>
 public static class ServerHelper
 {
-    public static readonly string Root = FindRoot();
+    public static readonly string Root = Host.Player.FindCheckout();
 
     static readonly Lazy<TuningData> tuning = new Lazy<TuningData>(LoadTuning);
 
     public static TuningData Tuning => tuning.Value;
-
-    static string FindRoot()
-    {
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(dir.FullName, "Game.sln")))
-        {
-            dir = dir.Parent;
-        }
-        return dir.FullName;
-    }
 
     static TuningData LoadTuning()
     {
