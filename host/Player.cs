@@ -88,9 +88,10 @@ namespace Host
             go.SetActive(true);
         }
 
-        // The master scene's root objects.
+        // The master scene's root objects: the menu manager with its menus, top bar and bottom panel.
         private static void BuildMasterScene()
         {
+            UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Views/Master"));
         }
     }
 }

@@ -152,10 +152,11 @@ public class AudioTests : IDisposable
         Assert.False(chain.IsPlaying());
         Assert.Equal(-1f, chain.GetParameter("MatchChain"));
 
-        // An empty path plays nothing; a path that names no event is logged and plays nothing.
+        // An empty path plays nothing; a path that names no event is logged (the dev build's log
+        // popup opens with its own sound) and plays nothing.
         Events.gameplaySFX.candyMatch.Play();
         new FMODEventWrapper("Gameboard/GemSwap").Play();
-        Assert.Single(RuntimeManager.StartedEvents);
+        Assert.Single(RuntimeManager.StartedEvents, p => p.StartsWith("event:/SoundEffects/") || p.EndsWith("GemSwap"));
     }
 
     [Fact]

@@ -19,10 +19,12 @@ public class DebugScreen : GameMenu<DebugScreen>
 
     public static void Show()
     {
+        Open();
     }
 
     public static void Hide()
     {
+        Close();
     }
 
     protected override void OnFirstOpen()

@@ -4,7 +4,7 @@ using UnityEngine;
 
 /// <summary>
 /// Serves sprites by name from the sprite sets that its view lists for each atlas. A name that no
-/// set holds gets a blank placeholder sprite of that name (made once, with a warning), so a screen
+/// set holds gets a blank placeholder sprite of that name (made once), so a screen
 /// whose art is missing still shows.
 /// </summary>
 public class SpriteAtlasManagerBehaviour : PersistentSingleton<SpriteAtlasManagerBehaviour>
@@ -55,7 +55,6 @@ public class SpriteAtlasManagerBehaviour : PersistentSingleton<SpriteAtlasManage
         Sprite found;
         if (!sprites.TryGetValue(spriteName, out found))
         {
-            Debug.LogWarning("Sprite " + spriteName + " not in atlas " + atlasType + "; using a blank one.");
             found = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f), 100f);
             found.name = spriteName;
             sprites.Add(spriteName, found);

@@ -30,7 +30,7 @@ namespace UnityEngine.Events
         Static
     }
 
-    /// <summary>A public method of an engine object, with its static argument when it takes one.</summary>
+    /// <summary>A public method (instance or static, as Unity finds it) of an engine object, with its static argument when it takes one.</summary>
     [Serializable]
     internal sealed class PersistentCall
     {
@@ -50,12 +50,12 @@ namespace UnityEngine.Events
             {
                 return;
             }
-            MethodInfo[] methods = m_Target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
+            MethodInfo[] methods = m_Target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public)
                 .Where(m => m.Name == m_Method && !m.IsGenericMethod).ToArray();
             MethodInfo method = null;
             object[] args = null;
             PersistentCallMode mode = m_Mode;
-            if (mode == PersistentCallMode.Auto && (m_ObjectArgument != null || m_StringArgument != null))
+            if (mode == PersistentCallMode.Auto && (m_ObjectArgument != null || !string.IsNullOrEmpty(m_StringArgument)))
             {
                 mode = PersistentCallMode.Static;
             }

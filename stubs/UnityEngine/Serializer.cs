@@ -8,8 +8,9 @@
 // GameObject tree: {"$type": "GameObject", "name": ..., "active": true, "tag": ...,
 // "components": [{"$type": "BootManager", "$id": "boot", "field": value}], "children": [...]}.
 // A reference to an object of the same view is {"$ref": "id"} ("$id" on a component or a
-// GameObject); a reference to another asset is {"$asset": "Resources/path"}. A key that names no
-// field sets the public property of that name (the engine's own components).
+// GameObject); a reference to another asset is {"$asset": "Resources/path"}, and to a component of
+// a view, where the field's type does not name it, {"$asset": "Resources/path", "$type": "Name"}.
+// A key that names no field sets the public property of that name (the engine's own components).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -342,6 +343,10 @@ namespace UnityEngine
                 if (go != null && typeof(Component).IsAssignableFrom(type))
                 {
                     o = go.GetComponent(type);
+                }
+                else if (go != null && token["$type"] != null)
+                {
+                    o = go.GetComponent(FindType((string)token["$type"]));
                 }
                 var c = o as Component;
                 if (c != null && type == typeof(GameObject))

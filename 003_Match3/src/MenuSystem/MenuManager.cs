@@ -57,6 +57,8 @@ namespace MenuSystem
 					menu.OnUpdate();
 				}
 			}
+			// A popup may change its ShowTopBar after it opened (GenericPopupScreen.ForceShowTopBar).
+			ShowTopBarOfTopMenu();
 		}
 
 		public void OpenMenu(Menu menu)
@@ -133,6 +135,11 @@ namespace MenuSystem
 					canvas.sortingOrder = (i + 1) * SortingStep;
 				}
 			}
+			ShowTopBarOfTopMenu();
+		}
+
+		private void ShowTopBarOfTopMenu()
+		{
 			if (topBar != null)
 			{
 				topBar.SetActive(!DebugScreenShotMode && stack.Count > 0 && stack[stack.Count - 1].ShowTopBar);
