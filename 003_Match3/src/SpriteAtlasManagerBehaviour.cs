@@ -4,8 +4,8 @@ using UnityEngine;
 
 /// <summary>
 /// Serves sprites by name from the sprite sets that its view lists for each atlas. A name that no
-/// set holds gets a blank placeholder sprite of that name (made once), so a screen
-/// whose art is missing still shows.
+/// set holds gets a blank placeholder sprite of that name (made once), so a screen whose art is
+/// missing still shows.
 /// </summary>
 public class SpriteAtlasManagerBehaviour : PersistentSingleton<SpriteAtlasManagerBehaviour>
 {

@@ -30,7 +30,10 @@ namespace UnityEngine.Events
         Static
     }
 
-    /// <summary>A public method (instance or static, as Unity finds it) of an engine object, with its static argument when it takes one.</summary>
+    /// <summary>
+    /// A public method of an engine object (an instance method, or a static one of its type, as
+    /// Unity's runtime finds it), with its static argument when it takes one.
+    /// </summary>
     [Serializable]
     internal sealed class PersistentCall
     {
