@@ -29,11 +29,11 @@ namespace Match3
         {
             JObject jsonObject = JObject.Load(reader);
 
-            // The tag must match exactly; any other tag makes the converter return null instead of
-            // throwing.
-            if (jsonObject["$type"].Value<string>() == "Match3.TileScore" )
+            // The tag names the type with its assembly, as the reader resolves it; any other tag
+            // makes the converter return null instead of throwing.
+            if (jsonObject["$type"].Value<string>().Contains("Match3.TileScore"))
                 return jsonObject.ToObject<TileScore>(serializer);
-            if (jsonObject["$type"].Value<string>() == "Match3.ElementScore")
+            if (jsonObject["$type"].Value<string>().Contains("Match3.ElementScore"))
 				return jsonObject.ToObject<ElementScore>(serializer);
 
             return null;
