@@ -1,11 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using GameServer;
 using Host;
 using Match3;
 using MenuSystem;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using static MenuTests;
 
@@ -94,6 +96,41 @@ public class PuzzlePlayTests : IDisposable
         return candy != null ? candy.color : CandyColor.Null;
     }
 
+    /// <summary>
+    /// Makes the board's draws repeat: LoadLevel seeds the board's own System.Random from the clock
+    /// (rng = new System.Random(rngSeed)); this seeds it the same way with a fixed seed, and
+    /// UnityEngine.Random with it too. Call it right after the level has loaded, before a move: a
+    /// level of fixed tiles draws nothing while it loads, so the refills, spreads and shuffles
+    /// that follow repeat from run to run.
+    /// </summary>
+    internal static void SeedBoard(int seed)
+    {
+        typeof(GameBoard).GetField("rng", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Board, new System.Random(seed));
+        UnityEngine.Random.InitState(seed);
+    }
+
+    /// <summary>
+    /// A finger's swipe from the tile at (x1, y1) to the cell at (x2, y2), one frame each for the
+    /// press, the drag and the release, at the screen points where the board's camera shows them.
+    /// </summary>
+    internal static void Swipe(int x1, int y1, int x2, int y2)
+    {
+        PointerFrame(x1, y1, true, false);
+        PointerFrame(x2, y2, false, false);
+        PointerFrame(x2, y2, false, true);
+    }
+
+    static void PointerFrame(int x, int y, bool down, bool up)
+    {
+        var camera = Find(Match, "GameBoard/Camera").GetComponent<Camera>();
+        Input.mousePosition = camera.WorldToScreenPoint(Board.tilePositions[Board.GetIndex(x, y)]);
+        Input.mouseButtons[0] = !up;
+        Input.mouseButtonsDown[0] = down;
+        Input.mouseButtonsUp[0] = up;
+        Player.Frame();
+        Input.mouseButtons[0] = false;
+    }
+
     [Fact]
     public void ALevelLoadsAsItsDataSaysAndThePlayIsPaidFor()
     {
@@ -167,5 +204,39 @@ public class PuzzlePlayTests : IDisposable
             Assert.False(Match.isShown || Match.gameStarted);
             Assert.Equal(0, Api.Currency.GetBalance(StaticCurrencies.Energy));
         }
+    }
+
+    [Fact]
+    public void ThePauseButtonAndTheBackKeyOpenThePauseMenuAndResumeGoesBackToTheBoard()
+    {
+        BootToMap(data);
+        Tap(SagaMapScreen.Instance, "DebugButton");
+        Tap(DebugScreen.Instance, "UnlockAllLevelsButton");
+        Tap(DebugScreen.Instance, "CloseButton");
+        OpenLevel(2);
+
+        // Level 2's story comes over the board; its data names no patient, so the level's number
+        // picks a default one.
+        var dialog = TutorialDialogPopupScreen.Instance;
+        Assert.Equal("Another patient is on the way in!", Text(dialog, "Dialog/ChatBubble/Description"));
+        Tap(dialog, "ContinueButton");
+        Assert.Equal("male_patient_002(Clone)", Find(Match, "World/PatientModel").GetChild(0).name);
+        Assert.Equal(new[] { "20", "1000" }, new[] { Text(Match, "Goals/Goal1/Text"), Text(Match, "Goals/Goal2/Text") });
+
+        var pause = SettingsScreen.Instance;
+        Tap(Match, "Hud/PauseButton");
+        Assert.True(pause.isShown && Match.isShown);
+        Assert.True(Find(pause, "MusicToggle").GetComponent<Toggle>().isOn && Find(pause, "SoundFxToggle").GetComponent<Toggle>().isOn);
+        Tap(pause, "ResumeButton");
+        Assert.False(pause.isShown);
+        Assert.True(Match.gameStarted && !Match.gameFinished && Board.CanHandleInput);
+
+        Input.keysDown.Add(KeyCode.Escape);
+        Frames(1);
+        Assert.True(pause.isShown);
+        Input.keysDown.Add(KeyCode.Escape);
+        Frames(1);
+        Assert.False(pause.isShown);
+        Assert.False(GenericPopupScreen.Instance.isShown);
     }
 }
