@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Archon.SwissArmyLib.Coroutines;
 using DG.Tweening;
+using dortelor.tech;
 using GameServer;
 using static GameServer.CommandApi;
 using static GameServer.DoctorsTuningData;
@@ -221,6 +222,7 @@ public class DoctorProfilePopupScreen : GamePopup<DoctorProfilePopupScreen>
             
             string requiredCurrencies = "";
             int convertedAmount = 0;
+            bool convertible = true;
             
             // Iterates over a snapshot of the keys because ChangeCurrency writes to the dictionary
             // inside the loop.
@@ -248,12 +250,16 @@ public class DoctorProfilePopupScreen : GamePopup<DoctorProfilePopupScreen>
                 if (remainingAmount <= 0)
                     continue;
 
-                convertedAmount += gamestate.Currency.GetConvertedRegularCurrencyAmount(currency, remainingAmount);
+                // -1 is "no rate" (the "Regular" coins themselves): coins cannot make up that
+                // shortfall, so there is no offer.
+                int regularAmount = gamestate.Currency.GetConvertedRegularCurrencyAmount(currency, remainingAmount);
+                convertible = convertible && regularAmount >= 0;
+                convertedAmount += regularAmount;
             }
 
             // The conversion offer only appears when there is a real shortfall and enough
-            // "Regular" coins to cover all of it.
-            if (convertedAmount > 0 && gamestate.Currency.CanAfford("Regular", convertedAmount))
+            // "Regular" coins to cover all of it on top of the price's own coins.
+            if (convertible && convertedAmount > 0 && gamestate.Currency.CanAfford("Regular", convertedAmount + gamestate.Doctors.GetDoctorLevelUpgradeRequirements(_doctorId).Price.get("Regular")))
             {
                 GamePopup<GenericPopupScreen>.EnableCloseButton(true);
                 GenericPopupScreen.SetOkButtonText(string.Format(Loc.Get("BUTTON_SUBSTITUTE_COINS"), Loc.GetCurrencyTextWithIcon("Regular", convertedAmount)));
