@@ -27,7 +27,7 @@ public class MenuTests : IDisposable
 
     static GameServerManager.GameStateApi Api { get { return GameServerManager.Instance.GetGameStateApi(); } }
 
-    static void Frames(int n)
+    internal static void Frames(int n)
     {
         for (int i = 0; i < n; i++)
         {
@@ -35,19 +35,19 @@ public class MenuTests : IDisposable
         }
     }
 
-    static Transform Find(Component root, string path)
+    internal static Transform Find(Component root, string path)
     {
         Transform t = root.transform.Find(path);
         Assert.True(t != null, "no " + path + " under " + root.name);
         return t;
     }
 
-    static void Tap(Component root, string path)
+    internal static void Tap(Component root, string path)
     {
         Find(root, path).GetComponent<Button>().onClick.Invoke();
     }
 
-    static string Text(Component root, string path)
+    internal static string Text(Component root, string path)
     {
         return Find(root, path).GetComponent<TMP_Text>().text;
     }
