@@ -1161,10 +1161,11 @@ namespace Match3
     {
       while ( currentLimit > 0 )
       {
+        yield return BetterCoroutines.WaitForSeconds(1f);
         currentLimit -= 1;
         UpdateLimitText();
-        yield return BetterCoroutines.WaitForSeconds(1f);
       }
+      matchGameScreen.CheckEndGame();
     }
 
     void UpdateLimitText()
@@ -1174,7 +1175,7 @@ namespace Match3
       }
       else if ( level.limitType == LimitType.Time )
       {
-        TimeSpan ts = TimeSpan.FromSeconds( currentLimit );
+        matchGameScreen.UpdateMoveCount();
       }
     }
 
