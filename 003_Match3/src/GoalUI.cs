@@ -89,6 +89,10 @@ public class GoalUI : MonoBehaviour
             // Chocolate clearing is a yes/no goal, so it counts as 1 or 0.
             _curValue = state.destroyedAllChocolates ? 1 : 0;
         }
+        else if(_goal is Match3.ReachScoreGoal)
+        {
+            _curValue = state.score;
+        }
         else { return; }
         // The collect sound plays only when the counter actually changed.
         UpdateGoalUIText(prevValue != _curValue);
