@@ -61,11 +61,16 @@ public class BoardMovesTests : IDisposable
         return empty;
     }
 
-    /// <summary>Lets the board settle and the candies' flights to the doctors and the patient end.</summary>
-    static void Settle()
+    /// <summary>
+    /// Lets the board settle and the candies' flights to the doctors and the patient end; the
+    /// moves left are as given and nothing was logged.
+    /// </summary>
+    static void SettlesWithMovesLeft(string moves)
     {
         RunUntilIdle();
         Frames(300);
+        Assert.Equal(moves, Text(Match, "Hud/MoveCount/Text"));
+        Assert.False(GenericPopupScreen.Instance.isShown);
     }
 
     static float SkillFill(CandyColor color)
@@ -77,20 +82,18 @@ public class BoardMovesTests : IDisposable
     public void ALegalSwipeClearsItsLineRefillsHealsChargesTheDoctorAndSpendsAMove()
     {
         Open(3, 1);
-        Assert.Equal(new[] { "25", "15", "2500" }, new[] { Text(Match, "Hud/MoveCount/Text"), Text(Match, "Goals/Goal1/Text"), Text(Match, "Goals/Goal2/Text") });
+        Assert.Equal(new[] { "25", "15", "1200" }, new[] { Text(Match, "Hud/MoveCount/Text"), Text(Match, "Goals/Goal1/Text"), Text(Match, "Goals/Goal2/Text") });
 
         // Red (2,0) down into (2,1) lines up three reds in row 1.
         Assert.Equal(new[] { (0, 1), (1, 1), (2, 1) }, Blast(() => Swipe(2, 0, 2, 1)).OrderBy(c => c));
-        Settle();
+        SettlesWithMovesLeft("24");
 
         Assert.All(Board.Tiles, t => Assert.NotNull(t.GetComponent<Candy>()));
-        Assert.Equal("24", Text(Match, "Hud/MoveCount/Text"));
         // Three reds flew to the red doctor: its skill is charged by three, the patient healed by
         // three of its heals, the red goal counts them, and the score goal by 3 x 10 points.
         Assert.Equal(3 * Match.DoctorsByCandyColors[CandyColor.Red].GetHealHealth(), Match.Patient.Health);
         Assert.Equal(new[] { 0f, 0f, 0.3f }, new[] { SkillFill(CandyColor.Blue), SkillFill(CandyColor.Green), SkillFill(CandyColor.Red) });
-        Assert.Equal(new[] { "12", "2470" }, new[] { Text(Match, "Goals/Goal1/Text"), Text(Match, "Goals/Goal2/Text") });
-        Assert.False(GenericPopupScreen.Instance.isShown);
+        Assert.Equal(new[] { "12", "1170" }, new[] { Text(Match, "Goals/Goal1/Text"), Text(Match, "Goals/Goal2/Text") });
     }
 
     [Fact]
@@ -99,14 +102,13 @@ public class BoardMovesTests : IDisposable
         Open(3, 1);
         var before = Board.Tiles.ToList();
 
+        // Green (8,8) up into (8,7) lines up nothing.
         Swipe(8, 8, 8, 7);
-        RunUntilIdle();
-        Frames(30);
+        SettlesWithMovesLeft("25");
 
         Assert.Equal(before, Board.Tiles);
         Assert.All(Enumerable.Range(0, 81), i => Assert.Equal(Board.tilePositions[i], Board.Tiles[i].transform.position));
-        Assert.Equal(new[] { "25", "15", "2500" }, new[] { Text(Match, "Hud/MoveCount/Text"), Text(Match, "Goals/Goal1/Text"), Text(Match, "Goals/Goal2/Text") });
-        Assert.False(GenericPopupScreen.Instance.isShown);
+        Assert.Equal(new[] { "15", "1200" }, new[] { Text(Match, "Goals/Goal1/Text"), Text(Match, "Goals/Goal2/Text") });
     }
 
     [Fact]
@@ -126,9 +128,7 @@ public class BoardMovesTests : IDisposable
         Assert.Equal(new[] { (0, 6), (1, 6), (3, 6), (4, 6) }, Blast(() => Swipe(2, 7, 2, 6)).OrderBy(c => c));
         Assert.Equal(CandyColor.Blue, Assert.IsType<ColorBomb>(TileAt(2, 6)).color);
 
-        Settle();
-        Assert.Equal("22", Text(Match, "Hud/MoveCount/Text"));
-        Assert.False(GenericPopupScreen.Instance.isShown);
+        SettlesWithMovesLeft("22");
     }
 
     [Fact]
@@ -138,12 +138,9 @@ public class BoardMovesTests : IDisposable
         Assert.IsType<StripedCandy>(TileAt(4, 8));
 
         Assert.Equal(Enumerable.Range(0, 9).Select(x => (x, 8)), Blast(() => Swipe(4, 8, 4, 8)).OrderBy(c => c));
-        Settle();
-
-        Assert.Equal("19", Text(Match, "Hud/MoveCount/Text"));
+        SettlesWithMovesLeft("19");
         // The striped candy scores 50, the eight candies of its row 10 each.
-        Assert.Equal("2870", Text(Match, "Goals/Goal2/Text"));
-        Assert.False(GenericPopupScreen.Instance.isShown);
+        Assert.Equal("1370", Text(Match, "Goals/Goal2/Text"));
     }
 
     [Fact]
@@ -164,9 +161,7 @@ public class BoardMovesTests : IDisposable
         int bomb = Board.Tiles.FindIndex(t => t != null && t.GetComponent<ColorBomb>() != null);
         var reds = Enumerable.Range(0, 81).Where(i => i == bomb || ColourAt(i % 9, i / 9) == CandyColor.Red).Select(i => (i % 9, i / 9)).ToList();
         Assert.Equal(reds.OrderBy(c => c), Blast(() => Swipe(bomb % 9, bomb / 9, bomb % 9, bomb / 9)).OrderBy(c => c));
-        Settle();
-        Assert.Equal("17", Text(Match, "Hud/MoveCount/Text"));
-        Assert.False(GenericPopupScreen.Instance.isShown);
+        SettlesWithMovesLeft("17");
     }
 
     [Fact]
@@ -178,7 +173,7 @@ public class BoardMovesTests : IDisposable
         var fromAbove = TileAt(5, 1);
 
         Assert.Equal(new[] { (3, 3), (4, 3), (5, 3) }, Blast(() => Swipe(4, 4, 4, 3)).OrderBy(c => c));
-        Settle();
+        SettlesWithMovesLeft("19");
 
         // Column 5 falls one row, and the candy that was at (5,1), now at (5,2), slides down-left
         // under the block; the block and the holes stay.
@@ -187,6 +182,5 @@ public class BoardMovesTests : IDisposable
         Assert.Null(TileAt(0, 0));
         Assert.Null(TileAt(8, 0));
         Assert.Equal(79, Board.Tiles.Count(t => t != null));
-        Assert.False(GenericPopupScreen.Instance.isShown);
     }
 }
