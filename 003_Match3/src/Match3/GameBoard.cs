@@ -2445,7 +2445,7 @@ namespace Match3
     /// <summary>
     /// Removes each listed tile still on the board: plays its effect, clears overlay elements in
     /// the given mode, and returns candies and destructable tiles to their pools. Returns one
-    /// Exploding entry per candy for the collect step. scoreAdd is summed but never applied here.
+    /// Exploding entry per candy for the collect step. Their scores are added to the game state.
     /// </summary>
     public List<Exploding> ExplodeTiles(List<GameObject> explodedTiles, bool destroyNeighbouringSpecialBlocks,
                    bool specialCandyExploded = false,
@@ -2500,6 +2500,7 @@ namespace Match3
         }
       }
 
+      UpdateScore( scoreAdd );
       return explosioninfos;
     }
 
@@ -2608,6 +2609,7 @@ namespace Match3
         }
       }
 
+      UpdateScore( scoreAdd );
       return explosioninfos;
     }
 
