@@ -83,6 +83,10 @@ public class GoalUI : MonoBehaviour
             Match3.CollectCollectableGoal goal = (Match3.CollectCollectableGoal)_goal;
             _curValue = state.collectedCollectables[goal.collectableType];
         }
+        else if(_goal is Match3.ReachScoreGoal)
+        {
+            _curValue = state.score;
+        }
         else if(_goal is Match3.DestroyAllChocolateGoal)
         {
             Match3.DestroyAllChocolateGoal goal = (Match3.DestroyAllChocolateGoal)_goal;

@@ -2444,7 +2444,7 @@ namespace Match3
     /// <summary>
     /// Removes each listed tile still on the board: plays its effect, clears overlay elements in
     /// the given mode, and returns candies and destructable tiles to their pools. Returns one
-    /// Exploding entry per candy for the collect step. scoreAdd is summed but never applied here.
+    /// Exploding entry per candy for the collect step. The tiles' scores are added to the score.
     /// </summary>
     public List<Exploding> ExplodeTiles(List<GameObject> explodedTiles, bool destroyNeighbouringSpecialBlocks,
                    bool specialCandyExploded = false,
@@ -2499,6 +2499,7 @@ namespace Match3
         }
       }
 
+      UpdateScore( scoreAdd );
       return explosioninfos;
     }
 
@@ -2607,6 +2608,7 @@ namespace Match3
         }
       }
 
+      UpdateScore( scoreAdd );
       return explosioninfos;
     }
 
