@@ -53,7 +53,8 @@ public class SkillButton : AnimatedButton
         _skillType = skillType;
         _color = color;
 
-        // Adds a listener on every call, so initializing twice would run the press handler twice.
+        // The button is initialized for every game; the listener is added once.
+        onClick.RemoveListener(OnButtonPressed);
         onClick.AddListener(OnButtonPressed);
 
         _iconImage.sprite = UILookUp.GetSkillIconFor(skillType);

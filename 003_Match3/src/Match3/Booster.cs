@@ -52,7 +52,7 @@ namespace Match3
 
         /// <summary>
         /// Explodes the chosen tile, puts the special that createSpecial makes in its cell, and
-        /// sets that special off after the board's generated-tile delay.
+        /// sets that special off with the same explosion.
         /// </summary>
         protected static void ResolveWithSpecial(GameBoard board, GameObject selected, Func<int, int, GameObject> createSpecial)
         {
@@ -60,17 +60,7 @@ namespace Match3
             int x = tile.x;
             int y = tile.y;
 
-            GameObject special = null;
-            board.HandleExplosionViaBooster(new List<GameObject> { selected }, () =>
-            {
-                special = createSpecial(x, y);
-                return special;
-            });
-
-            if (special != null)
-            {
-                board.ExplodeGeneratedTiles(new List<GameObject> { special });
-            }
+            board.HandleExplosionViaBooster(new List<GameObject> { selected }, () => createSpecial(x, y));
         }
     }
 }

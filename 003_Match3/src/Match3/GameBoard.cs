@@ -1554,6 +1554,7 @@ namespace Match3
         {
           ShowRegenerateLevelPrompt();
           needToRegenerate = false;
+          regenerateLevelCountdown = Tuning.game.timeBetweenLevelRegeneration;
         }
       }
 
@@ -2525,7 +2526,7 @@ namespace Match3
 
     /// <summary>
     /// Explodes the booster's tiles with booster rules, then optionally creates a special and fires
-    /// it. Candies from that special's blast land only in a local list, so they are not collected.
+    /// it; the candies of its blast are collected with the others.
     /// </summary>
     public void HandleExplosionViaBooster(List<GameObject> explodedTiles, Func<GameObject> createTile, bool destroyNeighbouringSpecialBlocks = false, ExplosionMode explosionMode = ExplosionMode.Layering)
     {
@@ -2546,14 +2547,14 @@ namespace Match3
         if ( specialBlock.GetComponent<StripedCandy>() )
         {
           specialBlock.GetComponent<StripedCandy>().OnTapped(this, delegate ( List<GameObject> result ) {
-            // move tiles to explode to the list of exploded tiles
-            eplodingTiles.AddRange( result );
+            // explode the special's blast into the list of exploded tiles
+            result.ForEach( t => eplodingTiles.AddRange( ExplodeTileViaBooster( t, destroyNeighbouringSpecialBlocks, explosionMode ) ) );
           } );
         }
         if ( specialBlock.GetComponent<ColorBomb>() )
         {
           specialBlock.GetComponent<ColorBomb>().OnTapped(this, delegate ( List<GameObject> result ) {
-            eplodingTiles.AddRange( result );
+            result.ForEach( t => eplodingTiles.AddRange( ExplodeTileViaBooster( t, destroyNeighbouringSpecialBlocks, explosionMode ) ) );
           } );
         }
       }
@@ -4183,6 +4184,8 @@ namespace Match3
           go.GetComponent<Animator>().SetTrigger( "SuggestedMatch" );
         }
       }
+
+      suggestionShown = true;
     }
 
     /// <summary>
