@@ -30,8 +30,6 @@ public class BoardSkillsTests : IDisposable
         }
     }
 
-    static void Log(string s) { File.AppendAllText("/tmp/skills/log", s + "\n"); }
-
     static MatchGameScreen Match { get { return MatchGameScreen.Instance; } }
 
     static GameBoard Board { get { return MatchGameScreen.Instance.gameBoard; } }
@@ -95,22 +93,6 @@ public class BoardSkillsTests : IDisposable
     }
 
     static float Overlay { get { return Find(Match, "BoosterOverlay").GetComponent<CanvasGroup>().alpha; } }
-
-    static string Dump()
-    {
-        var sb = new System.Text.StringBuilder();
-        for (int y = 0; y < Board.level.height; y++)
-        {
-            for (int x = 0; x < Board.level.width; x++)
-            {
-                var t = TileAt(x, y);
-                sb.Append(t == null ? "." : t is Candy ? ((Candy)t).color.ToString().Substring(0, 1) + (t is StripedCandy ? "s" : " ") : t.GetType().Name.Substring(0, 2));
-                sb.Append(' ');
-            }
-            sb.AppendLine();
-        }
-        return sb.ToString();
-    }
 
     /// <summary>
     /// Runs the use of a skill and checks that every candy of the area, found before, was
@@ -200,5 +182,106 @@ public class BoardSkillsTests : IDisposable
         Assert.True(Board.Tiles.All(t => t != null));
         Assert.Equal(moves - 1, Board.currentLimit);
         Assert.False(Match.gameFinished || GenericPopupScreen.Instance.isShown);
+    }
+
+    [Fact]
+    public void InASecondGameOneTapEntersBoosterModeOnceAndTheColourBombAndLollipopAct()
+    {
+        // Level 5 is played twice; the second game's buttons were initialized twice.
+        BootWithDeck("Doctor_007");
+        Play(5, 3);
+        Play(5, 3);
+        int activated = 0;
+        EventManager.AddListener<SkillActivatedEvent>((e, target) => activated++);
+        ChargeAllSkills();
+
+        // Colour bomb (the Orange doctor's): one tap, one booster mode. The level's colour bomb
+        // is no candy, so it is no target: a tap on it leaves the board and booster mode as
+        // they are.
+        TapSkill(CandyColor.Orange);
+        Assert.Equal(1, activated);
+        Assert.Equal(1f, Overlay);
+        GameObject colourBomb = Board.GetTile(0, 0);
+        TapTile(0, 0);
+        Assert.True(Board.CanHandleInput);
+        Assert.Equal(1f, Overlay);
+        Assert.Same(colourBomb, Board.GetTile(0, 0));
+
+        // On a Blue candy it makes an Orange colour bomb that takes both Orange candies.
+        TapTile(2, 0);
+        RunUntilIdle();
+        Frames(240);
+        Assert.Equal(2, Board.gameState.collectedCandies[CandyColor.Orange]);
+        Assert.DoesNotContain(CandyColor.Orange, Enumerable.Range(0, 10).Select(i => ColourAt(i % 5, i / 5)));
+        Assert.Equal(0f, Overlay);
+
+        // Lollipop (Dr. Gus, Blue) smashes the one tile.
+        AssertClears(3, 0, 3, 0, () => UseSkillOn(CandyColor.Blue, 3, 0));
+        Assert.Equal(2, activated);
+        Assert.Equal(10, Board.currentLimit);
+        Assert.False(Match.gameFinished || GenericPopupScreen.Instance.isShown);
+    }
+
+    [Fact]
+    public void AfterIdleTimeAMatchIsSuggested()
+    {
+        BootWithDeck();
+        Play(1, 1);
+        Func<List<Tile>> suggested = () => Board.Tiles.Select(t => t.GetComponent<Tile>()).Where(t => t.GetComponent<Animator>().GetBool("SuggestedMatch")).ToList();
+        Frames((int)(Tuning.game.timeBetweenMatchSuggestions * 60) - 10);
+        Assert.Empty(suggested());
+        Frames(20);
+        var tiles = suggested();
+        Assert.InRange(tiles.Count, 3, 5);
+        Assert.Single(tiles.Select(t => ((Candy)t).color).Distinct());
+    }
+
+    [Fact]
+    public void ABoardWithNoMoveReshufflesAfterTheTunedDelayEachTime()
+    {
+        BootWithDeck();
+        Play(5, 11);
+
+        // No swap makes a line, but the free colour bomb beside candies is a move: no reshuffle,
+        // and the idle suggestion shows the bomb and its neighbour, once.
+        GameObject colourBomb = Board.GetTile(0, 0);
+        int frames = 0;
+        while (!colourBomb.GetComponent<Animator>().GetBool("SuggestedMatch") && frames++ < 400)
+        {
+            Player.Frame();
+        }
+        Assert.InRange(frames, 290, 310);
+        Assert.True(Board.GetTile(1, 0).GetComponent<Animator>().GetBool("SuggestedMatch"));
+        colourBomb.GetComponent<Animator>().ResetTrigger("SuggestedMatch");
+        Frames(10);
+        Assert.False(colourBomb.GetComponent<Animator>().GetBool("SuggestedMatch"));
+        Assert.False(GenericPopupScreen.Instance.isShown);
+
+        // A tap fires the bomb (no candy of its colour is on the board); the cell refills and
+        // no colour is on the board three times: no move is left.
+        var colours = Enumerable.Range(1, 9).Select(i => ColourAt(i % 5, i / 5)).ToList();
+        TapTile(0, 0);
+        RunUntilIdle();
+        Assert.Equal(9, Board.currentLimit);
+        colours.Add(ColourAt(0, 0));
+
+        // After the tuned delay each time: the prompt, then the shuffle of the same candies.
+        for (int shuffle = 1; shuffle <= 2; shuffle++)
+        {
+            frames = 0;
+            while (!GenericPopupScreen.Instance.isShown && frames++ < 400)
+            {
+                Player.Frame();
+            }
+            Assert.InRange(frames, (int)(Tuning.game.timeBetweenLevelRegeneration * 60) - 2, (int)(Tuning.game.timeBetweenLevelRegeneration * 60) + 2);
+            Assert.Equal("No Matches", Text(GenericPopupScreen.Instance, "Header/Title"));
+            Assert.Equal("Reshuffling!", Text(GenericPopupScreen.Instance, "Message"));
+            Frames(90);
+            Assert.False(GenericPopupScreen.Instance.isShown);
+            RunUntilIdle();
+            Assert.Equal(shuffle, Board.ConsecutiveShuffleCount);
+            Assert.Equal(colours.OrderBy(c => c), Enumerable.Range(0, 10).Select(i => ColourAt(i % 5, i / 5)).OrderBy(c => c));
+        }
+        Assert.False(Match.gameFinished);
     }
 }
