@@ -36,10 +36,7 @@ public class BoardBlocksTests : IDisposable
     /// <summary>Boots, unlocks the levels through the debug screen, opens one and seeds its board.</summary>
     void Open(int level)
     {
-        BootToMap(data);
-        Tap(SagaMapScreen.Instance, "DebugButton");
-        Tap(DebugScreen.Instance, "UnlockAllLevelsButton");
-        Tap(DebugScreen.Instance, "CloseButton");
+        BootToMap(data, "UnlockAllLevelsButton");
         OpenLevel(level);
         SeedBoard(level);
     }

@@ -36,10 +36,7 @@ public class BoardMovesTests : IDisposable
     /// <summary>Boots, unlocks the levels through the debug screen and opens the level, seeded.</summary>
     void Open(int levelNum, int seed)
     {
-        BootToMap(data);
-        Tap(SagaMapScreen.Instance, "DebugButton");
-        Tap(DebugScreen.Instance, "UnlockAllLevelsButton");
-        Tap(DebugScreen.Instance, "CloseButton");
+        BootToMap(data, "UnlockAllLevelsButton");
         OpenLevel(levelNum);
         SeedBoard(seed);
     }

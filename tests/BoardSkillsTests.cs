@@ -34,16 +34,10 @@ public class BoardSkillsTests : IDisposable
 
     static GameBoard Board { get { return MatchGameScreen.Instance.gameBoard; } }
 
-    static GameServerManager.GameStateApi Api { get { return GameServerManager.Instance.GetGameStateApi(); } }
-
     /// <summary>Boots to the map with every level unlocked and the given doctors in the deck.</summary>
     void BootWithDeck(params string[] doctorIds)
     {
-        BootToMap(data);
-        Tap(SagaMapScreen.Instance, "DebugButton");
-        Tap(DebugScreen.Instance, "UnlockAllLevelsButton");
-        Tap(DebugScreen.Instance, "GrantAllDoctorsButton");
-        Tap(DebugScreen.Instance, "CloseButton");
+        BootToMap(data, "UnlockAllLevelsButton", "GrantAllDoctorsButton");
         foreach (string doctorId in doctorIds)
         {
             Api.ExecuteCommand(new CommandApi.EquipDoctor(doctorId));

@@ -26,8 +26,6 @@ public class DoctorScreenTests : IDisposable
         }
     }
 
-    static GameServerManager.GameStateApi Api { get { return GameServerManager.Instance.GetGameStateApi(); } }
-
     static DoctorsCollectionScreen Collection { get { return DoctorsCollectionScreen.Instance; } }
 
     static DoctorProfilePopupScreen Profile { get { return DoctorProfilePopupScreen.Instance; } }

@@ -25,7 +25,7 @@ public class MenuTests : IDisposable
         }
     }
 
-    static GameServerManager.GameStateApi Api { get { return GameServerManager.Instance.GetGameStateApi(); } }
+    internal static GameServerManager.GameStateApi Api { get { return GameServerManager.Instance.GetGameStateApi(); } }
 
     internal static void Frames(int n)
     {

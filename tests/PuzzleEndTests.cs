@@ -30,7 +30,6 @@ public class PuzzleEndTests : IDisposable
 
     static MatchGameScreen Match => MatchGameScreen.Instance;
     static GameBoard Board => Match.gameBoard;
-    static GameServerManager.GameStateApi Api => GameServerManager.Instance.GetGameStateApi();
     static PuzzleResultStateData Result => Api.Puzzle.GetPuzzleResultStateData();
 
     static bool Interactable(int levelNum)
@@ -158,10 +157,7 @@ public class PuzzleEndTests : IDisposable
     [Fact]
     public void ATimeLimitCountsDownOnTheMoveCounterAndEndsTheLevelWhenItRunsOut()
     {
-        BootToMap(data);
-        Tap(SagaMapScreen.Instance, "DebugButton");
-        Tap(DebugScreen.Instance, "UnlockAllLevelsButton");
-        Tap(DebugScreen.Instance, "CloseButton");
+        BootToMap(data, "UnlockAllLevelsButton");
         OpenLevel(10);
         SeedBoard(10);
 

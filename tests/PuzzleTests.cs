@@ -29,17 +29,16 @@ public class PuzzlePlayTests : IDisposable
         }
     }
 
-    static GameServerManager.GameStateApi Api { get { return GameServerManager.Instance.GetGameStateApi(); } }
-
     static MatchGameScreen Match { get { return MatchGameScreen.Instance; } }
 
     static GameBoard Board { get { return MatchGameScreen.Instance.gameBoard; } }
 
     /// <summary>
     /// Boots a new player, reads the map's intro and completes the tutorial through the debug
-    /// screen's button, as a tester would, so that no tutorial step steers the board.
+    /// screen's button, as a tester would, so that no tutorial step steers the board; then taps
+    /// the other debug buttons named (unlock all levels, grant all doctors...).
     /// </summary>
-    internal static void BootToMap(string persistentData)
+    internal static void BootToMap(string persistentData, params string[] debugButtons)
     {
         BootTests.Boot(persistentData);
         Frames(2);
@@ -49,6 +48,10 @@ public class PuzzlePlayTests : IDisposable
         }
         Tap(SagaMapScreen.Instance, "DebugButton");
         Tap(DebugScreen.Instance, "SkipTutorialButton");
+        foreach (string button in debugButtons)
+        {
+            Tap(DebugScreen.Instance, button);
+        }
         Tap(DebugScreen.Instance, "CloseButton");
         Frames(1);
     }
@@ -209,10 +212,7 @@ public class PuzzlePlayTests : IDisposable
     [Fact]
     public void ThePauseButtonAndTheBackKeyOpenThePauseMenuAndResumeGoesBackToTheBoard()
     {
-        BootToMap(data);
-        Tap(SagaMapScreen.Instance, "DebugButton");
-        Tap(DebugScreen.Instance, "UnlockAllLevelsButton");
-        Tap(DebugScreen.Instance, "CloseButton");
+        BootToMap(data, "UnlockAllLevelsButton");
         OpenLevel(2);
 
         // Level 2's story comes over the board; its data names no patient, so the level's number
