@@ -277,5 +277,14 @@ public class BoardSkillsTests : IDisposable
             Assert.Equal(colours.OrderBy(c => c), Enumerable.Range(0, 10).Select(i => ColourAt(i % 5, i / 5)).OrderBy(c => c));
         }
         Assert.False(Match.gameFinished);
+
+        // Past the tuned maximum of reshuffles in a row, the next prompt loses the level.
+        frames = 0;
+        while (!Match.gameFinished && frames++ < 1200)
+        {
+            Player.Frame();
+        }
+        Assert.True(Match.gameFinished);
+        Assert.Equal(PuzzleResultDetailed.RepeatLoss, Api.Puzzle.GetPuzzleResultStateData().puzzleResultDetailed);   // not the newest level
     }
 }

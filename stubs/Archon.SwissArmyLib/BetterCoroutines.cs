@@ -29,6 +29,7 @@ namespace Archon.SwissArmyLib.Coroutines
         static BetterCoroutines()
         {
             Engine.CoroutineUpdate += Update;
+            Engine.Cleared += _running.Clear;
         }
 
         /// <summary>Runs the routine to its first yield and returns its id; Update is the only loop.</summary>

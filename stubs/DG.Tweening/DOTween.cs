@@ -35,6 +35,7 @@ namespace DG.Tweening
         static TweenManager()
         {
             Engine.TweenUpdate += Update;
+            Engine.Cleared += _tweens.Clear;
         }
 
         internal static void Add(Tween t)

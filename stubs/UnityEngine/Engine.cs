@@ -23,6 +23,8 @@ namespace UnityEngine
         // The coroutine and tween stand-ins hook into the frame here, after the Updates.
         internal static event Action CoroutineUpdate;
         internal static event Action TweenUpdate;
+        // Raised by DestroyAll: what runs beside the objects (coroutines, tweens) ends with them.
+        internal static event Action Cleared;
 
         public static int frameCount { get; private set; }
 
@@ -133,6 +135,7 @@ namespace UnityEngine
             _objects.Clear();
             _destroyQueue.Clear();
             _pendingScene = null;
+            Cleared?.Invoke();
         }
 
         internal static void Register(GameObject go)
