@@ -191,7 +191,7 @@ public class PuzzlePlayTests : IDisposable
     }
 
     [Fact]
-    public void WithoutEnergyThePlayButtonSaysSoAndNoMatchStarts()
+    public void WithoutEnergyThePlayButtonSaysSoAndADoctorSlotOpensItsProfile()
     {
         using (new ServerTime.FreezeGun(new DateTime(2026, 12, 14, 9, 0, 0, DateTimeKind.Utc)))
         {
@@ -206,6 +206,13 @@ public class PuzzlePlayTests : IDisposable
             Assert.True(PuzzleSelectPopupScreen.Instance.isShown);
             Assert.False(Match.isShown || Match.gameStarted);
             Assert.Equal(0, Api.Currency.GetBalance(StaticCurrencies.Energy));
+
+            // A deck doctor's slot closes the popup for that doctor's profile.
+            Tap(GenericPopupScreen.Instance, "OkButton");
+            Tap(PuzzleSelectPopupScreen.Instance, "Doctors/Doctor2");
+            Assert.False(PuzzleSelectPopupScreen.Instance.isShown);
+            Assert.True(DoctorProfilePopupScreen.Instance.isShown);
+            Assert.Equal("Dr. Ben", Text(DoctorProfilePopupScreen.Instance, "Dialog/Name/Text"));
         }
     }
 
