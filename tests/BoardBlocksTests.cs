@@ -16,23 +16,8 @@ using static PuzzlePlayTests;
 /// collectables, monster parts; the all-chocolate and score goals) and Levels/6 (collectables
 /// that leave at the bottom, honey; the collectable, element and candy goals).
 /// </summary>
-public class BoardBlocksTests : IDisposable
+public class BoardBlocksTests : PlayedLevelTests
 {
-    readonly string data = Path.Combine(Path.GetTempPath(), "blocks-" + Guid.NewGuid().ToString("N"));
-
-    public void Dispose()
-    {
-        Engine.DestroyAll();
-        if (Directory.Exists(data))
-        {
-            Directory.Delete(data, true);
-        }
-    }
-
-    static MatchGameScreen Match { get { return MatchGameScreen.Instance; } }
-
-    static GameBoard Board { get { return MatchGameScreen.Instance.gameBoard; } }
-
     /// <summary>Boots, unlocks the levels through the debug screen, opens one and seeds its board.</summary>
     void Open(int level)
     {

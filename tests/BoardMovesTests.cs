@@ -16,23 +16,8 @@ using static PuzzlePlayTests;
 /// swipes and taps on Levels 3 and 4, matches, specials, the candies' flight to the doctors, and
 /// the score.
 /// </summary>
-public class BoardMovesTests : IDisposable
+public class BoardMovesTests : PlayedLevelTests
 {
-    readonly string data = Path.Combine(Path.GetTempPath(), "moves-" + Guid.NewGuid().ToString("N"));
-
-    public void Dispose()
-    {
-        Engine.DestroyAll();
-        if (Directory.Exists(data))
-        {
-            Directory.Delete(data, true);
-        }
-    }
-
-    static MatchGameScreen Match { get { return MatchGameScreen.Instance; } }
-
-    static GameBoard Board { get { return MatchGameScreen.Instance.gameBoard; } }
-
     /// <summary>Boots, unlocks the levels through the debug screen and opens the level, seeded.</summary>
     void Open(int levelNum, int seed)
     {

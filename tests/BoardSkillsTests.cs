@@ -17,23 +17,8 @@ using static PuzzlePlayTests;
 /// then used through their buttons as boosters), the idle suggestion, and the reshuffle of a
 /// board that has no move left.
 /// </summary>
-public class BoardSkillsTests : IDisposable
+public class BoardSkillsTests : PlayedLevelTests
 {
-    readonly string data = Path.Combine(Path.GetTempPath(), "skills-" + Guid.NewGuid().ToString("N"));
-
-    public void Dispose()
-    {
-        Engine.DestroyAll();
-        if (Directory.Exists(data))
-        {
-            Directory.Delete(data, true);
-        }
-    }
-
-    static MatchGameScreen Match { get { return MatchGameScreen.Instance; } }
-
-    static GameBoard Board { get { return MatchGameScreen.Instance.gameBoard; } }
-
     /// <summary>Boots to the map with every level unlocked and the given doctors in the deck.</summary>
     void BootWithDeck(params string[] doctorIds)
     {

@@ -5,17 +5,18 @@ using dortelor.game;
 using GameEvents;
 using GameServer;
 using Host;
+using Match3;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
-/// The program's start through the host's own steps (Host.Player), in a fresh persistent-data
-/// folder per test.
+/// A test that runs the game in a persistent-data folder of its own; the objects, coroutines and
+/// tweens it leaves go when it ends, and so does the folder.
 /// </summary>
-public class BootTests : IDisposable
+public abstract class GameRunTests : IDisposable
 {
-    readonly string data = Path.Combine(Path.GetTempPath(), "boot-" + Guid.NewGuid().ToString("N"));
+    protected readonly string data = Path.Combine(Path.GetTempPath(), "game-" + Guid.NewGuid().ToString("N"));
 
     public void Dispose()
     {
@@ -25,7 +26,22 @@ public class BootTests : IDisposable
             Directory.Delete(data, true);
         }
     }
+}
 
+/// <summary>A test that plays a level: the match screen and its board.</summary>
+public abstract class PlayedLevelTests : GameRunTests
+{
+    protected static MatchGameScreen Match { get { return MatchGameScreen.Instance; } }
+
+    protected static GameBoard Board { get { return MatchGameScreen.Instance.gameBoard; } }
+}
+
+/// <summary>
+/// The program's start through the host's own steps (Host.Player), in a fresh persistent-data
+/// folder per test.
+/// </summary>
+public class BootTests : GameRunTests
+{
     // Starts the player and runs frames until the master scene is loaded.
     public static int Boot(string persistentData)
     {

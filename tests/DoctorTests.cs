@@ -13,19 +13,8 @@ using static MenuTests;
 /// The doctor screens from the host's boot, through the views' buttons: the collection by colour,
 /// equipping, the profile and its level up, the new-doctor popup and the 3D portraits.
 /// </summary>
-public class DoctorScreenTests : IDisposable
+public class DoctorScreenTests : GameRunTests
 {
-    readonly string data = Path.Combine(Path.GetTempPath(), "doctors-" + Guid.NewGuid().ToString("N"));
-
-    public void Dispose()
-    {
-        Engine.DestroyAll();
-        if (Directory.Exists(data))
-        {
-            Directory.Delete(data, true);
-        }
-    }
-
     static DoctorsCollectionScreen Collection { get { return DoctorsCollectionScreen.Instance; } }
 
     static DoctorProfilePopupScreen Profile { get { return DoctorProfilePopupScreen.Instance; } }

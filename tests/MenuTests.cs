@@ -12,19 +12,8 @@ using Xunit;
 /// The menus from the host's boot: taps are onClick.Invoke() on the views' buttons, frames run as
 /// the player runs them.
 /// </summary>
-public class MenuTests : IDisposable
+public class MenuTests : GameRunTests
 {
-    readonly string data = Path.Combine(Path.GetTempPath(), "menu-" + Guid.NewGuid().ToString("N"));
-
-    public void Dispose()
-    {
-        Engine.DestroyAll();
-        if (Directory.Exists(data))
-        {
-            Directory.Delete(data, true);
-        }
-    }
-
     internal static GameServerManager.GameStateApi Api { get { return GameServerManager.Instance.GetGameStateApi(); } }
 
     internal static void Frames(int n)

@@ -15,21 +15,8 @@ using static PuzzlePlayTests;
 /// out, and an abandon from the pause menu. Level 9 is won by the swipe (2,4) up (three Red for a
 /// goal of 3 Red and a patient of 30 health, 3 moves); level 10 has a 5-second time limit.
 /// </summary>
-public class PuzzleEndTests : IDisposable
+public class PuzzleEndTests : PlayedLevelTests
 {
-    readonly string data = Path.Combine(Path.GetTempPath(), "puzzle-end-" + Guid.NewGuid().ToString("N"));
-
-    public void Dispose()
-    {
-        Engine.DestroyAll();
-        if (Directory.Exists(data))
-        {
-            Directory.Delete(data, true);
-        }
-    }
-
-    static MatchGameScreen Match => MatchGameScreen.Instance;
-    static GameBoard Board => Match.gameBoard;
     static PuzzleResultStateData Result => Api.Puzzle.GetPuzzleResultStateData();
 
     static bool Interactable(int levelNum)

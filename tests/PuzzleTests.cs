@@ -16,23 +16,8 @@ using static MenuTests;
 /// play button, and the match board that the game loads from the level's data and runs with the
 /// frame loop.
 /// </summary>
-public class PuzzlePlayTests : IDisposable
+public class PuzzlePlayTests : PlayedLevelTests
 {
-    readonly string data = Path.Combine(Path.GetTempPath(), "puzzle-" + Guid.NewGuid().ToString("N"));
-
-    public void Dispose()
-    {
-        Engine.DestroyAll();
-        if (Directory.Exists(data))
-        {
-            Directory.Delete(data, true);
-        }
-    }
-
-    static MatchGameScreen Match { get { return MatchGameScreen.Instance; } }
-
-    static GameBoard Board { get { return MatchGameScreen.Instance.gameBoard; } }
-
     /// <summary>
     /// Boots a new player, reads the map's intro and completes the tutorial through the debug
     /// screen's button, as a tester would, so that no tutorial step steers the board; then taps

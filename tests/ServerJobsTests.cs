@@ -14,21 +14,10 @@ using static ServerHelper;
 /// The server's card, crate, match and tournament jobs: through CommandSystem on a new player, and
 /// through the program's own start (BootTests.Boot) where GameManager and TournamentManager join them.
 /// </summary>
-public class ServerJobsTests : IDisposable
+public class ServerJobsTests : GameRunTests
 {
     // A Wednesday, so the Golden tournament (weeks from Monday 2018-11-05) is in mid-week.
     static readonly DateTime T0 = new DateTime(2019, 3, 6, 12, 0, 0, DateTimeKind.Utc);
-
-    readonly string data = Path.Combine(Path.GetTempPath(), "jobs-" + Guid.NewGuid().ToString("N"));
-
-    public void Dispose()
-    {
-        Engine.DestroyAll();
-        if (Directory.Exists(data))
-        {
-            Directory.Delete(data, true);
-        }
-    }
 
     [Fact]
     public void TheProgramLoadsCardsAndTheGameManagerSetsADeckWithACardSwappedIn()
