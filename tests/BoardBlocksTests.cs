@@ -18,14 +18,6 @@ using static PuzzlePlayTests;
 /// </summary>
 public class BoardBlocksTests : PlayedLevelTests
 {
-    /// <summary>Boots, unlocks the levels through the debug screen, opens one and seeds its board.</summary>
-    void Open(int level)
-    {
-        BootToMap(data, "UnlockAllLevelsButton");
-        OpenLevel(level);
-        SeedBoard(level);
-    }
-
     /// <summary>A swipe, then frames until the board waits again and the goal flights have landed.</summary>
     static void Move(int x1, int y1, int x2, int y2)
     {
@@ -68,7 +60,7 @@ public class BoardBlocksTests : PlayedLevelTests
     [Fact]
     public void IceHoldsItsCandyAndBreaksUnderAMatchButNotBesideIt()
     {
-        Open(7);
+        Open(7, 7);
         Assert.Equal(new[] { "4", "3", "2" }, Goals());
         Assert.Equal(new[] { ElementType.Ice, ElementType.Ice, ElementType.Ice }, new[] { ElementAt(3, 7), ElementAt(4, 7), ElementAt(5, 7) });
 
@@ -94,7 +86,7 @@ public class BoardBlocksTests : PlayedLevelTests
     [Fact]
     public void ChocolateSpreadsAfterAMoveThatBreaksNoneAndAMatchBesideItEatsIt()
     {
-        Open(8);
+        Open(8, 8);
         Assert.Equal(new[] { new Vector2Int(4, 2) }, Cells<Chocolate>());
         Assert.Equal(new[] { "All", "600", "1" }, Goals());
 
@@ -126,7 +118,7 @@ public class BoardBlocksTests : PlayedLevelTests
     [Fact]
     public void ACollectableFallsToTheBottomExitAndCounts()
     {
-        Open(6);
+        Open(6, 6);
         Assert.Equal(new[] { "2", "6", "15" }, Goals());
         Assert.Equal(CollectableType.Regular, ((Collectable)TileAt(6, 7)).type);
         Assert.Equal(CollectableType.Cherry, ((Collectable)TileAt(4, 0)).type);
@@ -154,7 +146,7 @@ public class BoardBlocksTests : PlayedLevelTests
     [Fact]
     public void BlocksBesideAMatchBreakUnlessUnbreakableHoldUpWhatIsAboveAndSyrupGoesALayerAtATime()
     {
-        Open(7);
+        Open(7, 7);
         Tile unbreakable = TileAt(7, 2);
         Tile above = TileAt(7, 1);
         Assert.Equal(SpecialBlockType.Marshmallow, ((SpecialBlock)TileAt(6, 2)).GetBlockType());

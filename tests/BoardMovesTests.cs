@@ -18,14 +18,6 @@ using static PuzzlePlayTests;
 /// </summary>
 public class BoardMovesTests : PlayedLevelTests
 {
-    /// <summary>Boots, unlocks the levels through the debug screen and opens the level, seeded.</summary>
-    void Open(int levelNum, int seed)
-    {
-        BootToMap(data, "UnlockAllLevelsButton");
-        OpenLevel(levelNum);
-        SeedBoard(seed);
-    }
-
     /// <summary>
     /// Makes a move, then runs frames until its first blast has emptied cells (before anything
     /// falls) and returns those cells; then lets the board settle.

@@ -34,6 +34,14 @@ public abstract class PlayedLevelTests : GameRunTests
     protected static MatchGameScreen Match { get { return MatchGameScreen.Instance; } }
 
     protected static GameBoard Board { get { return MatchGameScreen.Instance.gameBoard; } }
+
+    /// <summary>Boots, unlocks the levels through the debug screen and opens the level, seeded.</summary>
+    protected void Open(int levelNum, int seed)
+    {
+        PuzzlePlayTests.BootToMap(data, "UnlockAllLevelsButton");
+        PuzzlePlayTests.OpenLevel(levelNum);
+        PuzzlePlayTests.SeedBoard(seed);
+    }
 }
 
 /// <summary>

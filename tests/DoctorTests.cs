@@ -23,19 +23,7 @@ public class DoctorScreenTests : GameRunTests
     // more copy of the starters, the others new).
     void Boot(bool grantAll)
     {
-        BootTests.Boot(data);
-        Frames(2);
-        while (TutorialDialogPopupScreen.Instance.isShown)
-        {
-            Tap(TutorialDialogPopupScreen.Instance, "ContinueButton");
-        }
-        if (grantAll)
-        {
-            Tap(SagaMapScreen.Instance, "DebugButton");
-            Tap(DebugScreen.Instance, "GrantAllDoctorsButton");
-            Tap(DebugScreen.Instance, "CloseButton");
-        }
-        Frames(1);
+        BootPastIntro(data, grantAll ? new[] { "GrantAllDoctorsButton" } : new string[0]);
     }
 
     static void OpenCollection()

@@ -43,15 +43,25 @@ public class MenuTests : GameRunTests
 
     static Transform TopBar { get { return MenuManager.Instance.transform.Find("TopBar"); } }
 
-    // Boots, then reads the saga map tutorial's intro to its end (a new player's first sight).
-    void BootPastIntro()
+    // Boots, then reads the saga map tutorial's intro to its end (a new player's first sight);
+    // then taps the debug screen's buttons named, if any.
+    internal static void BootPastIntro(string persistentData, params string[] debugButtons)
     {
-        BootTests.Boot(data);
+        BootTests.Boot(persistentData);
         Frames(2);
         var dialog = TutorialDialogPopupScreen.Instance;
         while (dialog.isShown)
         {
             Tap(dialog, "ContinueButton");
+        }
+        if (debugButtons.Length > 0)
+        {
+            Tap(SagaMapScreen.Instance, "DebugButton");
+            foreach (string button in debugButtons)
+            {
+                Tap(DebugScreen.Instance, button);
+            }
+            Tap(DebugScreen.Instance, "CloseButton");
         }
         Frames(1);
     }
@@ -83,7 +93,7 @@ public class MenuTests : GameRunTests
     [Fact]
     public void TheBottomPanelOpensTheHospitalAndTheMapComesBack()
     {
-        BootPastIntro();
+        BootPastIntro(data);
         var bottom = BottomPanelWidget.Instance;
 
         Tap(bottom, "HospitalButton");
@@ -114,7 +124,7 @@ public class MenuTests : GameRunTests
     [Fact]
     public void AGenericPopupRunsItsActionsAndResetsOnClose()
     {
-        BootPastIntro();
+        BootPastIntro(data);
         var popup = GenericPopupScreen.Instance;
         int ok = 0, no = 0, closed = 0;
 
@@ -158,7 +168,7 @@ public class MenuTests : GameRunTests
         var start = new DateTime(2026, 12, 14, 9, 0, 0, DateTimeKind.Utc);
         using (new ServerTime.FreezeGun(start))
         {
-            BootPastIntro();
+            BootPastIntro(data);
             Transform energy = TopBar.Find("Energy");
             Assert.Equal("5/5", Text(energy, "Text"));
             Assert.Equal("", Text(energy, "Timer"));
@@ -189,7 +199,7 @@ public class MenuTests : GameRunTests
     [Fact]
     public void TheCurrencyHeaderFollowsTheBalanceAndExplainsItself()
     {
-        BootPastIntro();
+        BootPastIntro(data);
         Transform regular = TopBar.Find("Regular");
         int balance = Api.Currency.GetBalance(StaticCurrencies.Regular);
         Assert.Equal(balance.ToString(), Text(regular, "Text"));
@@ -206,7 +216,7 @@ public class MenuTests : GameRunTests
     [Fact]
     public void ThePlayerNameIsEditedAndATooLongOneIsCut()
     {
-        BootPastIntro();
+        BootPastIntro(data);
         Transform info = Find(SagaMapScreen.Instance, "UserInfo");
         Assert.Equal(Api.User.GetName(), Text(info, "PlayerName"));
         var input = Find(info, "NameInput").GetComponent<TMP_InputField>();
@@ -230,7 +240,7 @@ public class MenuTests : GameRunTests
     [Fact]
     public void EachDebugActionChangesTheServerStateAsNamed()
     {
-        BootPastIntro();
+        BootPastIntro(data);
         Tap(SagaMapScreen.Instance, "DebugButton");
         var debug = DebugScreen.Instance;
         Assert.True(debug.isShown && debug.gameObject.activeInHierarchy);
@@ -280,7 +290,7 @@ public class MenuTests : GameRunTests
     [Fact]
     public void ALoggedErrorInADevBuildOpensThePopupAndCopyFillsTheClipboard()
     {
-        BootPastIntro();
+        BootPastIntro(data);
         GUIUtility.systemCopyBuffer = "";
 
         Debug.LogError("Something broke");

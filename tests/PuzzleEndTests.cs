@@ -144,9 +144,7 @@ public class PuzzleEndTests : PlayedLevelTests
     [Fact]
     public void ATimeLimitCountsDownOnTheMoveCounterAndEndsTheLevelWhenItRunsOut()
     {
-        BootToMap(data, "UnlockAllLevelsButton");
-        OpenLevel(10);
-        SeedBoard(10);
+        Open(10, 10);
 
         Assert.Equal("5", Text(Match, "Hud/MoveCount/Text"));
         Frames(60);

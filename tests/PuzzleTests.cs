@@ -25,20 +25,7 @@ public class PuzzlePlayTests : PlayedLevelTests
     /// </summary>
     internal static void BootToMap(string persistentData, params string[] debugButtons)
     {
-        BootTests.Boot(persistentData);
-        Frames(2);
-        while (TutorialDialogPopupScreen.Instance.isShown)
-        {
-            Tap(TutorialDialogPopupScreen.Instance, "ContinueButton");
-        }
-        Tap(SagaMapScreen.Instance, "DebugButton");
-        Tap(DebugScreen.Instance, "SkipTutorialButton");
-        foreach (string button in debugButtons)
-        {
-            Tap(DebugScreen.Instance, button);
-        }
-        Tap(DebugScreen.Instance, "CloseButton");
-        Frames(1);
+        BootPastIntro(persistentData, new[] { "SkipTutorialButton" }.Concat(debugButtons).ToArray());
     }
 
     /// <summary>
