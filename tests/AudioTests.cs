@@ -50,7 +50,7 @@ public class AudioTests : IDisposable
         get { return Singleton<AudioManager>.Instance.Events; }
     }
 
-    static void SetField(object target, string name, object value)
+    internal static void SetField(object target, string name, object value)
     {
         target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
     }
