@@ -34,8 +34,8 @@ public class Draggable : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
         if (parent != null && !returnToOriginal) {
             var newSiblingIndex = parent.childCount;
 
-            // The last child is skipped, and inactive children never set the insertion point.
-            for (var i = 0; i < parent.childCount - 1; i++) {
+            // Inactive children never set the insertion point.
+            for (var i = 0; i < parent.childCount; i++) {
                 var nextChild = parent.GetChild(i);
                 if(!nextChild.gameObject.activeInHierarchy) { continue; }
 

@@ -256,8 +256,7 @@ public class TestInventoryIcon : MonoBehaviour
         {
             LevelTextImage.gameObject.SetActive(!locked);
         }
-        // Interactable is set to the locked value, so a locked card stays selectable.
-        SetInteractable(locked);
+        SetInteractable(!locked);
     }
 
     private void SetFoundState(bool found)
