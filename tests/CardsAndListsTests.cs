@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using GameServer;
 using MenuSystem;
 using TMPro;
@@ -29,7 +28,7 @@ public class CardsAndListsTests : GameRunTests
     {
         for (int i = 0; i < namesAndValues.Length; i += 2)
         {
-            typeof(T).GetField((string)namesAndValues[i], BindingFlags.Instance | BindingFlags.NonPublic).SetValue(component, namesAndValues[i + 1]);
+            AudioTests.SetField(component, (string)namesAndValues[i], namesAndValues[i + 1]);
         }
         return component;
     }
