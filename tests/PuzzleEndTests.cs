@@ -25,7 +25,7 @@ public class PuzzleEndTests : PlayedLevelTests
     }
 
     /// <summary>Runs frames until the condition holds; fails after maxFrames.</summary>
-    static void RunUntil(Func<bool> condition, string what, int maxFrames = 1200)
+    internal static void RunUntil(Func<bool> condition, string what, int maxFrames = 1200)
     {
         for (int i = 0; i < maxFrames && !condition(); i++)
         {

@@ -80,6 +80,7 @@ public class LootScreen : GameMenu<LootScreen>
 
     public void OnContinueButton()
     {
+        gamestate.ExecuteCommand(new GameServer.CommandApi.ClaimLootRewards());
         GameMenu<SagaMapScreen>.Show();
     }
 
@@ -118,9 +119,10 @@ public class LootScreen : GameMenu<LootScreen>
         }
 
         _continueButton.SetActive(true);
-        // Restart is only offered on a one-star victory; otherwise it keeps its earlier state,
-        // which is hidden while openings remain.
-        if (_resultData.puzzleResultDetailed == GameServer.PuzzleResultDetailed.Victory_1star)
+        // Restart is only offered on a victory; otherwise it keeps its earlier state, which is
+        // hidden while openings remain.
+        if (_resultData.puzzleResultDetailed == GameServer.PuzzleResultDetailed.FirstWin
+            || _resultData.puzzleResultDetailed == GameServer.PuzzleResultDetailed.RepeatWin)
         {
             _restartButton.SetActive(true);
         }
