@@ -310,14 +310,14 @@ public class ProfileAndTutorialTests
         commands.Execute(new CommandApi.SetTutorialSequenceLastKeyStep());
         Assert.Equal(TutorialStep.Intro, gs.Tutorial.Step);
 
-        for (int i = 0; i < 3; i++) { commands.Execute(new CommandApi.AdvanceTutorialStep()); }
-        Assert.Equal("PuzzleGoalsIntro", tutorial.GetCurrentSequenceName());
-        Assert.Equal("MatchGameScreen", tutorial.GetCurrentSequenceScreen());
+        for (int i = 0; i < 4; i++) { commands.Execute(new CommandApi.AdvanceTutorialStep()); }
+        Assert.Equal("UpgradeCurrencyIntro", tutorial.GetCurrentSequenceName());
+        Assert.Equal("LootScreen", tutorial.GetCurrentSequenceScreen());
         Assert.Equal(1, tutorial.GetCurrentSequenceLevelNum());
         Assert.False(tutorial.IsCurrentStepKey());
 
         commands.Execute(new CommandApi.SetTutorialSequenceLastKeyStep());
-        Assert.Equal(TutorialStep.MatchBlocksIntro, tutorial.GetCurrentSequenceStep());
+        Assert.Equal(TutorialStep.LootScreenIntro, tutorial.GetCurrentSequenceStep());
         Assert.NotEmpty(tutorial.GetTilePositionsToFocus("MatchBlocksIntro"));
 
         while (gs.Tutorial.Step != TutorialStep.Complete)
