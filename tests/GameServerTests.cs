@@ -292,7 +292,7 @@ public class ProfileAndTutorialTests
         Assert.True(user.HasChangedName());
 
         Assert.False(user.ShowSurveyPip());
-        commands.Execute(new CommandApi.Debug_SkipLevels(20));
+        commands.Execute(new CommandApi.Debug_SkipLevels(9));
         Assert.False(user.ShowSurveyPip());
         commands.Execute(new CommandApi.StartPuzzle(10));
         commands.Execute(new CommandApi.EndPuzzle(PuzzleResult.Win, new CurrencyDict(), 0));

@@ -144,7 +144,11 @@ public class PuzzleEndTests : PlayedLevelTests
     [Fact]
     public void ATimeLimitCountsDownOnTheMoveCounterAndEndsTheLevelWhenItRunsOut()
     {
-        Open(10, 10);
+        // Level 10 the newest open level (not the last since the tutorial's levels), so its loss is blocked.
+        BootToMap(data);
+        Api.ExecuteCommand(new CommandApi.Debug_SkipLevels(9));
+        OpenLevel(10);
+        SeedBoard(10);
 
         Assert.Equal("5", Text(Match, "Hud/MoveCount/Text"));
         Frames(60);

@@ -464,14 +464,14 @@ public class MatchGameScreenTutorialView : BaseTutorialView
             // The step moves on only for a charge of the booster type this step teaches. Charges
             // of other types are ignored.
             case "SkillCharging":
-                if(e.BoosterType == Match3.BoosterType.Skill) 
+                if(e.BoosterType == Match3.BoosterType.RowBomb) 
                 {
                     ContinueNextStep();
                 }
                 break;
 
             case "SwitchSkillIntro":
-                if (e.BoosterType == Match3.BoosterType.SwitchSkill)
+                if (e.BoosterType == Match3.BoosterType.Switch)
                 {
                     ContinueNextStep();
                 }

@@ -214,9 +214,7 @@ namespace Match3
 		RowBomb,
 		ColumnBomb,
 		Switch,
-		Direct,
-		Skill,
-		SwitchSkill
+		Direct
 	}
 
 	public static class GameplayConstants

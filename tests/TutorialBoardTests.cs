@@ -1,0 +1,194 @@
+using System;
+using System.Linq;
+using System.Threading;
+using GameServer;
+using Match3;
+using UnityEngine;
+using Xunit;
+using static MenuTests;
+using static PuzzlePlayTests;
+using static PuzzleEndTests;
+
+/// <summary>
+/// The match screen's tutorial with the tutorial active, from the host's boot: the steps' pointers,
+/// focused blocks and tooltips, the moves and game events that advance them, and the end of a game.
+/// </summary>
+public class TutorialBoardTests : PlayedLevelTests
+{
+    static MatchGameScreenTutorialView View { get { return Match.GetComponentInChildren<MatchGameScreenTutorialView>(true); } }
+
+    static string Step { get { return Api.Tutorial.GetCurrentSequenceName(); } }
+
+    static bool Shown(string path) { return Find(View, path).gameObject.activeSelf; }
+
+    static bool Focused(int index) { return Board.GetTile(index % 9, index / 9).GetComponent<BoxCollider2D>().enabled; }
+
+    /// <summary>Boots a new player past the map's intro, unlocks the levels, moves the server's
+    /// step on to the one named and opens its level, reading the dialogs shown over it.</summary>
+    void OpenAtStep(string step, int levelNum)
+    {
+        BootPastIntro(data, "UnlockAllLevelsButton");
+        while (Step != step)
+        {
+            Api.ExecuteCommand(new CommandApi.AdvanceTutorialStep());
+        }
+        OpenLevel(levelNum);
+        SeedBoard(levelNum);
+    }
+
+    static void ReadDialogs()
+    {
+        while (TutorialDialogPopupScreen.Instance.isShown)
+        {
+            Tap(TutorialDialogPopupScreen.Instance, "ContinueButton");
+        }
+    }
+
+    static void WinOrLose(string debugButton)
+    {
+        Tap(Match, "Hud/" + debugButton);
+        RunUntil(() => PuzzleResultsScreen.Instance.isShown, "no results");
+    }
+
+    static void TapSkill(CandyColor doctorColour)
+    {
+        Match.DoctorsByCandyColors[doctorColour].transform.Find("SkillButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Frames(1);
+    }
+
+    /// <summary>Waits for the analytics worker to pass the SDK the call "Method(args)" made after
+    /// journal entry start.</summary>
+    static bool SdkCalled(int start, string call)
+    {
+        var deadline = DateTime.UtcNow.AddSeconds(10);
+        Func<bool> called = () => AndroidJavaObject.Journal.Skip(start).Any(c => c.Method + "(" + string.Join(",", c.Args) + ")" == call);
+        while (!called() && DateTime.UtcNow < deadline)
+        {
+            Thread.Sleep(10);
+        }
+        return called();
+    }
+
+    [Fact]
+    public void TheFirstLevelWaitsForTheShownSwipeAndALossRollsBackToTheKeyStep()
+    {
+        BootPastIntro(data);
+        OpenLevel(1);
+
+        Assert.Equal("MatchBlocksIntro", Step);
+        Assert.True(Shown("SwipePointer") && Shown("TutorialTooltip"));
+        Assert.Equal("Swipe a block to line up three of the same colour.", Text(View, "TutorialTooltip/Dialog/ChatBubble/Description"));
+        Vector2 tile = Board.tilePositions[38];
+        // Half a tile below the tile's centre, on its way up (the swipe tween loops one unit up).
+        Vector3 pointer = Find(View, "SwipePointer").position;
+        Assert.Equal(tile.x, pointer.x);
+        Assert.InRange(pointer.y, tile.y - Board.TileHeight * 0.5f, tile.y + Board.TileHeight * 0.5f);
+        Assert.True(new[] { 38, 29, 30, 31 }.All(Focused) && !Focused(1) && !Focused(10));
+
+        // A match outside the focused blocks takes no swipe: no move is made, the step waits.
+        int moves = Match.MovesLeftCount;
+        Swipe(1, 1, 1, 0);
+        RunUntilIdle();
+        Assert.Equal(moves, Match.MovesLeftCount);
+        Assert.Equal("MatchBlocksIntro", Step);
+
+        // The shown swipe: the red at (2, 4) up into the row of reds.
+        Swipe(2, 4, 2, 3);
+        RunUntilIdle();
+        Assert.Equal(moves - 1, Match.MovesLeftCount);
+        Assert.Equal("HealPatientIntro", Step);
+        Assert.False(Shown("SwipePointer"));
+        Assert.True(Focused(1) && Shown("HealPatientIntroHighlight") && Board.tutorialBusy);
+        Assert.Equal("Every match heals the patient.", Text(View, "TutorialTooltip/Dialog/ChatBubble/Description"));
+        Tap(View, "TutorialTooltip/ContinueButton");
+        Assert.False(Shown("TutorialTooltip") || Shown("HealPatientIntroHighlight") || Board.tutorialBusy);
+
+        // HealPatientIntro is no key step: a loss goes back to MatchBlocksIntro, to play again.
+        WinOrLose("DebugLossButton");
+        Assert.Equal("MatchBlocksIntro", Step);
+        Assert.False(GenericPopupScreen.Instance.isShown);
+    }
+
+    [Fact]
+    public void AMoveAdvancesColorBombIntroAndAWinEndsColorBombActivate()
+    {
+        OpenAtStep("ColorBombIntro", 2);
+        ReadDialogs();
+
+        Assert.True(Shown("TutorialTooltip"));
+        Assert.True(new[] { 39, 28, 29, 30, 31, 32 }.All(Focused) && !Focused(40));
+        // Five blues in a row: the blue at (3, 4) up between them.
+        Swipe(3, 4, 3, 3);
+        RunUntilIdle();
+
+        Assert.Equal("ColorBombActivate", Step);
+        Assert.IsType<ColorBomb>(TileAt(3, 3));
+        Assert.True(Shown("TapPointer") && Focused(30) && !Focused(39));
+        Swipe(3, 3, 3, 3);
+        RunUntilIdle();
+        Assert.False(Shown("TapPointer") || Shown("TutorialTooltip"));
+        Assert.Equal("ColorBombActivate", Step);
+
+        WinOrLose("DebugWinButton");
+        Assert.Equal("PuzzleGoalsIntro", Step);
+    }
+
+    [Fact]
+    public void OnlyAChargeOfTheTaughtSkillAdvancesSkillChargingAndUsingItLeadsToTheTap()
+    {
+        OpenAtStep("SkillCharging", 4);
+
+        // The doctors' panel and its tooltip come a second later; until read, the board waits.
+        Assert.True(Board.tutorialBusy);
+        Frames(70);
+        Assert.True(Shown("SkillChargingHighlight") && Shown("TutorialTooltip"));
+        Tap(View, "TutorialTooltip/ContinueButton");
+        Assert.False(Shown("SkillChargingHighlight") || Board.tutorialBusy);
+
+        // Dr. Ben's Direct skill is not the one taught; Dr. Ada's RowBomb is.
+        Match.ChargeDoctor(CandyColor.Green, 12);
+        Frames(60);
+        Assert.Equal("SkillCharging", Step);
+        Match.ChargeDoctor(CandyColor.Blue, 10);
+        Frames(60);
+        Assert.Equal("SkillReady", Step);
+        Frames(70);
+        Assert.True(Shown("SkillReadyHighlight") && Shown("TutorialTooltip") && Board.tutorialBusy);
+
+        TapSkill(CandyColor.Blue);
+        Assert.Equal("SkillActivate", Step);
+        Assert.False(Shown("SkillReadyHighlight") || Shown("TutorialTooltip") || Board.tutorialBusy);
+        Assert.True(Shown("TapPointer") && Focused(30) && !Focused(31));
+        Assert.False(Find(Match, "BoosterOverlay/CancelButton").gameObject.activeSelf);
+
+        // The tap on the shown block uses the skill; the level is still to be won.
+        Swipe(3, 3, 3, 3);
+        RunUntilIdle();
+        Assert.False(Shown("TapPointer"));
+        Assert.True(Find(Match, "BoosterOverlay/CancelButton").gameObject.activeSelf && Focused(31));
+        WinOrLose("DebugWinButton");
+        Assert.Equal("SkillReminder", Step);
+    }
+
+    [Fact]
+    public void ReadingTheVirusDialogShowsItsMechanicAndWinningItsLevelCompletesTheTutorial()
+    {
+        int start = AndroidJavaObject.Journal.Length;
+        OpenAtStep("VirusIntro", 13);
+
+        var dialog = TutorialDialogPopupScreen.Instance;
+        Assert.True(dialog.isShown);
+        Assert.Equal("Viruses spread each turn.", Text(dialog, "Dialog/ChatBubble/Description"));
+        Tap(dialog, "ContinueButton");
+        Assert.Equal("VirusMechanic", Step);
+        Assert.True(new[] { 40, 30, 31, 32, 22 }.All(Focused) && !Focused(41) && Shown("TutorialTooltip"));
+        Tap(View, "TutorialTooltip/ContinueButton");
+        Assert.True(Focused(41));
+
+        WinOrLose("DebugWinButton");
+        Assert.True(Api.Tutorial.IsTutorialComplete());
+        Assert.True(SdkCalled(start, "ftueStep(VirusIntro)") && SdkCalled(start, "ftueStep(VirusMechanic)"));
+        Assert.True(SdkCalled(start, "tutorialComplete()"));
+        Assert.False(GenericPopupScreen.Instance.isShown);
+    }
+}
