@@ -171,24 +171,33 @@ public class TutorialBoardTests : PlayedLevelTests
     }
 
     [Fact]
-    public void ReadingTheVirusDialogShowsItsMechanicAndWinningItsLevelCompletesTheTutorial()
+    public void ReadingTheCollectionDialogShowsItsMechanicWithTheExitOfTheFocusedColumn()
     {
-        int start = AndroidJavaObject.Journal.Length;
-        OpenAtStep("VirusIntro", 13);
+        OpenAtStep("CollectionIntro", 6);
 
         var dialog = TutorialDialogPopupScreen.Instance;
-        Assert.True(dialog.isShown);
-        Assert.Equal("Viruses spread each turn.", Text(dialog, "Dialog/ChatBubble/Description"));
+        Assert.Equal("Some items can be collected.", Text(dialog, "Dialog/ChatBubble/Description"));
         Tap(dialog, "ContinueButton");
-        Assert.Equal("VirusMechanic", Step);
-        Assert.True(new[] { 40, 30, 31, 32, 22 }.All(Focused) && !Focused(41) && Shown("TutorialTooltip"));
+        Assert.Equal("CollectionMechanic", Step);
+        Assert.True(new[] { 4, 13, 22 }.All(Focused) && !Focused(5) && Shown("TutorialTooltip"));
+        var exit = Match.GetComponentsInChildren<BottomExit>().Single(e => e.transform.position.x == Board.tilePositions[4].x).GetComponent<Animator>();
+        Assert.True(exit.GetBool("Highlight"));
+
         Tap(View, "TutorialTooltip/ContinueButton");
-        Assert.True(Focused(41));
+        Assert.True(Focused(5) && exit.GetBool("Idle"));
+        Assert.False(GenericPopupScreen.Instance.isShown);
+    }
+
+    [Fact]
+    public void WinningTheLastStepsLevelCompletesTheTutorial()
+    {
+        int start = AndroidJavaObject.Journal.Length;
+        OpenAtStep("VirusMechanic", 13);
+        Assert.True(new[] { 40, 30, 31, 32, 22 }.All(Focused) && !Focused(41) && Shown("TutorialTooltip"));
 
         WinOrLose("DebugWinButton");
         Assert.True(Api.Tutorial.IsTutorialComplete());
-        Assert.True(SdkCalled(start, "ftueStep(VirusIntro)") && SdkCalled(start, "ftueStep(VirusMechanic)"));
-        Assert.True(SdkCalled(start, "tutorialComplete()"));
+        Assert.True(SdkCalled(start, "ftueStep(VirusMechanic)") && SdkCalled(start, "tutorialComplete()"));
         Assert.False(GenericPopupScreen.Instance.isShown);
     }
 }
