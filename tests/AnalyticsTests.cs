@@ -30,7 +30,7 @@ public class AnalyticsTests
     // Waits for the worker thread until `done`: the calls made after journal entry `start`
     // (constructions left out) on `root` and the objects its calls returned, or on any object if
     // root is null.
-    static List<string> CallsAfter(int start, Func<List<string>, bool> done, AndroidJavaObject root = null)
+    internal static List<string> CallsAfter(int start, Func<List<string>, bool> done, AndroidJavaObject root = null)
     {
         var deadline = DateTime.UtcNow.AddSeconds(10);
         while (true)

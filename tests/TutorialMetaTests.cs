@@ -1,0 +1,219 @@
+using System.Linq;
+using GameServer;
+using Host;
+using UnityEngine;
+using Xunit;
+using static MenuTests;
+using static PuzzleEndTests;
+using static PuzzlePlayTests;
+
+/// <summary>
+/// The tutorial off the board, with the tutorial active, from the host's boot through the views'
+/// buttons: the saga map's intro, the loot screen's two steps after level 1, the doctor upgrade
+/// from level 2's puzzle-select popup to the profile's free upgrade and its summary, and the
+/// story that a won level queues for the map (the last level's, with the survey popup).
+/// </summary>
+public class TutorialMetaTests : PlayedLevelTests
+{
+    static string Step { get { return Api.Tutorial.GetCurrentSequenceName(); } }
+
+    static bool Active(Component root, string path) { return Find(root, path).gameObject.activeSelf; }
+
+    static string Tooltip(Component screen) { return Text(screen, "TutorialView/TutorialTooltip/Dialog/ChatBubble/Description"); }
+
+    /// <summary>Reads the dialog popup to its end; returns the lines read.</summary>
+    static string[] ReadDialog()
+    {
+        var dialog = TutorialDialogPopupScreen.Instance;
+        var lines = new System.Collections.Generic.List<string>();
+        while (dialog.isShown)
+        {
+            lines.Add(Text(dialog, "Dialog/ChatBubble/Description"));
+            Tap(dialog, "ContinueButton");
+        }
+        return lines.ToArray();
+    }
+
+    /// <summary>
+    /// Opens the loot boxes until the flow's end (Continue, or the tutorial's next step), closing a
+    /// new doctor's popup once its reaction has played.
+    /// </summary>
+    static void OpenLootBoxes(System.Func<bool> done)
+    {
+        for (int box = 1; box <= 3 && !done(); box++)
+        {
+            Tap(LootScreen.Instance, "LootBoxes/LootBox" + box);
+            if (DoctorUnlockedPopupScreen.Instance.isShown)
+            {
+                Frames(70);
+                Tap(DoctorUnlockedPopupScreen.Instance, "CloseButton");
+                Frames(30);
+            }
+        }
+    }
+
+    /// <summary>Moves the server's step on n steps, as the server tests do.</summary>
+    static void AdvanceSteps(int n)
+    {
+        for (int i = 0; i < n; i++)
+        {
+            Api.ExecuteCommand(new CommandApi.AdvanceTutorialStep());
+        }
+    }
+
+    /// <summary>Leaves the map for the hospital and comes back through the bottom panel.</summary>
+    static void ReopenMap()
+    {
+        Tap(BottomPanelWidget.Instance, "HospitalButton");
+        Frames(10);
+        Tap(BottomPanelWidget.Instance, "SagaMapButton");
+        Frames(10);
+    }
+
+    [Fact]
+    public void ANewPlayerReadsTheMapIntroPlaysLevel1AndTheLootScreenStepsLeadBackToTheMap()
+    {
+        int journal = AndroidJavaObject.Journal.Length;
+        BootTests.Boot(data);
+        Frames(2);
+        Assert.Equal("Intro", Step);
+        Assert.Equal(new[] { "Welcome to the hospital! Patients are waiting.", "Tap the first level on the map to start." }, ReadDialog());
+        Assert.Equal("MatchBlocksIntro", Step);
+
+        // Level 1's board waits for the shown swipe, (2,4) up; then a win ends its steps.
+        OpenLevel(1);
+        Swipe(2, 4, 2, 3);
+        RunUntil(() => Step == "HealPatientIntro", "the swipe does not advance the board's step");
+        Tap(Match, "Hud/DebugWinButton");
+        RunUntil(() => PuzzleResultsScreen.Instance.isShown, "no results");
+        Assert.Equal("LootScreenIntro", Step);
+        Tap(PuzzleResultsScreen.Instance, "ContinueButton");
+
+        // The intro's tooltip stays until the boxes are opened and the flow buttons would show:
+        // then they stay hidden and the next step highlights the opened boxes.
+        var loot = LootScreen.Instance;
+        Assert.True(Active(loot, "TutorialView/TutorialTooltip"));
+        Assert.Equal("Tap a loot box to open it.", Tooltip(loot));
+        Tap(loot, "LootBoxes/LootBox1");
+        Assert.Equal("LootScreenIntro", Step);
+        Assert.True(Active(loot, "TutorialView/TutorialTooltip"));
+        OpenLootBoxes(() => Step != "LootScreenIntro");
+        Assert.Equal("UpgradeCurrencyIntro", Step);
+        Assert.False(Active(loot, "ContinueButton") || Active(loot, "RestartButton"));
+        Assert.Equal("Loot boxes hold the currency that upgrades doctors.", Tooltip(loot));
+        Assert.True(Active(loot, "LootBoxes/LootBox1/Highlight") && Active(loot, "LootBoxes/LootBox2/Highlight"));
+        Assert.False(Active(loot, "LootBoxes/LootBox3/Highlight"));
+
+        // Its OK moves on and opens the map, where the next step waits at level 2's popup.
+        Tap(loot, "TutorialView/TutorialTooltip/OkButton");
+        Assert.False(Active(loot, "TutorialView/TutorialTooltip"));
+        Assert.True(SagaMapScreen.Instance.isShown && !loot.isShown);
+        Assert.Equal("DoctorUpgradeIntro", Step);
+        Frames(2);
+        Assert.False(GenericPopupScreen.Instance.isShown);
+
+        var calls = AnalyticsTests.CallsAfter(journal, c => c.Contains("Helios.ftueStep(UpgradeCurrencyIntro)"));
+        Assert.Equal(new[] { "Start", "Intro", "MatchBlocksIntro", "HealPatientIntro", "LootScreenIntro", "UpgradeCurrencyIntro" },
+            calls.Where(c => c.StartsWith("Helios.ftueStep(")).Select(c => c.Substring(16, c.Length - 17)));
+    }
+
+    [Fact]
+    public void TheDoctorUpgradeStepsLeadThroughLevel2sPopupToTheProfilesFreeUpgradeAndItsSummary()
+    {
+        // A returning player at the currency step, no level played since the start: the map moves
+        // that step on as soon as it opens.
+        BootPastIntro(data);
+        AdvanceSteps(3);
+        Assert.Equal("UpgradeCurrencyIntro", Step);
+        Tap(SagaMapScreen.Instance, "DebugButton");
+        Api.ExecuteCommand(new CommandApi.Debug_SkipLevels(1));
+        Tap(DebugScreen.Instance, "CloseButton");
+        ReopenMap();
+        Assert.Equal("DoctorUpgradeIntro", Step);
+
+        // Level 2's popup offers Doctor_001's upgrade, which the player cannot afford, and tells
+        // of it.
+        Assert.False(Api.Doctors.CanAffordUpgrade("Doctor_001"));
+        Tap(SagaMapScreen.Instance, "Levels/Level2");
+        var popup = PuzzleSelectPopupScreen.Instance;
+        Assert.True(popup.isShown && Active(popup, "Doctors/Doctor1/UpgradeArrow"));
+        Assert.Equal(new[] { "I can be upgraded!" }, ReadDialog());
+
+        // Then the doctor's canvas is raised over the darkened overlay, with a tooltip.
+        Assert.Equal("DoctorUpgradeTapProfile", Step);
+        var doctorCanvas = Find(popup, "Doctors/Doctor1").GetComponent<Canvas>();
+        Assert.True(doctorCanvas.overrideSorting);
+        Assert.Equal(doctorCanvas.rootCanvas.sortingOrder + 26, doctorCanvas.sortingOrder);
+        Assert.True(Find(popup, "TutorialView/DarkenedFocusOverlay").GetComponent<UnityEngine.UI.Image>().enabled);
+        Assert.Equal("Tap the doctor to see the profile.", Tooltip(popup));
+
+        // Tapping the doctor closes the popup (and the tooltip, which puts the canvas back) and
+        // opens the profile, with the upgrade free.
+        Tap(popup, "Doctors/Doctor1");
+        Assert.False(popup.isShown || Active(popup, "TutorialView/TutorialTooltip"));
+        Assert.False(doctorCanvas.overrideSorting || Find(popup, "TutorialView/DarkenedFocusOverlay").GetComponent<UnityEngine.UI.Image>().enabled);
+        Assert.False(Active(popup, "Doctors/Doctor1/UpgradeArrow"));
+        Assert.Equal("DoctorUpgradeDoUpgrade", Step);
+        var profile = DoctorProfilePopupScreen.Instance;
+        Assert.True(profile.isShown);
+        Assert.True(Active(profile, "Dialog/LevelUp/FreeText") && !Active(profile, "Dialog/LevelUp/Cost"));
+        Assert.Equal("This first upgrade is free. Tap Upgrade.", Tooltip(profile));
+
+        // The upgrade spends the token, not the price, and the summary follows 2.5 s later.
+        int regular = Api.Currency.GetBalance(StaticCurrencies.Regular);
+        Tap(profile, "Dialog/LevelUp/LevelUpButton");
+        Assert.Equal(2, Api.Doctors.GetDoctorLevel("Doctor_001"));
+        Assert.Equal(0, Api.Currency.GetBalance("DoctorUpgradeToken"));
+        Assert.Equal(regular, Api.Currency.GetBalance(StaticCurrencies.Regular));
+        Assert.False(Active(profile, "TutorialView/TutorialTooltip"));
+        Assert.Equal("DoctorUpgradeSummarize", Step);
+        Frames(140);
+        Assert.False(TutorialDialogPopupScreen.Instance.isShown);
+        RunUntil(() => TutorialDialogPopupScreen.Instance.isShown, "no summary", 20);
+        Assert.Equal(new[] { "Upgraded doctors heal more." }, ReadDialog());
+        Assert.Equal("ColorBombIntro", Step);
+        Assert.False(GenericPopupScreen.Instance.isShown);
+    }
+
+    [Fact]
+    public void TheLastLevelsWinQueuesItsStoryForTheMapAndItsSurveyOpensTheLink()
+    {
+        // The final episode's resolution follows a win of the last level.
+        BootPastIntro(data);
+        int last = Api.Puzzle.GetMaxLevel();
+        Tap(SagaMapScreen.Instance, "DebugButton");
+        Api.ExecuteCommand(new CommandApi.Debug_SkipLevels(last - 1));
+        Tap(DebugScreen.Instance, "CloseButton");
+        OpenLevel(last);
+        Tap(Match, "Hud/DebugWinButton");
+        RunUntil(() => PuzzleResultsScreen.Instance.isShown, "no results");
+        Assert.Equal("Ep100Resolution", Api.Tutorial.GetQueuedSagaMapStorySequence());
+        Tap(PuzzleResultsScreen.Instance, "ContinueButton");
+        OpenLootBoxes(() => Active(LootScreen.Instance, "ContinueButton"));
+        Tap(LootScreen.Instance, "ContinueButton");
+
+        // The map tells the story; once read it is viewed and no longer queued.
+        Assert.True(SagaMapScreen.Instance.isShown);
+        Assert.Equal(new[] { "Every patient is back on their feet.", "The hospital is calm at last. Thank you, doctor!" }, ReadDialog());
+        Assert.Null(Api.Tutorial.GetQueuedSagaMapStorySequence());
+        Assert.Null(Api.Tutorial.GetActiveStoryDialog(d => d.LevelNum == last).Item1);
+
+        // The survey popup: OK opens the link and marks the survey clicked.
+        var survey = GenericPopupScreen.Instance;
+        Assert.True(survey.isShown);
+        Assert.Equal("Thanks for playing!", Text(survey, "Header/Title"));
+        Assert.Equal("Take the survey", Text(survey, "OkButton/Label"));
+        Assert.True(Active(survey, "NoButton"));
+        Assert.Equal("Not now", Text(survey, "NoButton/Label"));
+        Assert.True(Api.User.ShowSurveyPip());
+        Tap(survey, "OkButton");
+        Assert.Equal("http://localhost/survey", Application.openedURL);
+        Assert.False(Api.User.ShowSurveyPip());
+        Assert.False(survey.isShown);
+
+        // The map again: nothing is told twice.
+        ReopenMap();
+        Assert.True(SagaMapScreen.Instance.isShown);
+        Assert.False(TutorialDialogPopupScreen.Instance.isShown || survey.isShown);
+    }
+}
