@@ -144,7 +144,7 @@ public class PuzzleEndTests : PlayedLevelTests
     [Fact]
     public void ATimeLimitCountsDownOnTheMoveCounterAndEndsTheLevelWhenItRunsOut()
     {
-        // Level 10 the newest open level (not the last since the tutorial's levels), so its loss is blocked.
+        // Level 10 opened as the newest level (no longer the last one), so its loss is a blocked loss.
         BootToMap(data);
         Api.ExecuteCommand(new CommandApi.Debug_SkipLevels(9));
         OpenLevel(10);
