@@ -105,7 +105,7 @@ public class TutorialMetaTests : PlayedLevelTests
         Assert.False(Active(loot, "LootBoxes/LootBox3/Highlight"));
 
         // Its OK moves on and opens the map, where the next step waits at level 2's popup.
-        Tap(loot, "TutorialView/TutorialTooltip/OkButton");
+        Tap(loot, "TutorialView/TutorialTooltip/ContinueButton");
         Assert.False(Active(loot, "TutorialView/TutorialTooltip"));
         Assert.True(SagaMapScreen.Instance.isShown && !loot.isShown);
         Assert.Equal("DoctorUpgradeIntro", Step);
