@@ -105,7 +105,7 @@ public class TutorialMetaTests : PlayedLevelTests
         Assert.False(Active(loot, "LootBoxes/LootBox3/Highlight"));
 
         // Its OK moves on and opens the map, where the next step waits at level 2's popup.
-        Tap(loot, "TutorialView/TutorialTooltip/OkButton");
+        Tap(loot, "TutorialView/TutorialTooltip/ContinueButton");
         Assert.False(Active(loot, "TutorialView/TutorialTooltip"));
         Assert.True(SagaMapScreen.Instance.isShown && !loot.isShown);
         Assert.Equal("DoctorUpgradeIntro", Step);
@@ -215,5 +215,101 @@ public class TutorialMetaTests : PlayedLevelTests
         ReopenMap();
         Assert.True(SagaMapScreen.Instance.isShown);
         Assert.False(TutorialDialogPopupScreen.Instance.isShown || survey.isShown);
+    }
+
+    /// <summary>Plays the level from the map: its popup (reading what is told over it), the board,
+    /// the moves given, a debug win, the results and loot, back to the map.</summary>
+    static void PlayAndWin(int levelNum, System.Action onBoard = null)
+    {
+        Tap(SagaMapScreen.Instance, "DebugButton");
+        Tap(DebugScreen.Instance, "AddEnergyButton");
+        Tap(DebugScreen.Instance, "CloseButton");
+        Tap(SagaMapScreen.Instance, "Levels/Level" + levelNum);
+        ReadDialog();
+        Tap(PuzzleSelectPopupScreen.Instance, "PlayButton");
+        RunUntilIdle();
+        SeedBoard(levelNum);
+        ReadDialog();
+        onBoard?.Invoke();
+        Tap(Match, "Hud/DebugWinButton");
+        RunUntil(() => PuzzleResultsScreen.Instance.isShown, "no results");
+        Tap(PuzzleResultsScreen.Instance, "ContinueButton");
+        OpenLootBoxes(() => Active(LootScreen.Instance, "ContinueButton") || Step == "UpgradeCurrencyIntro");
+        if (Step == "UpgradeCurrencyIntro")
+        {
+            Tap(LootScreen.Instance, "TutorialView/TutorialTooltip/ContinueButton");
+        }
+        else
+        {
+            Tap(LootScreen.Instance, "ContinueButton");
+        }
+        ReadDialog();
+        // No error popup; only the last level's story ends with the survey.
+        Assert.Equal(levelNum == Api.Puzzle.GetMaxLevel(), GenericPopupScreen.Instance.isShown);
+    }
+
+    static void Read(string step)
+    {
+        Assert.Equal(step, Step);
+        Tap(Match.GetComponentInChildren<MatchGameScreenTutorialView>(), "TutorialTooltip/ContinueButton");
+    }
+
+    [Fact]
+    public void ANewPlayerIsTakenThroughTheWholeTutorial()
+    {
+        int journal = AndroidJavaObject.Journal.Length;
+        BootPastIntro(data);
+        PlayAndWin(1, () => { Swipe(2, 4, 2, 3); RunUntilIdle(); Read("HealPatientIntro"); });
+        Assert.Equal("DoctorUpgradeIntro", Step);
+        Tap(SagaMapScreen.Instance, "Levels/Level2");
+        ReadDialog();
+        Tap(PuzzleSelectPopupScreen.Instance, "Doctors/Doctor1");
+        Tap(DoctorProfilePopupScreen.Instance, "Dialog/LevelUp/LevelUpButton");
+        RunUntil(() => TutorialDialogPopupScreen.Instance.isShown, "no summary", 200);
+        ReadDialog();
+        Tap(DoctorProfilePopupScreen.Instance, "CloseButton");
+        PlayAndWin(2, () => { Swipe(3, 4, 3, 3); RunUntilIdle(); Swipe(3, 3, 3, 3); RunUntilIdle(); Assert.Equal("ColorBombActivate", Step); });
+        PlayAndWin(3, () => Read("PuzzleGoalsIntro"));
+        PlayAndWin(4, () =>
+        {
+            Read("SkillIntro");
+            Swipe(4, 4, 4, 3);
+            RunUntilIdle();
+            Frames(70);
+            Read("SkillCharging");
+            Match.ChargeDoctor(Match3.CandyColor.Blue, 10);
+            Frames(130);
+            Assert.Equal("SkillReady", Step);
+            Match.DoctorsByCandyColors[Match3.CandyColor.Blue].transform.Find("SkillButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Frames(1);
+            Swipe(3, 3, 3, 3);
+            RunUntilIdle();
+            Assert.Equal("SkillActivate", Step);
+        });
+        PlayAndWin(5, () => Read("SkillReminder"));
+        PlayAndWin(6, () => Read("CollectionMechanic"));
+        PlayAndWin(7, () => { Assert.Equal("IceMechanic", Step); Swipe(2, 7, 2, 6); RunUntilIdle(); });
+        PlayAndWin(8, () => Read("GachaTokenIntro"));
+        PlayAndWin(9);
+        PlayAndWin(10);
+        PlayAndWin(11, () => Read("BandageMechanic"));
+        PlayAndWin(12, () =>
+        {
+            Read("SwitchSkillIntro");
+            Match.ChargeDoctor(Match3.CandyColor.Yellow, 14);
+            Frames(60);
+            Assert.Equal("SwitchSkillReady", Step);
+            Match.DoctorsByCandyColors[Match3.CandyColor.Yellow].transform.Find("SkillButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Frames(1);
+            Assert.Equal("SwitchSkillActivate", Step);
+        });
+        Assert.Equal("VirusIntro", Step);
+        PlayAndWin(13, () => Read("VirusMechanic"));
+        Assert.True(Api.Tutorial.IsTutorialComplete());
+        var calls = AnalyticsTests.CallsAfter(journal, c => c.Any(call => call.EndsWith("tutorialComplete()")));
+        // Every step was taken, in order, and then the completion was reported.
+        Assert.Equal(new[] { "Start" }.Concat(System.Enum.GetNames(typeof(TutorialStep)).Where(n => n != "Complete")),
+            calls.Where(c => c.StartsWith("Helios.ftueStep(")).Select(c => c.Substring(16, c.Length - 17)));
+        Assert.Contains(calls, c => c.EndsWith("tutorialComplete()"));
     }
 }
