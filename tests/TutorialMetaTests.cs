@@ -268,7 +268,8 @@ public class TutorialMetaTests : PlayedLevelTests
         RunUntil(() => TutorialDialogPopupScreen.Instance.isShown, "no summary", 200);
         ReadDialog();
         Tap(DoctorProfilePopupScreen.Instance, "CloseButton");
-        PlayAndWin(2, () => { Swipe(3, 4, 3, 3); RunUntilIdle(); Swipe(3, 3, 3, 3); RunUntilIdle(); Assert.Equal("ColorBombActivate", Step); });
+        // The five-match sets off five cascade waves, each held a second for its doctor: over 600 frames.
+        PlayAndWin(2, () => { Swipe(3, 4, 3, 3); RunUntilIdle(1200); Swipe(3, 3, 3, 3); RunUntilIdle(); Assert.Equal("ColorBombActivate", Step); });
         PlayAndWin(3, () => Read("PuzzleGoalsIntro"));
         PlayAndWin(4, () =>
         {
@@ -306,10 +307,10 @@ public class TutorialMetaTests : PlayedLevelTests
         Assert.Equal("VirusIntro", Step);
         PlayAndWin(13, () => Read("VirusMechanic"));
         Assert.True(Api.Tutorial.IsTutorialComplete());
-        var calls = AnalyticsTests.CallsAfter(journal, c => c.Any(call => call.EndsWith("tutorialComplete()")));
+        var calls = AnalyticsTests.CallsAfter(journal, c => c.Any(call => call.EndsWith("tutorialComplete(null)")));
         // Every step was taken, in order, and then the completion was reported.
         Assert.Equal(new[] { "Start" }.Concat(System.Enum.GetNames(typeof(TutorialStep)).Where(n => n != "Complete")),
             calls.Where(c => c.StartsWith("Helios.ftueStep(")).Select(c => c.Substring(16, c.Length - 17)));
-        Assert.Contains(calls, c => c.EndsWith("tutorialComplete()"));
+        Assert.Contains(calls, c => c.EndsWith("tutorialComplete(null)"));
     }
 }
