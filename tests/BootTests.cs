@@ -11,8 +11,8 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
-/// A test that runs the game in a persistent-data folder of its own; the objects, coroutines and
-/// tweens it leaves go when it ends, and so does the folder.
+/// A test that runs the game in a persistent-data folder of its own; the objects, coroutines,
+/// tweens and event listeners it leaves go when it ends, and so does the folder.
 /// </summary>
 public abstract class GameRunTests : IDisposable
 {
@@ -21,6 +21,11 @@ public abstract class GameRunTests : IDisposable
     public void Dispose()
     {
         Engine.DestroyAll();
+        // As in a new program, no listener is left: a destroyed board would still take the next board's events.
+        foreach (string field in new[] { "delegates", "delegateLookup" })
+        {
+            ((System.Collections.IDictionary)typeof(EventManager).GetField(field, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null)).Clear();
+        }
         if (Directory.Exists(data))
         {
             Directory.Delete(data, true);

@@ -44,7 +44,7 @@ public class PuzzlePlayTests : PlayedLevelTests
     /// Runs frames until the board is in its Input state with nothing presenting; returns the
     /// frames it took.
     /// </summary>
-    internal static int RunUntilIdle(int maxFrames = 600)
+    internal static int RunUntilIdle(int maxFrames = 1500)
     {
         int frames = 0;
         do

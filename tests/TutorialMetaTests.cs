@@ -248,12 +248,14 @@ public class TutorialMetaTests : PlayedLevelTests
         Assert.Equal(levelNum == Api.Puzzle.GetMaxLevel(), GenericPopupScreen.Instance.isShown);
     }
 
+    /// <summary>Closes the board's tooltip, shown for the step named.</summary>
     static void Read(string step)
     {
         Assert.Equal(step, Step);
         Tap(Match.GetComponentInChildren<MatchGameScreenTutorialView>(), "TutorialTooltip/ContinueButton");
     }
 
+    // Every step in play, from the program's start to the tutorial's end, each level from the map.
     [Fact]
     public void ANewPlayerIsTakenThroughTheWholeTutorial()
     {
@@ -268,8 +270,7 @@ public class TutorialMetaTests : PlayedLevelTests
         RunUntil(() => TutorialDialogPopupScreen.Instance.isShown, "no summary", 200);
         ReadDialog();
         Tap(DoctorProfilePopupScreen.Instance, "CloseButton");
-        // The five-match sets off five cascade waves, each held a second for its doctor: over 600 frames.
-        PlayAndWin(2, () => { Swipe(3, 4, 3, 3); RunUntilIdle(1200); Swipe(3, 3, 3, 3); RunUntilIdle(); Assert.Equal("ColorBombActivate", Step); });
+        PlayAndWin(2, () => { Swipe(3, 4, 3, 3); RunUntilIdle(); Swipe(3, 3, 3, 3); RunUntilIdle(); Assert.Equal("ColorBombActivate", Step); });
         PlayAndWin(3, () => Read("PuzzleGoalsIntro"));
         PlayAndWin(4, () =>
         {
