@@ -36,21 +36,13 @@ public class TutorialBoardTests : PlayedLevelTests
         SeedBoard(levelNum);
     }
 
-    static void ReadDialogs()
-    {
-        while (TutorialDialogPopupScreen.Instance.isShown)
-        {
-            Tap(TutorialDialogPopupScreen.Instance, "ContinueButton");
-        }
-    }
-
     static void WinOrLose(string debugButton)
     {
         Tap(Match, "Hud/" + debugButton);
         RunUntil(() => PuzzleResultsScreen.Instance.isShown, "no results");
     }
 
-    static void TapSkill(CandyColor doctorColour)
+    internal static void TapSkill(CandyColor doctorColour)
     {
         Match.DoctorsByCandyColors[doctorColour].transform.Find("SkillButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         Frames(1);
@@ -113,7 +105,7 @@ public class TutorialBoardTests : PlayedLevelTests
     public void AMoveAdvancesColorBombIntroAndAWinEndsColorBombActivate()
     {
         OpenAtStep("ColorBombIntro", 2);
-        ReadDialogs();
+        TutorialMetaTests.ReadDialog();
 
         Assert.True(Shown("TutorialTooltip"));
         Assert.True(new[] { 39, 28, 29, 30, 31, 32 }.All(Focused) && !Focused(40));

@@ -22,7 +22,7 @@ public class TutorialMetaTests : PlayedLevelTests
     static string Tooltip(Component screen) { return Text(screen, "TutorialView/TutorialTooltip/Dialog/ChatBubble/Description"); }
 
     /// <summary>Reads the dialog popup to its end; returns the lines read.</summary>
-    static string[] ReadDialog()
+    internal static string[] ReadDialog()
     {
         var dialog = TutorialDialogPopupScreen.Instance;
         var lines = new System.Collections.Generic.List<string>();
@@ -255,6 +255,16 @@ public class TutorialMetaTests : PlayedLevelTests
         Tap(Match.GetComponentInChildren<MatchGameScreenTutorialView>(), "TutorialTooltip/ContinueButton");
     }
 
+    /// <summary>Charges the doctor's skill, which leads to the ready step named; once its highlight
+    /// has come, taps the skill.</summary>
+    static void ChargeAndTapSkill(Match3.CandyColor colour, int energy, string ready)
+    {
+        Match.ChargeDoctor(colour, energy);
+        RunUntil(() => Step == ready, "the charge does not lead to " + ready);
+        Frames(70);
+        TutorialBoardTests.TapSkill(colour);
+    }
+
     // Every step in play, from the program's start to the tutorial's end, each level from the map.
     [Fact]
     public void ANewPlayerIsTakenThroughTheWholeTutorial()
@@ -279,11 +289,7 @@ public class TutorialMetaTests : PlayedLevelTests
             RunUntilIdle();
             Frames(70);
             Read("SkillCharging");
-            Match.ChargeDoctor(Match3.CandyColor.Blue, 10);
-            Frames(130);
-            Assert.Equal("SkillReady", Step);
-            Match.DoctorsByCandyColors[Match3.CandyColor.Blue].transform.Find("SkillButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-            Frames(1);
+            ChargeAndTapSkill(Match3.CandyColor.Blue, 10, "SkillReady");
             Swipe(3, 3, 3, 3);
             RunUntilIdle();
             Assert.Equal("SkillActivate", Step);
@@ -298,11 +304,7 @@ public class TutorialMetaTests : PlayedLevelTests
         PlayAndWin(12, () =>
         {
             Read("SwitchSkillIntro");
-            Match.ChargeDoctor(Match3.CandyColor.Yellow, 14);
-            Frames(60);
-            Assert.Equal("SwitchSkillReady", Step);
-            Match.DoctorsByCandyColors[Match3.CandyColor.Yellow].transform.Find("SkillButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-            Frames(1);
+            ChargeAndTapSkill(Match3.CandyColor.Yellow, 14, "SwitchSkillReady");
             Assert.Equal("SwitchSkillActivate", Step);
         });
         Assert.Equal("VirusIntro", Step);
