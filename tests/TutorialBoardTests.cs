@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Threading;
 using GameServer;
 using Match3;
 using UnityEngine;
@@ -46,19 +45,6 @@ public class TutorialBoardTests : PlayedLevelTests
     {
         Match.DoctorsByCandyColors[doctorColour].transform.Find("SkillButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         Frames(1);
-    }
-
-    /// <summary>Waits for the analytics worker to pass the SDK the call "Method(args)" made after
-    /// journal entry start.</summary>
-    static bool SdkCalled(int start, string call)
-    {
-        var deadline = DateTime.UtcNow.AddSeconds(10);
-        Func<bool> called = () => AndroidJavaObject.Journal.Skip(start).Any(c => c.Method + "(" + string.Join(",", c.Args) + ")" == call);
-        while (!called() && DateTime.UtcNow < deadline)
-        {
-            Thread.Sleep(10);
-        }
-        return called();
     }
 
     [Fact]
@@ -189,7 +175,9 @@ public class TutorialBoardTests : PlayedLevelTests
 
         WinOrLose("DebugWinButton");
         Assert.True(Api.Tutorial.IsTutorialComplete());
-        Assert.True(SdkCalled(start, "ftueStep(VirusMechanic)") && SdkCalled(start, "tutorialComplete()"));
+        var calls = AnalyticsTests.CallsAfter(start, c => c.Contains("Helios.tutorialComplete(null)"));
+        Assert.Contains("Helios.ftueStep(VirusMechanic)", calls);
+        Assert.Contains("Helios.tutorialComplete(null)", calls);
         Assert.False(GenericPopupScreen.Instance.isShown);
     }
 }
