@@ -280,11 +280,26 @@ public class MenuTests : GameRunTests
 
         Tap(debug, "ResetDataButton");
         Assert.False(Api.Tutorial.IsTutorialComplete());
-        Assert.Equal(before[StaticCurrencies.Regular], Api.Currency.GetBalance(StaticCurrencies.Regular));
+        Tap(debug, "AddRegularButton");
+        Assert.Equal(before[StaticCurrencies.Regular] + 1000, Api.Currency.GetBalance(StaticCurrencies.Regular));
+        Assert.Equal(Api.Currency.GetBalance(StaticCurrencies.Regular).ToString(), Text(TopBar.Find("Regular"), "Text"));
+        Frames(61);
+        Assert.NotNull(Api.Tournaments.GetActiveTournament());
 
         Tap(debug, "CloseButton");
         Assert.False(debug.isShown);
         Assert.True(SagaMapScreen.Instance.gameObject.activeInHierarchy);
+        Assert.False(Find(SagaMapScreen.Instance, "Levels/Level2").GetComponent<Button>().interactable);
+        Transform info = Find(SagaMapScreen.Instance, "UserInfo");
+        Assert.Equal(Api.User.GetName(), Text(info, "PlayerName"));
+        Tap(info, "PlayerName");
+        var input = Find(info, "NameInput").GetComponent<TMP_InputField>();
+        input.text = "Dr. Reset";
+        input.onEndEdit.Invoke(input.text);
+        Engine.SendToAll("OnApplicationPause", true);
+        string saved = File.ReadAllText(Path.Combine(data, "server", "gamestate0.json"));
+        Assert.Contains("Dr. Reset", saved);
+        Assert.Contains("\"Regular\": " + Api.Currency.GetBalance(StaticCurrencies.Regular), saved);
     }
 
     [Fact]

@@ -141,15 +141,10 @@ public class GameServerManager : MonoBehaviour {
 
 	public void ResetData()
 	{
-		// Resets each player to a fresh seeded state in memory only; nothing is saved here.
-		IRandom rand = new hhRandom(Environment.TickCount);
+		// Resets each player's existing state in place, so every holder of it sees the fresh one;
+		// nothing is saved here.
 		for (int i = 0; i < NUM_PLAYERS; ++i)
 		{
-			gs[i] = GameServer.GameStateData.CreateEmpty();
-			var commandContext = GameServer.CommandContext.Create(rand.Next(), tuning);
-			commandSystem[i] = new GameServer.CommandSystem(gs[i], commandContext);
-			serverApis[i] = null;
-
 			// Seed
 			commandSystem[i].Execute(new GameServer.CommandApi.CreateNewGameState());
 		}

@@ -11,13 +11,14 @@ public class UserInfoWidget : GameMenuWidget {
     }
 
     /// <summary>
-    /// The name is re-read from game state every time the widget opens.
+    /// The name is re-read from game state every time the widget opens or its menu is refreshed.
     /// </summary>
     protected override void OnOpen () {
         playerNameText.SetText(gamestate.User.GetName());
     }
 
     protected override void OnRefresh () {
+        playerNameText.SetText(gamestate.User.GetName());
     }
 
     protected override void OnClose () {
