@@ -281,16 +281,16 @@ public class ServerJobsTests : GameRunTests
         EventManager.AddListener(onCompleted);
         try
         {
-            using (new ServerTime.FreezeGun(T0))
+            using (new ServerTime.FreezeGun(new DateTime(2026, 12, 9, 12, 0, 0, DateTimeKind.Utc)))
             {
                 BootTests.Boot(data);
                 var api = GameServerManager.Instance.GetGameStateApi();
                 string first = api.Tournaments.GetActiveTournament();
                 Assert.Equal("Golden", api.Tournaments.GetTournamentTuningId(first));
-                Assert.Equal(new DateTime(2019, 3, 4), api.Tournaments.GetStartTime());
+                Assert.Equal(new DateTime(2026, 12, 7), api.Tournaments.GetStartTime());
                 DateTime end = api.Tournaments.GetEndTime();
 
-                using (new ServerTime.FreezeGun(end.AddMinutes(1)))
+                using (new ServerTime.FreezeGun(end.AddSeconds(5)))
                 {
                     for (int i = 0; i < 70; i++)
                     {

@@ -1199,7 +1199,7 @@ namespace GameServer
 					numIters = baseTime;
 				}
 				var elapsedTime = commandTime - numIters;
-				var Iter = (int)((float)elapsedTime.Ticks / (float)tournament.Duration.Ticks);
+				var Iter = (int)(elapsedTime.Ticks / tournament.Duration.Ticks);
 				if (numIters == baseTime) {
 					tournament.StartTime = ServerTime.UtcNow;
 				}
