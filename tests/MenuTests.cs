@@ -110,10 +110,12 @@ public class MenuTests : GameRunTests
         Assert.True(SagaMapScreen.Instance.gameObject.activeInHierarchy);
         Assert.Equal(Color.white, Find(bottom, "SagaMapButton/Label").GetComponent<TMP_Text>().color);
 
-        // The hospital's OK and the back key both leave it for the map.
-        HospitalScreen.Show();
+        // The hospital's OK and the back key both leave it for the map, whose button is highlighted again.
+        Tap(bottom, "HospitalButton");
+        Frames(10);
         Tap(HospitalScreen.Instance, "OkButton");
         Assert.True(SagaMapScreen.Instance.gameObject.activeInHierarchy);
+        Assert.Equal(Color.white, Find(bottom, "SagaMapButton/Label").GetComponent<TMP_Text>().color);
         HospitalScreen.Show();
         Input.keysDown.Add(KeyCode.Escape);
         Frames(1);

@@ -7,7 +7,8 @@ using UnityEngine.UI;
 /// <summary>
 /// Home screen: one button per level up to the tuned maximum, open up to the player's unlocked
 /// level (a locked level's button is not interactable). An open level opens its puzzle select
-/// popup. Opening the map highlights its bottom panel button and starts its tutorial view.
+/// popup. Opening the map, or coming back to it, highlights its bottom panel button; opening it
+/// starts its tutorial view.
 /// </summary>
 public class SagaMapScreen : GameMenu<SagaMapScreen>
 {
@@ -37,6 +38,8 @@ public class SagaMapScreen : GameMenu<SagaMapScreen>
     protected override void OnRefresh()
     {
         base.OnRefresh();
+
+        BottomPanelWidget.HighlightSagaMapButton();
 
         UpdateLevelButtons();
     }
