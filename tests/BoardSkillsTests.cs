@@ -40,10 +40,10 @@ public class BoardSkillsTests : PlayedLevelTests
         SeedBoard(seed);
     }
 
-    /// <summary>The debug screen's button, opened over the match: fills every deck doctor's skill.</summary>
+    /// <summary>The debug screen's button, opened by the match's Hud: fills every deck doctor's skill.</summary>
     static void ChargeAllSkills()
     {
-        DebugScreen.Show();
+        Tap(Match, "Hud/DebugButton");
         Tap(DebugScreen.Instance, "ChargeSkillsButton");
         Tap(DebugScreen.Instance, "CloseButton");
         Frames(40);
