@@ -127,6 +127,7 @@ public class PuzzlePlayTests : PlayedLevelTests
 
         Assert.False(popup.isShown);
         Assert.True(Match.isShown && Match.gameStarted && !Match.gameFinished);
+        Assert.False(BottomPanelWidget.Instance.gameObject.activeSelf);
         Assert.Equal(energy - 1, Api.Currency.GetBalance(StaticCurrencies.Energy));
 
         // The board: 9 x 9 candies as Levels/1 places them, one unit apart, centred across.

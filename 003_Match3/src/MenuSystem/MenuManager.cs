@@ -8,7 +8,8 @@ namespace MenuSystem
 	/// Makes every menu from its view at start (inactive, each registered as its type's Instance),
 	/// keeps the open menus in a stack and sorts their canvases in that order, a step apart so that
 	/// a menu's raised parts stay under the next menu. A screen opened over another hides it until it
-	/// closes. The back key goes to the top menu; every shown menu gets OnUpdate each frame.
+	/// closes. The back key goes to the top menu; every shown menu gets OnUpdate each frame. The
+	/// bottom panel shows only while no open menu hides the top bar (not over a match).
 	/// </summary>
 	public class MenuManager : Singleton<MenuManager>
 	{
@@ -143,6 +144,14 @@ namespace MenuSystem
 			if (topBar != null)
 			{
 				topBar.SetActive(!DebugScreenShotMode && stack.Count > 0 && stack[stack.Count - 1].ShowTopBar);
+			}
+			if (stack.TrueForAll(menu => menu.ShowTopBar))
+			{
+				BottomPanelWidget.Show();
+			}
+			else
+			{
+				BottomPanelWidget.Hide();
 			}
 		}
 	}
