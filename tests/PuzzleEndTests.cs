@@ -153,6 +153,11 @@ public class PuzzleEndTests : PlayedLevelTests
         Assert.Equal("5", Text(Match, "Hud/MoveCount/Text"));
         Frames(60);
         Assert.Equal("4", Text(Match, "Hud/MoveCount/Text"));
+        // The pause menu stops the clock.
+        Tap(Match, "Hud/PauseButton");
+        Frames(2 * 60);
+        Tap(SettingsScreen.Instance, "ResumeButton");
+        Assert.Equal("4", Text(Match, "Hud/MoveCount/Text"));
         Frames(3 * 60);
         Assert.Equal("1", Text(Match, "Hud/MoveCount/Text"));
         Assert.False(Match.gameFinished);

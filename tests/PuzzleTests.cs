@@ -207,6 +207,9 @@ public class PuzzlePlayTests : PlayedLevelTests
         Tap(Match, "Hud/PauseButton");
         Assert.True(pause.isShown && Match.isShown);
         Assert.True(Find(pause, "MusicToggle").GetComponent<Toggle>().isOn && Find(pause, "SoundFxToggle").GetComponent<Toggle>().isOn);
+        // The board under it takes no swipe (this one makes the five).
+        Swipe(3, 0, 3, 1);
+        Assert.Equal("25", Text(Match, "Hud/MoveCount/Text"));
         Tap(pause, "ResumeButton");
         Assert.False(pause.isShown);
         Assert.True(Match.gameStarted && !Match.gameFinished && Board.CanHandleInput);

@@ -5,6 +5,7 @@ using UnityEngine.UI;
 /// <summary>
 /// Settings popup opened as the match's pause menu: music and sound effect toggles that follow the
 /// saved audio settings, resume (closes the popup) and abandon (closes it and aborts the match).
+/// Game time stands still while it is open, so the level under it does not move.
 /// </summary>
 public class SettingsScreen : GamePopup<SettingsScreen>
 {
@@ -27,6 +28,7 @@ public class SettingsScreen : GamePopup<SettingsScreen>
 
     public static void ShowAsPauseMenu()
     {
+        Time.timeScale = 0;
         Open();
     }
 
@@ -47,6 +49,7 @@ public class SettingsScreen : GamePopup<SettingsScreen>
     {
         base.OnClose();
 
+        Time.timeScale = 1;
         Singleton<AudioManager>.Instance.Events.hubScreen.popUpCloseHud.Play();
     }
 

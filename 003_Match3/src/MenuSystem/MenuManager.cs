@@ -8,8 +8,9 @@ namespace MenuSystem
 	/// Makes every menu from its view at start (inactive, each registered as its type's Instance),
 	/// keeps the open menus in a stack and sorts their canvases in that order, a step apart so that
 	/// a menu's raised parts stay under the next menu. A screen opened over another hides it until it
-	/// closes. The back key goes to the top menu; every shown menu gets OnUpdate each frame. The
-	/// bottom panel shows only while no open menu hides the top bar (not over a match).
+	/// closes. The back key goes to the top menu; every shown menu gets OnUpdate each frame, unless
+	/// the pause menu has stopped game time. The bottom panel shows only while no open menu hides
+	/// the top bar (not over a match).
 	/// </summary>
 	public class MenuManager : Singleton<MenuManager>
 	{
@@ -53,7 +54,7 @@ namespace MenuSystem
 			}
 			foreach (Menu menu in stack.ToList())
 			{
-				if (menu.isShown && menu.gameObject.activeSelf)
+				if (menu.isShown && menu.gameObject.activeSelf && Time.timeScale > 0)
 				{
 					menu.OnUpdate();
 				}
