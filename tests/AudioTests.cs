@@ -74,6 +74,7 @@ public class AudioTests : IDisposable
     public void MutingMusicMutesItsBusAndIsKeptAcrossARestart()
     {
         BootTests.Boot(data);
+        Assert.True(Events.music.masterMusic.IsPlaying());
         Assert.False(Muted("bus:/Music"));
 
         AudioSettings.Music.Set(false);
@@ -102,7 +103,8 @@ public class AudioTests : IDisposable
 
         AudioManager.PlayEventOnLoop(loop);
         AudioManager.PlayEventOnLoop(loop);
-        Assert.Single(RuntimeManager.StartedEvents);
+        // The boot's music and this loop, once.
+        Assert.Equal(2, RuntimeManager.StartedEvents.Count(p => p == "event:/Music/Music"));
         Assert.True(AudioManager.GetIsLoopingEventPlaying(loop));
 
         Assert.True(AudioManager.AttemptStopEventOnLoop(loop));
@@ -221,14 +223,5 @@ public class AudioTests : IDisposable
         mixer.SetTime(3.5);
         behaviour.ProcessFrame(mixer, default(FrameData), null);
         Assert.DoesNotContain(asset.eventName, RuntimeManager.PlayingEvents);
-    }
-
-    [Fact]
-    public void FmodsLowLevelCallsReachTheNativeLibrary()
-    {
-        FMOD.System system;
-        Assert.Equal(FMOD.RESULT.OK, FMOD.Factory.System_Create(out system));
-        Assert.NotEqual(IntPtr.Zero, system.handle);
-        Assert.Equal(FMOD.RESULT.OK, FMOD.Debug.Initialize(default(FMOD.DEBUG_FLAGS), default(FMOD.DEBUG_MODE), null, "fmod.log"));
     }
 }

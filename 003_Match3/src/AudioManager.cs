@@ -27,7 +27,7 @@ public class AudioManager : PersistentSingleton<AudioManager>
     }
 
     protected void Start() {
-
+        Events.music.masterMusic.Play();
     }
 
     /// <summary>
