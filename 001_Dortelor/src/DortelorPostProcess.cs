@@ -72,6 +72,12 @@ namespace Dortelor
                     ColorGradingTexture = foundTexture;
                 }
             }
+
+            // Takes the effects of the profile in force, which was applied before this existed.
+            string bloom = QualitySettingsManager.Instance.GetSettingValue(QualitySettingsProfile.SettingType.PostBloomEnabled);
+            UseBloom = bloom == "" ? UseBloom : System.Convert.ToBoolean(bloom);
+            string colorGrading = QualitySettingsManager.Instance.GetSettingValue(QualitySettingsProfile.SettingType.PostColorGradingEnabled);
+            useColorGrading = colorGrading == "" ? useColorGrading : System.Convert.ToBoolean(colorGrading);
         }
         private void OnPreRender()
         {

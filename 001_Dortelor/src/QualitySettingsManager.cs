@@ -33,6 +33,7 @@ namespace Dortelor
 
         private void Awake()
         {
+            DontDestroyOnLoad(gameObject);
             // This turns off stack traces for every Debug.Log in the application, not only the
             // hardware dump below.
             Application.SetStackTraceLogType(LogType.Log, StackTraceLogType.None);
