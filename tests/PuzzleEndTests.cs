@@ -50,7 +50,9 @@ public class PuzzleEndTests : PlayedLevelTests
         OpenLevel(9);
         SeedBoard(9);
         Swipe(2, 4, 2, 3);
-        RunUntil(() => Match.gameFinished, "the level is not won");
+        // The level ends as the board settles, its last candy landed.
+        RunUntilIdle();
+        Assert.True(Match.gameFinished, "the level is not won");
     }
 
     [Fact]
@@ -125,7 +127,8 @@ public class PuzzleEndTests : PlayedLevelTests
         Assert.True(Match.Patient.IsFullHealth());
         Assert.False(Match.gameFinished);
         Swipe(6, 4, 7, 4);
-        RunUntil(() => Match.gameFinished, "the level does not end");
+        RunUntilIdle();
+        Assert.True(Match.gameFinished, "the level does not end");
 
         Assert.Equal(0, Board.currentLimit);
         Assert.Equal(PuzzleResultDetailed.BlockedLoss, Result.puzzleResultDetailed);

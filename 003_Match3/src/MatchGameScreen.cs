@@ -659,7 +659,7 @@ public class MatchGameScreen : GameMenu<MatchGameScreen>
 
 	/// <summary>
 	/// Nothing is decided while the screen is inactive, after the game has finished, or while the
-	/// board is changing state. A later call has to re-check.
+	/// board is changing state or its candies fly; the last candy's heal or the settled board re-checks.
 	/// </summary>
 	public void CheckEndGame()
 	{

@@ -912,7 +912,7 @@ namespace Match3
 
     public bool StateTransitioning
     {
-      get { return numTilesPresenting != 0; }
+      get { return numTilesPresenting != 0 || collectingAndConsumingCount > 0; }
     }
 
     public List<GameObject> Tiles
@@ -1006,6 +1006,13 @@ namespace Match3
       }
 
       SetGameBoardState(EGameBoardState.Input);
+
+      // The settled board decides the end that a heal or the countdown could not decide while it
+      // moved; after a reshuffle, the next reshuffle's prompt decides it.
+      if ( ConsecutiveShuffleCount == 0 )
+      {
+        matchGameScreen.CheckEndGame();
+      }
     }
 
     /// <summary>
@@ -2304,6 +2311,7 @@ namespace Match3
 
       SetGameBoardState(EGameBoardState.Match_ConsumeCandies);
 
+      collectingAndConsumingCount += collectingCandies.Count;
       bool doctorExists = false;
 
       int collectedCount = 0;
@@ -2364,18 +2372,20 @@ namespace Match3
               item.particle.transform.DOMove( absorbDest, Tuning.game.candyConsumingTime ).SetEase( Ease.OutSine ).SetDelay( consumeTime ).
                 OnComplete(() =>
                 {
-                  matchGameScreen.HealPatient( candyColor );
                   fxPool.GetChargeSkillEffects(candyColor).ReturnObject( item.particle );
                   gameState.AddCandy( candyColor );
                   item.UpdateGoalUI( gameState );
+                  collectingAndConsumingCount--;
+                  matchGameScreen.HealPatient( candyColor );
 
                   collectedCount--;
                 });
             } else {
-              matchGameScreen.HealPatient( Tuning.game.defaultHeal );
               fxPool.GetChargeSkillEffects(candyColor).ReturnObject( item.particle );
               gameState.AddCandy( candyColor );
               item.UpdateGoalUI( gameState );
+              collectingAndConsumingCount--;
+              matchGameScreen.HealPatient( Tuning.game.defaultHeal );
 
               consumeCount++;
             }
