@@ -69,8 +69,9 @@ public class AfterPuzzleTests : PlayedLevelTests
         Assert.Equal(name, Text(Loot, "LootBoxes/LootBox2/Opened/DoctorName"));
         Assert.True(DoctorUnlockedPopupScreen.Instance.isShown);
         Tap(DoctorUnlockedPopupScreen.Instance, "CloseButton");
-        Frames(30);
-        Assert.False(DoctorUnlockedPopupScreen.Instance.isShown);
+        // Closed before its reaction's wait has passed: the reaction plays on the closed popup, no error.
+        Frames(70);
+        Assert.False(DoctorUnlockedPopupScreen.Instance.isShown || GenericPopupScreen.Instance.isShown);
 
         // No box is left to open: Continue and, after a win, Restart.
         Assert.True(Shown("ContinueButton") && Shown("RestartButton"));

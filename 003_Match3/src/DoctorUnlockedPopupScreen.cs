@@ -95,8 +95,8 @@ public class DoctorUnlockedPopupScreen : GamePopup<DoctorUnlockedPopupScreen>
         //unlock reaction so that it actually looks generous
         yield return BetterCoroutines.WaitForSeconds(Tuning.game.doctorUnlockAnimWaitTime);
         
-        // Needs an Animator somewhere under the container, otherwise this line throws.
-        _doctorRenderContainer.GetComponentInChildren<Animator>().SetTrigger("Reaction0");
+        // The model's Animator is found even once the popup has been closed.
+        _doctorRenderContainer.GetComponentInChildren<Animator>(true).SetTrigger("Reaction0");
     }
 
     protected override void OnCloseButtonClicked()
