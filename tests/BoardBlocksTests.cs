@@ -138,7 +138,9 @@ public class BoardBlocksTests : PlayedLevelTests
         Assert.Equal(1, kinds.Count(k => k == CollectableType.Cherry));
         Assert.InRange(kinds.Count(k => k == CollectableType.Watermelon), 1, 2);
 
-        // At the end a coin is worth 5, times level 6's collectable scaler (1.5), truncated.
+        // At the end a coin is worth 5, times level 6's collectable scaler (1.5), truncated; a
+        // collected cherry pays no currency, so it is no reward.
+        state.AddCollectable(CollectableType.Cherry);
         Assert.Equal(new[] { "Regular=7" }, Match.GetCollectionRewards().Select(kv => kv.Key + "=" + kv.Value));
         Assert.False(GenericPopupScreen.Instance.isShown);
     }
