@@ -167,17 +167,17 @@ public class BoardSkillsTests : PlayedLevelTests
     public void InASecondGameOneTapEntersBoosterModeOnceAndTheColourBombAndLollipopAct()
     {
         // Level 5 is played twice; the second game's buttons were initialized twice.
-        BootWithDeck("Doctor_007");
+        BootWithDeck("Doctor_007", "Doctor_006");
         Play(5, 3);
         Play(5, 3);
         int activated = 0;
         EventManager.AddListener<SkillActivatedEvent>((e, target) => activated++);
         ChargeAllSkills();
 
-        // Colour bomb (the Orange doctor's): one tap, one booster mode. The level's colour bomb
+        // Colour bomb (Dr. Finn, Green): one tap, one booster mode. The level's colour bomb
         // is no candy, so it is no target: a tap on it leaves the board and booster mode as
         // they are.
-        TapSkill(CandyColor.Orange);
+        TapSkill(CandyColor.Green);
         Assert.Equal(1, activated);
         Assert.Equal(1f, Overlay);
         GameObject colourBomb = Board.GetTile(0, 0);
@@ -186,12 +186,12 @@ public class BoardSkillsTests : PlayedLevelTests
         Assert.Equal(1f, Overlay);
         Assert.Same(colourBomb, Board.GetTile(0, 0));
 
-        // On a Blue candy it makes an Orange colour bomb that takes both Orange candies.
+        // On a Blue candy it makes a Green colour bomb that takes both Green candies.
         TapTile(2, 0);
         RunUntilIdle();
         Frames(240);
-        Assert.Equal(2, Board.gameState.collectedCandies[CandyColor.Orange]);
-        Assert.DoesNotContain(CandyColor.Orange, Enumerable.Range(0, 10).Select(i => ColourAt(i % 5, i / 5)));
+        Assert.Equal(2, Board.gameState.collectedCandies[CandyColor.Green]);
+        Assert.DoesNotContain(CandyColor.Green, Enumerable.Range(0, 10).Select(i => ColourAt(i % 5, i / 5)));
         Assert.Equal(0f, Overlay);
 
         // Lollipop (Dr. Gus, Blue) smashes the one tile.

@@ -116,8 +116,8 @@ public class DoctorScreenTests : GameRunTests
         Tap(DebugScreen.Instance, "CloseButton");
         OpenCollection();
         Assert.Equal("Blue", Text(Collection, "Header/Label"));
-        Assert.Equal(new[] { "1", "1", "1" }, new[] { "BlueTab", "PurpleTab", "YellowTab" }.Select(tab => Text(Collection, "Tabs/" + tab + "/Pip/Badge/Count")));
-        Assert.False(Shown(Collection, "Tabs/GreenTab/Pip/Badge") || Shown(Collection, "Tabs/RedTab/Pip/Badge"));
+        Assert.Equal(new[] { "1", "1", "1", "1" }, new[] { "BlueTab", "GreenTab", "PurpleTab", "YellowTab" }.Select(tab => Text(Collection, "Tabs/" + tab + "/Pip/Badge/Count")));
+        Assert.False(Shown(Collection, "Tabs/RedTab/Pip/Badge"));
         Assert.Equal("Level 1", Text(Cards[1], "Level"));
         Assert.True(Shown(Cards[1], "NewPip") && !Shown(Cards[0], "NewPip"));
         Assert.True(Shown(Cards[0], "UpgradeArrow"));
