@@ -121,7 +121,7 @@ public class AfterPuzzleTests : PlayedLevelTests
 
         var results = PuzzleResultsScreen.Instance;
         Assert.Equal(PuzzleResultDetailed.BlockedLoss, Api.Puzzle.GetPuzzleResultStateData().puzzleResultDetailed);
-        Assert.Equal("Out of moves", Text(results, "Title"));
+        Assert.Equal("Defeat", Text(results, "Title"));
         Assert.Equal("x1", Text(results, "Rewards/Reward1/Quantity"));
         Assert.False(Find(results, "Rewards/Reward2").gameObject.activeSelf);
         Assert.Equal(1, Balance(StaticCurrencies.GachaToken));

@@ -138,7 +138,7 @@ public class PuzzleEndTests : PlayedLevelTests
         var results = PuzzleResultsScreen.Instance;
         RunUntil(() => results.isShown, "no results");
         Assert.False(PuzzleEndPopupScreen.Instance.isShown);
-        Assert.Equal("Out of moves", Text(results, "Title"));
+        Assert.Equal("Defeat", Text(results, "Title"));
         Assert.Equal("x1", Text(results, "Rewards/Reward1/Quantity"));
         Assert.False(Find(results, "Rewards/Reward2").gameObject.activeSelf);
         Assert.False(GenericPopupScreen.Instance.isShown);
@@ -180,7 +180,7 @@ public class PuzzleEndTests : PlayedLevelTests
         Assert.True(Match.gameFinished);
         Assert.False(SettingsScreen.Instance.isShown || Match.isShown);
         Assert.True(PuzzleResultsScreen.Instance.isShown);
-        Assert.Equal("Out of moves", Text(PuzzleResultsScreen.Instance, "Title"));
+        Assert.Equal("Defeat", Text(PuzzleResultsScreen.Instance, "Title"));
         Assert.Equal(PuzzleResultDetailed.BlockedLoss, Result.puzzleResultDetailed);
         Assert.Equal(3, Result.remainingMoves);
         Assert.False(PuzzleMatchManager.instance.unlockedNextLevel);
