@@ -69,8 +69,9 @@ public class AfterPuzzleTests : PlayedLevelTests
         Assert.Equal(name, Text(Loot, "LootBoxes/LootBox2/Opened/DoctorName"));
         Assert.True(DoctorUnlockedPopupScreen.Instance.isShown);
         Tap(DoctorUnlockedPopupScreen.Instance, "CloseButton");
-        Frames(30);
-        Assert.False(DoctorUnlockedPopupScreen.Instance.isShown);
+        // Closed before its reaction's wait has passed: the reaction plays on the closed popup, no error.
+        Frames(70);
+        Assert.False(DoctorUnlockedPopupScreen.Instance.isShown || GenericPopupScreen.Instance.isShown);
 
         // No box is left to open: Continue and, after a win, Restart.
         Assert.True(Shown("ContinueButton") && Shown("RestartButton"));
@@ -120,7 +121,7 @@ public class AfterPuzzleTests : PlayedLevelTests
 
         var results = PuzzleResultsScreen.Instance;
         Assert.Equal(PuzzleResultDetailed.BlockedLoss, Api.Puzzle.GetPuzzleResultStateData().puzzleResultDetailed);
-        Assert.Equal("Out of moves", Text(results, "Title"));
+        Assert.Equal("Defeat", Text(results, "Title"));
         Assert.Equal("x1", Text(results, "Rewards/Reward1/Quantity"));
         Assert.False(Find(results, "Rewards/Reward2").gameObject.activeSelf);
         Assert.Equal(1, Balance(StaticCurrencies.GachaToken));

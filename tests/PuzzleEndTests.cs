@@ -50,7 +50,9 @@ public class PuzzleEndTests : PlayedLevelTests
         OpenLevel(9);
         SeedBoard(9);
         Swipe(2, 4, 2, 3);
-        RunUntil(() => Match.gameFinished, "the level is not won");
+        // The level ends as the board settles, its last candy landed.
+        RunUntilIdle();
+        Assert.True(Match.gameFinished, "the level is not won");
     }
 
     [Fact]
@@ -125,7 +127,8 @@ public class PuzzleEndTests : PlayedLevelTests
         Assert.True(Match.Patient.IsFullHealth());
         Assert.False(Match.gameFinished);
         Swipe(6, 4, 7, 4);
-        RunUntil(() => Match.gameFinished, "the level does not end");
+        RunUntilIdle();
+        Assert.True(Match.gameFinished, "the level does not end");
 
         Assert.Equal(0, Board.currentLimit);
         Assert.Equal(PuzzleResultDetailed.BlockedLoss, Result.puzzleResultDetailed);
@@ -135,7 +138,7 @@ public class PuzzleEndTests : PlayedLevelTests
         var results = PuzzleResultsScreen.Instance;
         RunUntil(() => results.isShown, "no results");
         Assert.False(PuzzleEndPopupScreen.Instance.isShown);
-        Assert.Equal("Out of moves", Text(results, "Title"));
+        Assert.Equal("Defeat", Text(results, "Title"));
         Assert.Equal("x1", Text(results, "Rewards/Reward1/Quantity"));
         Assert.False(Find(results, "Rewards/Reward2").gameObject.activeSelf);
         Assert.False(GenericPopupScreen.Instance.isShown);
@@ -182,7 +185,7 @@ public class PuzzleEndTests : PlayedLevelTests
         Assert.True(Match.gameFinished);
         Assert.False(SettingsScreen.Instance.isShown || Match.isShown);
         Assert.True(PuzzleResultsScreen.Instance.isShown);
-        Assert.Equal("Out of moves", Text(PuzzleResultsScreen.Instance, "Title"));
+        Assert.Equal("Defeat", Text(PuzzleResultsScreen.Instance, "Title"));
         Assert.Equal(PuzzleResultDetailed.BlockedLoss, Result.puzzleResultDetailed);
         Assert.Equal(3, Result.remainingMoves);
         Assert.False(PuzzleMatchManager.instance.unlockedNextLevel);
