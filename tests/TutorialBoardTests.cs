@@ -94,7 +94,11 @@ public class TutorialBoardTests : PlayedLevelTests
         TutorialMetaTests.ReadDialog();
 
         Assert.True(Shown("TutorialTooltip"));
-        Assert.True(new[] { 39, 28, 29, 30, 31, 32 }.All(Focused) && !Focused(40));
+        // Only the taught swap is open: the three in the row (the blue at (4, 3) left) takes no swipe.
+        Assert.True(new[] { 39, 30 }.All(Focused) && !Focused(29) && !Focused(31));
+        Swipe(4, 3, 3, 3);
+        RunUntilIdle();
+        Assert.Equal("ColorBombIntro", Step);
         // Five blues in a row: the blue at (3, 4) up between them.
         Swipe(3, 4, 3, 3);
         RunUntilIdle();
