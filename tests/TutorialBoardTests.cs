@@ -78,12 +78,18 @@ public class TutorialBoardTests : PlayedLevelTests
         Assert.False(Shown("SwipePointer"));
         Assert.True(Focused(1) && Shown("HealPatientIntroHighlight") && Board.tutorialBusy);
         Assert.Equal("Every match heals the patient.", Text(View, "TutorialTooltip/Dialog/ChatBubble/Description"));
-        Tap(View, "TutorialTooltip/ContinueButton");
-        Assert.False(Shown("TutorialTooltip") || Shown("HealPatientIntroHighlight") || Board.tutorialBusy);
 
-        // HealPatientIntro is no key step: a loss goes back to MatchBlocksIntro, to play again.
+        // HealPatientIntro is no key step: a loss, its tooltip unread, goes back to MatchBlocksIntro,
+        // to play again on a board that takes the shown swipe.
         WinOrLose("DebugLossButton");
         Assert.Equal("MatchBlocksIntro", Step);
+        Tap(BottomPanelWidget.Instance, "SagaMapButton");
+        OpenLevel(1);
+        Swipe(2, 4, 2, 3);
+        RunUntilIdle();
+        Assert.Equal("HealPatientIntro", Step);
+        Tap(View, "TutorialTooltip/ContinueButton");
+        Assert.False(Shown("TutorialTooltip") || Shown("HealPatientIntroHighlight") || Board.tutorialBusy);
         Assert.False(GenericPopupScreen.Instance.isShown);
     }
 
@@ -132,12 +138,12 @@ public class TutorialBoardTests : PlayedLevelTests
         Frames(60);
         Assert.Equal("SkillCharging", Step);
         Match.ChargeDoctor(CandyColor.Blue, 10);
-        Frames(60);
-        Assert.Equal("SkillReady", Step);
-        Frames(70);
-        Assert.True(Shown("SkillReadyHighlight") && Shown("TutorialTooltip") && Board.tutorialBusy);
+        RunUntil(() => Step == "SkillReady", "no SkillReady");
+        Assert.True(Board.tutorialBusy);
 
+        // Tapped before SkillReady's highlight comes a second later: it never comes.
         TapSkill(CandyColor.Blue);
+        Frames(70);
         Assert.Equal("SkillActivate", Step);
         Assert.False(Shown("SkillReadyHighlight") || Shown("TutorialTooltip") || Board.tutorialBusy);
         Assert.True(Shown("TapPointer") && Focused(30) && !Focused(31));

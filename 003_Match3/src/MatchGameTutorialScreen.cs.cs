@@ -243,6 +243,11 @@ public class MatchGameScreenTutorialView : BaseTutorialView
 
                 this.YieldedAction(() =>
                 {
+                    if (curSequence != "SkillReady")
+                    {
+                        return;
+                    }
+
                     skillReadyHighlight.SetActive(true);
                     FocusCanvas(doctorsCanvas, 26);
                     ShowTutorialTooltips(new Vector3(0, 650), false, null);

@@ -497,6 +497,7 @@ namespace Match3
 
       collectingAndConsumingCount = 0;
       inputLocked = false;
+      tutorialBusy = false;
 
       StopTilePresentationCoroutine();
       numTilesPresenting = 0;
