@@ -112,6 +112,12 @@ public class TutorialBoardTests : PlayedLevelTests
         Assert.Equal("ColorBombActivate", Step);
         Assert.IsType<ColorBomb>(TileAt(3, 3));
         Assert.True(Shown("TapPointer") && Focused(30) && !Focused(39));
+        // The pointer's finger taps: its two sprites take turns every two seconds.
+        var finger = Find(View, "TapPointer").GetComponent<SpriteRenderer>();
+        Frames(125);
+        Assert.Equal("ui_dia_pointer1", finger.sprite.name);
+        Frames(125);
+        Assert.Equal("ui_dia_pointer2", finger.sprite.name);
         Swipe(3, 3, 3, 3);
         RunUntilIdle();
         Assert.False(Shown("TapPointer") || Shown("TutorialTooltip"));
