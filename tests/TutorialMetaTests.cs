@@ -218,12 +218,9 @@ public class TutorialMetaTests : PlayedLevelTests
     }
 
     /// <summary>Plays the level from the map: its popup (reading what is told over it), the board,
-    /// the moves given, a debug win, the results and loot, back to the map.</summary>
+    /// the moves given, then the board's own swaps to a win, the results and loot, back to the map.</summary>
     static void PlayAndWin(int levelNum, System.Action onBoard = null)
     {
-        Tap(SagaMapScreen.Instance, "DebugButton");
-        Tap(DebugScreen.Instance, "AddEnergyButton");
-        Tap(DebugScreen.Instance, "CloseButton");
         Tap(SagaMapScreen.Instance, "Levels/Level" + levelNum);
         ReadDialog();
         Tap(PuzzleSelectPopupScreen.Instance, "PlayButton");
@@ -231,8 +228,9 @@ public class TutorialMetaTests : PlayedLevelTests
         SeedBoard(levelNum);
         ReadDialog();
         onBoard?.Invoke();
-        Tap(Match, "Hud/DebugWinButton");
-        RunUntil(() => PuzzleResultsScreen.Instance.isShown, "no results");
+        PlayUntil(() => false);
+        Assert.Equal(PuzzleResultDetailed.FirstWin, Api.Puzzle.GetPuzzleResultStateData().puzzleResultDetailed);
+        RunUntil(() => PuzzleResultsScreen.Instance.isShown, "no results", 3000);
         Tap(PuzzleResultsScreen.Instance, "ContinueButton");
         OpenLootBoxes(() => Active(LootScreen.Instance, "ContinueButton") || Step == "UpgradeCurrencyIntro");
         if (Step == "UpgradeCurrencyIntro")
@@ -248,6 +246,54 @@ public class TutorialMetaTests : PlayedLevelTests
         Assert.Equal(levelNum == Api.Puzzle.GetMaxLevel(), GenericPopupScreen.Instance.isShown);
     }
 
+    /// <summary>Swipes the swap that a player would pick from those the board finds (see Worth), one
+    /// by one, until the condition holds or the level ends.</summary>
+    static void PlayUntil(System.Func<bool> done, Match3.CandyColor charging = Match3.CandyColor.Null)
+    {
+        var detector = typeof(Match3.GameBoard).GetField("swapsDetector", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        for (int swaps = 0; swaps < 40 && !done() && !Match.gameFinished; swaps++)
+        {
+            var swap = ((Match3.GameBoard.SwapsDetector)detector.GetValue(Board)).possibleSwaps.OrderByDescending(s => Worth(s, charging)).First();
+            Match3.Tile a = swap.tileA.GetComponent<Match3.Tile>(), b = swap.tileB.GetComponent<Match3.Tile>();
+            Swipe(a.x, a.y, b.x, b.y);
+            RunUntilIdle();
+        }
+    }
+
+    /// <summary>What a swap is worth: each candy that it lines up counts, more on an overlay, beside
+    /// a block, under a collectable or of the doctor charging; so does a collectable brought down;
+    /// then the lower the better. A swap that the board does not take (ice, a block) is worth nothing.</summary>
+    static int Worth(Match3.GameBoard.Swap swap, Match3.CandyColor charging)
+    {
+        Match3.Tile a = swap.tileA.GetComponent<Match3.Tile>(), b = swap.tileB.GetComponent<Match3.Tile>();
+        System.Func<int, int, Match3.LevelTile> cell = (x, y) => Board.level.tiles[x + y * Board.level.width];
+        System.Func<int, int, bool> block = (x, y) => TileAt(x, y) is Match3.SpecialBlock;
+        if (new[] { a, b }.Any(t => t is Match3.SpecialBlock || cell(t.x, t.y) != null && cell(t.x, t.y).elementType == Match3.ElementType.Ice))
+        {
+            return -1;
+        }
+        System.Func<int, int, Match3.CandyColor> colour = (x, y) => x == a.x && y == a.y ? ColourAt(b.x, b.y) : x == b.x && y == b.y ? ColourAt(a.x, a.y) : ColourAt(x, y);
+        int worth = 0;
+        foreach (Match3.Tile t in new[] { a, b })
+        {
+            foreach (Vector2Int d in new[] { new Vector2Int(1, 0), new Vector2Int(0, 1) }.Where(d => colour(t.x, t.y) != Match3.CandyColor.Null))
+            {
+                int lo = 0, hi = 0;
+                while (colour(t.x + (lo - 1) * d.x, t.y + (lo - 1) * d.y) == colour(t.x, t.y)) lo--;
+                while (colour(t.x + (hi + 1) * d.x, t.y + (hi + 1) * d.y) == colour(t.x, t.y)) hi++;
+                for (int k = lo; hi - lo >= 2 && k <= hi; k++)
+                {
+                    int x = t.x + k * d.x, y = t.y + k * d.y;
+                    worth += 1 + (colour(x, y) == charging ? 100 : 0) + (cell(x, y).elementType != Match3.ElementType.None ? 10 : 0)
+                        + (Enumerable.Range(0, y).Any(above => TileAt(x, above) is Match3.Collectable) ? 3 : 0)
+                        + 10 * new[] { block(x - 1, y), block(x + 1, y), block(x, y - 1), block(x, y + 1) }.Count(n => n);
+                }
+            }
+        }
+        worth += a is Match3.Collectable && b.y > a.y || b is Match3.Collectable && a.y > b.y ? 10 : 0;
+        return worth * 10 + System.Math.Max(a.y, b.y);
+    }
+
     /// <summary>Closes the board's tooltip, shown for the step named.</summary>
     static void Read(string step)
     {
@@ -255,17 +301,17 @@ public class TutorialMetaTests : PlayedLevelTests
         Tap(Match.GetComponentInChildren<MatchGameScreenTutorialView>(), "TutorialTooltip/ContinueButton");
     }
 
-    /// <summary>Charges the doctor's skill, which leads to the ready step named; once its highlight
-    /// has come, taps the skill.</summary>
-    static void ChargeAndTapSkill(Match3.CandyColor colour, int energy, string ready)
+    /// <summary>Plays until the doctor's skill is charged, which leads to the ready step named; then
+    /// taps the skill at once.</summary>
+    static void ChargeAndTapSkill(Match3.CandyColor colour, string ready)
     {
-        Match.ChargeDoctor(colour, energy);
-        RunUntil(() => Step == ready, "the charge does not lead to " + ready);
-        Frames(70);
+        PlayUntil(() => Step == ready, colour);
+        Assert.Equal(ready, Step);
         TutorialBoardTests.TapSkill(colour);
     }
 
-    // Every step in play, from the program's start to the tutorial's end, each level from the map.
+    // Every step in play, from the program's start to the tutorial's end, each level from the map
+    // played to its win with swipes and skills.
     [Fact]
     public void ANewPlayerIsTakenThroughTheWholeTutorial()
     {
@@ -289,23 +335,28 @@ public class TutorialMetaTests : PlayedLevelTests
             RunUntilIdle();
             Frames(70);
             Read("SkillCharging");
-            ChargeAndTapSkill(Match3.CandyColor.Blue, 10, "SkillReady");
+            ChargeAndTapSkill(Match3.CandyColor.Blue, "SkillReady");
             Swipe(3, 3, 3, 3);
             RunUntilIdle();
             Assert.Equal("SkillActivate", Step);
         });
-        PlayAndWin(5, () => Read("SkillReminder"));
+        // Level 5's one move: its colour bomb with the orange beside it.
+        PlayAndWin(5, () => { Read("SkillReminder"); Swipe(0, 0, 1, 0); RunUntilIdle(); });
         PlayAndWin(6, () => Read("CollectionMechanic"));
         PlayAndWin(7, () => { Assert.Equal("IceMechanic", Step); Swipe(2, 7, 2, 6); RunUntilIdle(); });
         PlayAndWin(8, () => Read("GachaTokenIntro"));
-        PlayAndWin(9);
-        PlayAndWin(10);
+        PlayAndWin(9, () => { Swipe(2, 4, 2, 3); RunUntilIdle(); });
+        // Level 10, no tutorial level, asks 30 reds in 5 seconds: it is won through the Hud.
+        PlayAndWin(10, () => Tap(Match, "Hud/DebugWinButton"));
         PlayAndWin(11, () => Read("BandageMechanic"));
         PlayAndWin(12, () =>
         {
             Read("SwitchSkillIntro");
-            ChargeAndTapSkill(Match3.CandyColor.Yellow, 14, "SwitchSkillReady");
+            ChargeAndTapSkill(Match3.CandyColor.Yellow, "SwitchSkillReady");
             Assert.Equal("SwitchSkillActivate", Step);
+            Match3.Tile cherry = Board.GetCollectables()[0];
+            Swipe(cherry.x, cherry.y, cherry.x + 1, cherry.y);
+            RunUntilIdle();
         });
         Assert.Equal("VirusIntro", Step);
         PlayAndWin(13, () => Read("VirusMechanic"));
