@@ -13,7 +13,7 @@ using static PuzzlePlayTests;
 /// The end of a puzzle from the host's boot: a win (the end popup, the moves left turned into
 /// specials, the results, the next level open on the map), a loss when the moves or the time run
 /// out, and an abandon from the pause menu. Level 9 is won by the swipe (2,4) up (three Red for a
-/// goal of 3 Red and a patient of 30 health, 3 moves); level 10 has a 5-second time limit.
+/// goal of 3 Red and a patient of 30 health, 3 moves); level 10 has a 30-second time limit.
 /// </summary>
 public class PuzzleEndTests : PlayedLevelTests
 {
@@ -153,15 +153,15 @@ public class PuzzleEndTests : PlayedLevelTests
         OpenLevel(10);
         SeedBoard(10);
 
-        Assert.Equal("5", Text(Match, "Hud/MoveCount/Text"));
+        Assert.Equal("30", Text(Match, "Hud/MoveCount/Text"));
         Frames(60);
-        Assert.Equal("4", Text(Match, "Hud/MoveCount/Text"));
+        Assert.Equal("29", Text(Match, "Hud/MoveCount/Text"));
         // The pause menu stops the clock.
         Tap(Match, "Hud/PauseButton");
         Frames(2 * 60);
         Tap(SettingsScreen.Instance, "ResumeButton");
-        Assert.Equal("4", Text(Match, "Hud/MoveCount/Text"));
-        Frames(3 * 60);
+        Assert.Equal("29", Text(Match, "Hud/MoveCount/Text"));
+        Frames(28 * 60);
         Assert.Equal("1", Text(Match, "Hud/MoveCount/Text"));
         Assert.False(Match.gameFinished);
         Frames(60);

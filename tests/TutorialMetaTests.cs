@@ -346,8 +346,7 @@ public class TutorialMetaTests : PlayedLevelTests
         PlayAndWin(7, () => { Assert.Equal("IceMechanic", Step); Swipe(2, 7, 2, 6); RunUntilIdle(); });
         PlayAndWin(8, () => Read("GachaTokenIntro"));
         PlayAndWin(9, () => { Swipe(2, 4, 2, 3); RunUntilIdle(); });
-        // Level 10, no tutorial level, asks 30 reds in 5 seconds: it is won through the Hud.
-        PlayAndWin(10, () => Tap(Match, "Hud/DebugWinButton"));
+        PlayAndWin(10);
         PlayAndWin(11, () => Read("BandageMechanic"));
         PlayAndWin(12, () =>
         {
@@ -362,9 +361,11 @@ public class TutorialMetaTests : PlayedLevelTests
         PlayAndWin(13, () => Read("VirusMechanic"));
         Assert.True(Api.Tutorial.IsTutorialComplete());
         var calls = AnalyticsTests.CallsAfter(journal, c => c.Any(call => call.EndsWith("tutorialComplete(null)")));
-        // Every step was taken, in order, and then the completion was reported.
+        // Every step was taken, in order, and then the completion was reported; a step that an
+        // earlier test left in the SDK worker's queue may come before this walk's start.
+        var steps = calls.Where(c => c.StartsWith("Helios.ftueStep(")).Select(c => c.Substring(16, c.Length - 17)).ToList();
         Assert.Equal(new[] { "Start" }.Concat(System.Enum.GetNames(typeof(TutorialStep)).Where(n => n != "Complete")),
-            calls.Where(c => c.StartsWith("Helios.ftueStep(")).Select(c => c.Substring(16, c.Length - 17)));
+            steps.Skip(steps.LastIndexOf("Start")));
         Assert.Contains(calls, c => c.EndsWith("tutorialComplete(null)"));
     }
 }
