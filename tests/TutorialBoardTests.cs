@@ -78,12 +78,18 @@ public class TutorialBoardTests : PlayedLevelTests
         Assert.False(Shown("SwipePointer"));
         Assert.True(Focused(1) && Shown("HealPatientIntroHighlight") && Board.tutorialBusy);
         Assert.Equal("Every match heals the patient.", Text(View, "TutorialTooltip/Dialog/ChatBubble/Description"));
-        Tap(View, "TutorialTooltip/ContinueButton");
-        Assert.False(Shown("TutorialTooltip") || Shown("HealPatientIntroHighlight") || Board.tutorialBusy);
 
-        // HealPatientIntro is no key step: a loss goes back to MatchBlocksIntro, to play again.
+        // HealPatientIntro is no key step: a loss, its tooltip unread, goes back to MatchBlocksIntro,
+        // to play again on a board that takes the shown swipe.
         WinOrLose("DebugLossButton");
         Assert.Equal("MatchBlocksIntro", Step);
+        Tap(BottomPanelWidget.Instance, "SagaMapButton");
+        OpenLevel(1);
+        Swipe(2, 4, 2, 3);
+        RunUntilIdle();
+        Assert.Equal("HealPatientIntro", Step);
+        Tap(View, "TutorialTooltip/ContinueButton");
+        Assert.False(Shown("TutorialTooltip") || Shown("HealPatientIntroHighlight") || Board.tutorialBusy);
         Assert.False(GenericPopupScreen.Instance.isShown);
     }
 
@@ -94,7 +100,11 @@ public class TutorialBoardTests : PlayedLevelTests
         TutorialMetaTests.ReadDialog();
 
         Assert.True(Shown("TutorialTooltip"));
-        Assert.True(new[] { 39, 28, 29, 30, 31, 32 }.All(Focused) && !Focused(40));
+        // Only the taught swap is open: the three in the row (the blue at (4, 3) left) takes no swipe.
+        Assert.True(new[] { 39, 30 }.All(Focused) && !Focused(29) && !Focused(31));
+        Swipe(4, 3, 3, 3);
+        RunUntilIdle();
+        Assert.Equal("ColorBombIntro", Step);
         // Five blues in a row: the blue at (3, 4) up between them.
         Swipe(3, 4, 3, 3);
         RunUntilIdle();
@@ -102,6 +112,12 @@ public class TutorialBoardTests : PlayedLevelTests
         Assert.Equal("ColorBombActivate", Step);
         Assert.IsType<ColorBomb>(TileAt(3, 3));
         Assert.True(Shown("TapPointer") && Focused(30) && !Focused(39));
+        // The pointer's finger taps: its two sprites take turns every two seconds.
+        var finger = Find(View, "TapPointer").GetComponent<SpriteRenderer>();
+        Frames(125);
+        Assert.Equal("ui_dia_pointer1", finger.sprite.name);
+        Frames(125);
+        Assert.Equal("ui_dia_pointer2", finger.sprite.name);
         Swipe(3, 3, 3, 3);
         RunUntilIdle();
         Assert.False(Shown("TapPointer") || Shown("TutorialTooltip"));
@@ -128,12 +144,12 @@ public class TutorialBoardTests : PlayedLevelTests
         Frames(60);
         Assert.Equal("SkillCharging", Step);
         Match.ChargeDoctor(CandyColor.Blue, 10);
-        Frames(60);
-        Assert.Equal("SkillReady", Step);
-        Frames(70);
-        Assert.True(Shown("SkillReadyHighlight") && Shown("TutorialTooltip") && Board.tutorialBusy);
+        RunUntil(() => Step == "SkillReady", "no SkillReady");
+        Assert.True(Board.tutorialBusy);
 
+        // Tapped before SkillReady's highlight comes a second later: it never comes.
         TapSkill(CandyColor.Blue);
+        Frames(70);
         Assert.Equal("SkillActivate", Step);
         Assert.False(Shown("SkillReadyHighlight") || Shown("TutorialTooltip") || Board.tutorialBusy);
         Assert.True(Shown("TapPointer") && Focused(30) && !Focused(31));
