@@ -197,7 +197,12 @@ public class DoctorScreenTests : GameRunTests
         Assert.Equal(0, Api.Currency.GetBalance("DoctorUpgradeToken"));
         Assert.Equal(450, Api.Currency.GetBalance(StaticCurrencies.Regular));
         Assert.False(Shown(Dialog, "LevelUp/FreeText"));
-        Assert.False(GenericPopupScreen.Instance.isShown);
+
+        // Closed before the count-up ends: the reaction plays on the closed profile, no error.
+        Tap(Profile, "CloseButton");
+        Frames(120);
+        Assert.False(Profile.isShown || GenericPopupScreen.Instance.isShown);
+        Assert.Equal(3, Api.Doctors.GetDoctorLevel("Doctor_001"));
     }
 
     [Fact]

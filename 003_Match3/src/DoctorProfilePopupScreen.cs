@@ -323,7 +323,7 @@ public class DoctorProfilePopupScreen : GamePopup<DoctorProfilePopupScreen>
         
         if (_doctorRenderContainer != null)
         {
-            _doctorRenderContainer.GetComponentInChildren<Animator>().SetTrigger("Reaction0");
+            _doctorRenderContainer.GetComponentInChildren<Animator>(true).SetTrigger("Reaction0");
         }
         
     }
