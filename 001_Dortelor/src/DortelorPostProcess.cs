@@ -79,6 +79,12 @@ namespace Dortelor
             string colorGrading = QualitySettingsManager.Instance.GetSettingValue(QualitySettingsProfile.SettingType.PostColorGradingEnabled);
             useColorGrading = colorGrading == "" ? useColorGrading : System.Convert.ToBoolean(colorGrading);
         }
+
+        // The material is this component's own: it goes with it, in edit mode too.
+        private void OnDestroy()
+        {
+            DestroyImmediate(PostMaterial);
+        }
         private void OnPreRender()
         {
             if (UseExponentialFog)

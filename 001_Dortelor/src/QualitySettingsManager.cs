@@ -29,6 +29,8 @@ namespace Dortelor
         protected QualitySettingsMatchRule MatchedRule;
         protected int CurrentQualityLevelIndex;
         protected Resolution OriginalScreenResolution;
+        // The vSync last asked for, kept while a target frame rate of 0 or -1 holds the count at 0.
+        private bool? m_vsyncEnabled;
         
 
         private void Awake()
@@ -200,8 +202,8 @@ namespace Dortelor
                 if (profileStack.Contains(currentProfile.ParentProfile))
                 {
                     Debug.LogWarningFormat("Quality Settings: circular reference: {0} references {1}", 
-                        profile.name,
-                        profile.ParentProfile.name);
+                        currentProfile.name,
+                        currentProfile.ParentProfile.name);
                     break;
                 }
                 
@@ -296,10 +298,10 @@ namespace Dortelor
                 return;
             }
             
-            // The target applies to the short side: width in portrait, height otherwise. The other
+            // The target applies to the short side: width in portrait (either way up), height otherwise. The other
             // side is scaled to keep the aspect ratio. This only ever lowers the resolution; a
             // target at or above the native side does nothing.
-            if (Screen.orientation == ScreenOrientation.Portrait)
+            if (Screen.orientation == ScreenOrientation.Portrait || Screen.orientation == ScreenOrientation.PortraitUpsideDown)
             {
                 if (OriginalScreenResolution.width > resolution)
                 {
@@ -363,8 +365,9 @@ namespace Dortelor
 
 
         /// <summary>
-        /// The vSync count is derived from the target frame rate, so it is recomputed here, keeping
-        /// vSync on or off as it currently is.
+        /// The vSync count is derived from the target frame rate, so it is recomputed here, with vSync
+        /// on or off as last asked (it may be asked before the frame rate is set), else as it
+        /// currently is.
         /// </summary>
         public void SetTargetFramerate(int targetFramerate)
         {
@@ -372,11 +375,12 @@ namespace Dortelor
             Application.targetFrameRate = targetFramerate;
             
             // force re-evaluation of refresh rate / vsync calculation
-            SetVsyncEnabled(QualitySettings.vSyncCount != 0);
+            SetVsyncEnabled(m_vsyncEnabled ?? QualitySettings.vSyncCount != 0);
         }
 
         public void SetVsyncEnabled(bool vsyncEnabled)
         {
+            m_vsyncEnabled = vsyncEnabled;
             // Turns the refresh rate into a vSync interval. For example, 60 Hz with a 30 fps
             // target gives factor 2.0 and vSyncCount 2. A target of 0 or -1 (Unity's default) sets
             // the count to 0 even when vSync is requested.
