@@ -57,6 +57,7 @@ public class PuzzleTests
         Assert.Equal(3, gs.Puzzle.puzzleInput.doctorIds.Count);
 
         bool firstWin = commands.Execute(new CommandApi.EndPuzzle(PuzzleResult.Win, new CurrencyDict("Regular", 20), 3));
+        Assert.Throws<InvalidCommandException>(() => commands.Execute(new CommandApi.EndPuzzle(PuzzleResult.Win, new CurrencyDict(), 3)));
 
         Assert.True(firstWin);
         Assert.Equal(2, gs.Puzzle.unlockedLevel);
@@ -200,6 +201,8 @@ public class DoctorTests
     public void LevelUpConvertsMissingCurrencyToRegular()
     {
         var commands = NewPlayer(out var gs);
+        Assert.Throws<InvalidCommandException>(() => commands.Execute(new CommandApi.LevelUpDoctor("Doctor_002", RegularConversion: true)));
+        Assert.Equal(1, gs.Doctors.Owned["Doctor_002"].DoctorLevel);
         commands.Execute(new CommandApi.Debug_GrantAllDoctors());
         commands.Execute(new CommandApi.Debug_AddCurrency("UpgradeA", -16));
 
@@ -262,6 +265,10 @@ public class CurrencyAndEnergyTests
         Assert.Equal(3, gs.Currency.balance["Energy"]);
         Assert.Equal(start.AddMinutes(10), EnergyFunctions.Create(gs, ServerHelper.Tuning).GetNextEnergyTime());
 
+        using (new ServerTime.FreezeGun(start.AddMinutes(10).AddSeconds(-5)))
+        {
+            Assert.Throws<InvalidCommandException>(() => commands.Execute(new CommandApi.SetEnergyCount(1)));
+        }
         using (new ServerTime.FreezeGun(start.AddMinutes(25)))
         {
             Assert.Throws<InvalidCommandException>(() => commands.Execute(new CommandApi.SetEnergyCount(1)));

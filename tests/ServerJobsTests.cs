@@ -255,6 +255,7 @@ public class ServerJobsTests : GameRunTests
         var near = LeaderboardFunctions.Create(gsA, ServerHelper.Tuning).GetLeaderboardNearUser(id, end, 5);
         Assert.Equal(5, near.entries.Count);
         Assert.Equal(boardA.userRank, near.entries[near.userIndex].rank);
+        Assert.Equal(10, LeaderboardFunctions.Create(gsA, ServerHelper.Tuning).GetLeaderboardNearUser(id, end, 12).entries.Count);
 
         using (new ServerTime.FreezeGun(end.AddSeconds(1)))
         {

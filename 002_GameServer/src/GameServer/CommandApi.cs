@@ -80,6 +80,10 @@ namespace GameServer
                 {
                     throw new InvalidCommandException("cardIdOut not in Active Deck.");
                 }
+                if (activeDeck.Contains(this.cardIdIn))
+                {
+                    throw new InvalidCommandException("cardIdIn already in Active Deck.");
+                }
                 int indexToReplace = activeDeck.IndexOf(this.cardIdOut);
                 activeDeck[indexToReplace] = this.cardIdIn;
 
@@ -438,6 +442,10 @@ namespace GameServer
                 }
                 else
                 {
+                    if (!UseDoctorUpgradeToken && !DoctorFunctions.CanAffordDoctorsForUpgrade(DoctorId))
+                    {
+                        throw new InvalidCommandException(String.Format("Not enough duplicates '{0}'.", DoctorId));
+                    }
                     CurrencyDict convertedPrice = new CurrencyDict(currencyToSubtract);
                     int additionalCost = 0;
                     List<string> currencyTypes = new List<string>(convertedPrice.Keys);
@@ -513,7 +521,7 @@ namespace GameServer
 
                 //New Time Since Last Energy
                 TimeSpan sinceLastEnergy = commandTime - energyFunctions.GetNextEnergyTime();
-                int rewardCount = (int) sinceLastEnergy.TotalSeconds / context.tuning.energy.TimeToNext + 1;
+                int rewardCount = (int) Math.Floor(sinceLastEnergy.TotalSeconds / context.tuning.energy.TimeToNext) + 1;
 
                 //Enforcing a certain amount of energy
                 if (this.delta != rewardCount)
@@ -847,6 +855,9 @@ namespace GameServer
 
 			internal override GrantedRewards Execute(GameStateData gs, CommandContext context)
 			{
+				if(gs.MatchInput == null) {
+					throw new InvalidCommandException("Match Never Started!");
+				}
 				CrateFunctions crateFunctions = CrateFunctions.Create(gs, context.tuning);
 
 				if (crateFunctions.CanAddCrate("Destruction", commandTime))
@@ -932,6 +943,7 @@ namespace GameServer
 				}
 
 				gs.Puzzle.puzzleInput = new PuzzleInputStateData(levelNum, DoctorFunctions.Create(gs, context.tuning).ActiveDeckDoctors());
+				gs.Puzzle.puzzleResult = null;
 
 				CurrencyDict puzzleCost = puzzleFunctions.GetCost(levelNum);
 
@@ -970,6 +982,9 @@ namespace GameServer
 			{
 				if(gs.Puzzle.puzzleInput == null) {
 					throw new InvalidCommandException("Level Never Started!");
+				}
+				if(gs.Puzzle.puzzleResult != null) {
+					throw new InvalidCommandException("Level Already Ended!");
 				}
 
 				int levelNum = gs.Puzzle.puzzleInput.levelNum;
@@ -1045,6 +1060,9 @@ namespace GameServer
 			internal override RewardItem Execute(GameStateData gs, CommandContext context)
 			{
 				PuzzleResultStateData puzzleResult = gs.Puzzle.puzzleResult;
+				if(puzzleResult == null) {
+					throw new InvalidCommandException("Missing puzzle result rewards!");
+				}
 				CurrencyFunctions currencyFunctions = CurrencyFunctions.Create(gs, context.tuning);
 
 				CurrencyDict currencyToSubtract = new CurrencyDict();

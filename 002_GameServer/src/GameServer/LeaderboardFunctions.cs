@@ -117,7 +117,7 @@ namespace GameServer
 			// Centers the window on the user, e.g. user index 10 and 5 entries gives a top of 8;
 			// near the edges the window shifts to stay inside the list.
 			int topRank = leaderboardData.userIndex - numEntries/2;
-			numEntries += padBelow;
+			numEntries = System.Math.Min(numEntries + padBelow, leaderboardData.entries.Count);
 			int bottomRank = topRank + numEntries;
 
 			if (topRank < 0)

@@ -362,8 +362,8 @@ namespace GameServer
                 {
                     // The upper bound of Range is passed as Next's exclusive upper bound.
                     var amt = context.r.Next(randomCurrency.Range[0], randomCurrency.Range[1]);
-                    // The grant runs inside Debug.Assert, so it only happens where assertions are
-                    // compiled in.
+                    // The grant runs inside Debug.Assert, GameServer.Util's plain (not [Conditional])
+                    // method, so it happens in every build; a failed grant throws.
                     Debug.Assert(GrantCurrency(context, currencyFn, kvp.Key, amt, ref grantedRewards), "Could not add currency");
                 }
             }

@@ -31,7 +31,7 @@ namespace GameServer.Util
             }
             else
             {
-                output(format as string);
+                output(format?.ToString());
             }
         }
 

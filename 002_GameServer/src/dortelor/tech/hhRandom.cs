@@ -22,7 +22,7 @@ namespace dortelor.tech {
     /// <summary>
     /// Upper bound excluded, e.g. (0, 2) gives 0 or 1.
     /// </summary>
-    public virtual int Next( int minValue, int maxValue ) { return (int)(minValue+(maxValue-minValue)*NextDouble()); }
+    public virtual int Next( int minValue, int maxValue ) { return minValue+(int)((maxValue-minValue)*NextDouble()); }
     public double NextGauss(double mu, double sigma) {
       double? z = state.nextGauss;
       // Box-Muller yields two values. The second is cached in state and returned by the next call,
@@ -67,8 +67,8 @@ namespace dortelor.tech {
 
     Random rng;
 
-    public sysRandom() { rng = new Random(); }
-    public sysRandom( int seed ) { rng = new Random( seed ); }
+    public sysRandom() { rng = new Random(); state = new hhRandom.WHState(); }
+    public sysRandom( int seed ) { rng = new Random( seed ); state = new hhRandom.WHState(); }
     public override double NextDouble() { return rng.NextDouble(); }
   }
   
