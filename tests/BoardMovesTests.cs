@@ -139,6 +139,20 @@ public class BoardMovesTests : PlayedLevelTests
     }
 
     [Fact]
+    public void AnLWhoseCornerIsInTheLastColumnsIsFound()
+    {
+        Open(3, 1);
+
+        // The yellow (7,3) swapped into (7,2): row 2 runs left from the corner, column 7 up from it.
+        int corner = Board.GetIndex(7, 2), below = Board.GetIndex(7, 3);
+        GameObject yellow = Board.Tiles[below];
+        Board.Tiles[below] = Board.Tiles[corner];
+        Board.Tiles[corner] = yellow;
+        var l = Assert.Single(new LshapedMatchDetector().DetectMatches(Board));
+        Assert.Equal(new[] { (7, 2), (6, 2), (5, 2), (7, 1), (7, 0) }, l.indices.Select(i => (i.x, i.y)));
+    }
+
+    [Fact]
     public void ACellUnderABlockIsFilledByADiagonalSlide()
     {
         Open(4, 1);

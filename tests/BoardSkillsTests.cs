@@ -107,6 +107,8 @@ public class BoardSkillsTests : PlayedLevelTests
         BootWithDeck();
         Play(2, 7);
         int moves = Board.currentLimit;
+        Color frame = SkillButton(CandyColor.Blue).GetComponent<Image>().color; // the preview bar: its colour at 40%
+        Assert.Equal(new Color(frame.r, frame.g, frame.b, 0.4f), SkillButton(CandyColor.Blue).Find("ProgressBar/Preview").GetComponent<Image>().color);
 
         // Three Blue in a row charge the Blue doctor by three of its cost of ten; a bar that is
         // not full keeps the button from entering booster mode.

@@ -197,8 +197,13 @@ public class EventManagerTests
         EventManager.RemoveListener(onPaused);
         EventManager.Raise(new ApplicationPaused(false, 1f));
         EventManager.RemoveListener(onFocused);
+        // Removed through its handle, then added again, a listener hears again.
+        EventManager.AddListener(onPaused).Remove();
+        EventManager.AddListener(onPaused);
+        EventManager.Raise(new ApplicationPaused(true, 1f));
+        EventManager.RemoveListener(onPaused);
 
-        Assert.Equal(1, paused);
+        Assert.Equal(2, paused);
         Assert.Equal(0, focused);
     }
 }

@@ -126,6 +126,11 @@ public class CardsAndListsTests : GameRunTests
         icon.SetLockedState(false);
         Assert.True(levelImage.gameObject.activeSelf && button.interactable);
         Assert.Null(cost.material);
+        // Rebound to an unlocked card, a lock shown before goes.
+        icon.SetLockedState(true);
+        icon.SetCardId(MenuTests.Api, "Pitcher0");
+        Assert.False(locked.activeSelf);
+        Assert.Null(cost.material);
         Assert.False(GenericPopupScreen.Instance.isShown);
     }
 
@@ -145,6 +150,13 @@ public class CardsAndListsTests : GameRunTests
             return Wire(item.gameObject.AddComponent<Draggable>(), "placeholder", placeholder.transform);
         }).ToArray();
         Draggable b = items[1];
+        // A drag carried off the list and let go there leaves B where it was; the next one reorders.
+        var off = new PointerEventData { position = b.transform.position, pointerDrag = b.gameObject };
+        ((IPointerDownHandler)b).OnPointerDown(off);
+        ((IBeginDragHandler)b).OnBeginDrag(off);
+        ((IPointerExitHandler)dropZone).OnPointerExit(off);
+        ((IEndDragHandler)b).OnEndDrag(off);
+        Assert.Equal("ABCDE", string.Concat(list.transform.Cast<Transform>().Select(c => c.name)));
         var slots = new List<int>();
         var completed = new List<Transform>();
         b.OnDragPositionUpdate.AddListener((d, parent) => slots.Add(placeholder.transform.GetSiblingIndex()));

@@ -128,6 +128,10 @@ public class HelpersTests : GameRunTests
         bouncer.SetActive(true);
         Frames(15);
         Assert.Equal(2f, bouncer.transform.localPosition.y, 3); // resumed where it stopped
+        bounce.Reset(); // the jump stops: disabled, the bouncer stays put
+        bouncer.SetActive(false);
+        Frames(20);
+        Assert.Equal(2f, bouncer.transform.localPosition.y, 3);
 
         // Coins fly out of a header's icon and back, one call as each arrives, then the end.
         RectTransform header = UiObject("Header", null, 300, 100);

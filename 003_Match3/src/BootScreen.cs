@@ -19,6 +19,11 @@ public class BootScreen : MonoBehaviour
         Screen.sleepTimeout = SleepTimeout.NeverSleep;
     }
 
+    private void OnDestroy()
+    {
+        EventManager.RemoveListener<BootCompleteEvent>(OnBootFlowComplete);
+    }
+
     private void Start()
     {
         // Spawned in Start, after Awake has subscribed, so a completion event sent during setup is

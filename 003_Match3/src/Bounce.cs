@@ -40,10 +40,14 @@ public class Bounce : MonoBehaviour
     }
 
     /// <summary>
-    /// Drops the tween reference so the next enable builds a new one from the current position.
+    /// Kills the tween so the next enable builds a new one from the current position.
     /// </summary>
     public void Reset()
     {
+        if (tween != null)
+        {
+            tween.Kill();
+        }
         tween = null;
     }
 }

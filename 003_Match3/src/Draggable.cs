@@ -95,6 +95,7 @@ public class Draggable : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
     public void OnPointerDown (PointerEventData eventData) {
         originalParent = transform.parent;
         originalIndex = transform.GetSiblingIndex();
+        returnToOriginal = false;
 
         dragStartObjectPosition = transform.position;
 

@@ -23,6 +23,15 @@ public static class EventManager
         public void Remove()
         {
             EventManager.RemoveListener(del, type);
+            // The lookup entry goes too, so the same delegate can be added again.
+            foreach (var entry in delegateLookup)
+            {
+                if (entry.Value == this)
+                {
+                    delegateLookup.Remove(entry.Key);
+                    break;
+                }
+            }
         }
     }
 

@@ -213,6 +213,7 @@ public class GameManager : PersistentSingleton<GameManager> {
         } else {
             action(true);
         }
+        www.Dispose();
     }
 
     private List<string> invalidErrors = new List<string>(){ 

@@ -66,7 +66,7 @@ public class SkillButton : AnimatedButton
 
         _progressBarBG.color = UILookUp.GetBGColor32For(color);
         // The preview bar uses the candy colour at 40% opacity so it reads as pending charge.
-        _previewProgressBarImage.color = new Color(c.r, c.g, c.b, 0.4f);
+        _previewProgressBarImage.color = new Color(c.r / 255f, c.g / 255f, c.b / 255f, 0.4f);
 
         _energyCost = energyCost;
 

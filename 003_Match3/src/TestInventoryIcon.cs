@@ -343,17 +343,9 @@ public class TestInventoryIcon : MonoBehaviour
             SetCardLevelProgress(progressData.duplicates, progressData.required);
         }
 
-        // The locked path skips SetFoundState, and the unlocked path never clears a lock set
-        // earlier on this icon.
         var locked = gamestate.Cards.IsCardLocked(cardId);
-        if (locked)
-        {
-            SetLockedState(locked);
-        }
-        else
-        {
-            SetFoundState(gamestate.Cards.IsCardFound(cardId));
-        }
+        SetLockedState(locked);
+        SetFoundState(gamestate.Cards.IsCardFound(cardId));
     }
 
     internal string GetCardId()

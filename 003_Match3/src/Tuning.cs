@@ -23,5 +23,6 @@ public static class Tuning
         uiVisual = (UIVisualTuning)Resources.Load("Tuning/UIVisualTuning");
         emotes = (EmoteTuning)Resources.Load("Tuning/EmoteTuning");
         crateVisual = (CrateVisualTuning)Resources.Load("Tuning/CrateVisualTuning");
+        gameplayAudioEvents = new GameplayAudioEvents();
     }
 }

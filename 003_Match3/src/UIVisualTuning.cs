@@ -146,7 +146,7 @@ public class UIVisualTuning : ScriptableObject, ISerializationCallbackReceiver
              Destruction = 1
         }
 
-        [Reorderable(elementNameProperty = ("rarity"))]
+        [Reorderable(elementNameProperty = ("crateType"))]
         [SerializeField]
         CrateVisualList crates;
 

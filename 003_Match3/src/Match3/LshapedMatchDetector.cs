@@ -21,10 +21,9 @@ namespace Match3
             List<Match> matches = new List<Match>();
             for (int y = 0; y < board.level.height; y++)
             {
-                // The corner column stops two short of the width, so a right arm of x+1 and x+2
-                // always starts inside the row. Left-arm checks still read x-1 and x-2 for small
-                // x.
-                for (int x = 0; x < board.level.width - 2; x++)
+                // Every column can be a corner: GetTile gives null off the board, so an arm that
+                // would leave it on either side is not matched.
+                for (int x = 0; x < board.level.width; x++)
                 {
                     GameObject tile = board.GetTile(x, y);
                     if (tile == null)

@@ -56,6 +56,11 @@ namespace UnityEngine.Networking
             return new UnityWebRequestAsyncOperation();
         }
 
+        /// <summary>Frees the request; nothing native is held here.</summary>
+        public void Dispose()
+        {
+        }
+
         private static bool TaskCanceled(Exception e)
         {
             return e is System.Threading.Tasks.TaskCanceledException;

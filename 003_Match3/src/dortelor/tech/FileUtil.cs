@@ -40,6 +40,7 @@ namespace dortelor.tech
 					// Blocks the calling thread until the request finishes.
 					while (!request.isDone) {}
 					output = request.downloadHandler.text;
+					request.Dispose();
 				}
 			}
 			else if(File.Exists (path))
