@@ -164,6 +164,31 @@ public class BoardSkillsTests : PlayedLevelTests
     }
 
     [Fact]
+    public void AfterASkillOnATileADragFromBesideTheBoardSwapsNothing()
+    {
+        BootWithDeck();
+        Play(2, 7);
+        ChargeAllSkills();
+        GameObject bombed = Board.GetTile(6, 6);
+        UseSkillOn(CandyColor.Red, 6, 6);
+        int moves = Board.currentLimit;
+
+        // The refill put the bombed red's pooled object back at (6, 2), over a yellow that the
+        // swap would line up with two reds. A press beside the board picks no tile, so the drag
+        // onto that yellow swaps nothing.
+        Assert.Same(bombed, Board.GetTile(6, 2));
+        Input.mousePosition = Find(Match, "GameBoard/Camera").GetComponent<Camera>().WorldToScreenPoint(new Vector3(Board.tilePositions[0].x - 2, Board.tilePositions[0].y));
+        Input.mouseButtons[0] = Input.mouseButtonsDown[0] = true;
+        Player.Frame();
+        Input.mouseButtonsDown[0] = false;
+        PointerFrame(6, 3, false, false);
+        PointerFrame(6, 3, false, true);
+        RunUntilIdle();
+        Assert.Same(bombed, Board.GetTile(6, 2));
+        Assert.Equal(moves, Board.currentLimit);
+    }
+
+    [Fact]
     public void InASecondGameOneTapEntersBoosterModeOnceAndTheColourBombAndLollipopAct()
     {
         // Level 5 is played twice; the second game's buttons were initialized twice.

@@ -95,7 +95,7 @@ public class PuzzlePlayTests : PlayedLevelTests
         PointerFrame(x2, y2, false, true);
     }
 
-    static void PointerFrame(int x, int y, bool down, bool up)
+    internal static void PointerFrame(int x, int y, bool down, bool up)
     {
         var camera = Find(Match, "GameBoard/Camera").GetComponent<Camera>();
         Input.mousePosition = camera.WorldToScreenPoint(Board.tilePositions[Board.GetIndex(x, y)]);

@@ -73,4 +73,13 @@ public class DOF : MonoBehaviour
         Shader.DisableKeyword("DOF_ON");
         Shader.EnableKeyword("DOF_OFF");
     }
+
+    /// <summary>
+    /// The material goes with the component, and with each script reload in edit mode; the next
+    /// OnRenderImage makes a new one.
+    /// </summary>
+    private void OnDisable()
+    {
+        DestroyImmediate(this.mat);
+    }
 }

@@ -25,6 +25,10 @@ public class DoctorRenderContainer : MonoBehaviour {
         this._camera.targetTexture = this.renderTexture;
     }
 
+    public void OnDestroy () {
+        Destroy(this.renderTexture);
+    }
+
     public void CreateDoctorModel(string doctorId, string optionalJnt = ""){
         // Existing children are destroyed immediately, not at end of frame, so HasModel reports
         // false straight away and old and new models never coexist.

@@ -1,4 +1,5 @@
 using GameServer;
+using Archon.SwissArmyLib.Coroutines;
 using DG.Tweening;
 using Match3;
 using System;
@@ -119,7 +120,7 @@ public class MatchGameScreenTutorialView : BaseTutorialView
         }
 
         // Runs once the loop ends, so the real health is put back however the flag was cleared.
-        patient.SetHealth(curHp, maxHp);
+        patient.SetHealth(patient.Health, maxHp);
 
     }
 
@@ -170,6 +171,7 @@ public class MatchGameScreenTutorialView : BaseTutorialView
                 healPatientIntroHighlight.SetActive(true);
                 FocusCanvas(hudCanvas, 26);
                 healthBarAnimator.SetTrigger("TutorialHighlight");
+                BetterCoroutines.Start(PatientHealthFillLoop());
                 // The close callback clears tutorialBusy and puts the HUD canvas back to its sort
                 // order.
                 ShowTutorialTooltips(new Vector3(0, 175), true, () =>
@@ -512,6 +514,9 @@ public class MatchGameScreenTutorialView : BaseTutorialView
     /// </summary>
     public void OnGameEnd(PuzzleResult puzzleResult, Action exitMatchCommand = null, Action openHubCommand = null)
     {
+        // A level that ends with HealPatientIntro's tooltip open stops its health fill too.
+        patientHealthFilling = false;
+
         if (puzzleResult == PuzzleResult.Win)
         {
             var (levelSequence, dialogData) = gamestate.Tutorial.GetActiveStoryDialog(storyData => (storyData.LevelNum == MenuSystem.Menu<MatchGameScreen>.Instance.LevelNum) && (storyData.Screen == "SagaMapScreen"));

@@ -71,8 +71,16 @@ public class PointerSwipe : MonoBehaviour
 
     public void Reset()
     {
-        // The old tween is not killed here. Call this while the pointer is disabled, so the paused
-        // tween does not keep running.
+        // The old tween is killed, so it no longer moves the pointer.
+        if (tween != null)
+        {
+            tween.Kill();
+        }
         tween = null;
+    }
+
+    private void OnDestroy()
+    {
+        Reset();
     }
 }

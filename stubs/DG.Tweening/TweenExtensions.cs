@@ -84,6 +84,12 @@ namespace DG.Tweening
             return t;
         }
 
+        /// <summary>Stops it for good (a sequence with its tweens); it never completes.</summary>
+        public static void Kill(this Tween t)
+        {
+            t.Kill();
+        }
+
         /// <summary>Back to the start values (delay included) and playing again.</summary>
         public static void Restart(this Tween t)
         {

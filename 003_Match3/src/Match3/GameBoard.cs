@@ -1746,7 +1746,7 @@ namespace Match3
 
       matchGameScreen.DisableBoosterMode(true);
 
-      this.selectedTile = selected;
+      this.selectedTile = null;
     }
 
     public void HandleBoosterInput( Doctor doctor )
@@ -2341,6 +2341,7 @@ namespace Match3
         // collect and the consume time.
         float collectTime = item.doctorExists ? Tuning.game.candyCollectingTime :
                              Tuning.game.candyCollectingTime + Tuning.game.candyConsumingTime;
+        float itemConsumeTime = consumeTime;
 
         if ( candyScalingEnabled )
         {
@@ -2370,7 +2371,7 @@ namespace Match3
 
               collectedCount++;
               Vector3 absorbDest = matchGameScreen.GetCollectGemEndPosition();
-              item.particle.transform.DOMove( absorbDest, Tuning.game.candyConsumingTime ).SetEase( Ease.OutSine ).SetDelay( consumeTime ).
+              item.particle.transform.DOMove( absorbDest, Tuning.game.candyConsumingTime ).SetEase( Ease.OutSine ).SetDelay( itemConsumeTime ).
                 OnComplete(() =>
                 {
                   fxPool.GetChargeSkillEffects(candyColor).ReturnObject( item.particle );

@@ -49,7 +49,7 @@ namespace Match3
                 onCountdownUpdated?.Invoke(timeSpan, numLives);
 
                 // The cast truncates, so the life is granted once under one whole second remains.
-                if ((int)timeSpan.TotalSeconds == 0)
+                if ((int)timeSpan.TotalSeconds <= 0)
                 {
                     StopCountdown();
                     AddLife();
