@@ -101,12 +101,6 @@ namespace DG.Tweening
             t.playing = true;
         }
 
-        /// <summary>Stops the tween where it is, for good; a sequence's tweens with it.</summary>
-        public static void Kill(this Tween t)
-        {
-            t.Kill();
-        }
-
         /// <summary>True from its making (delay included) until it completes, is paused or killed.</summary>
         public static bool IsPlaying(this Tween t)
         {
