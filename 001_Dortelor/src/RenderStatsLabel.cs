@@ -67,10 +67,10 @@ namespace Dortelor
                 // This is the average frame time in seconds. For example, 30 frames of 0.02 s give
                 // 0.02, shown as "50.00 fps / 20.00 ms". The queue cannot be empty here, since a
                 // value was just enqueued.
-                float fps = m_dtAccumulator / m_dtHistory.Count; 
+                float averageFrameTime = m_dtAccumulator / m_dtHistory.Count; 
                 
                 // Update the text component text (Fixed to 2 decimal places)
-                m_textComponent.text = $"{1f / fps,4:F2} fps / {fps * 1000f,4:F2} ms";
+                m_textComponent.text = $"{1f / averageFrameTime,4:F2} fps / {averageFrameTime * 1000f,4:F2} ms";
 
             }
         }
