@@ -54,8 +54,7 @@ namespace Dortelor
             {
                 Shader.EnableKeyword("USE_FOG");
                 float height = Camera.current.transform.position.y;
-                float realisticOffset = HeightFogFalloff;
-                float heightFalloff = realisticOffset;
+                float heightFalloff = HeightFogFalloff;
 
                 // Density halves for each 1/heightFalloff units the camera rises above Height,
                 // e.g. falloff 1 and camera 3 units above gives Density * 0.25.
