@@ -344,7 +344,7 @@ namespace Dortelor
 		
 		public void SetShadowNumCascades(int numCascades)
 		{
-			QualitySettings.shadowCascades = System.Convert.ToInt32(numCascades);
+			QualitySettings.shadowCascades = numCascades;
 		}
 
 
