@@ -163,42 +163,42 @@ namespace Dortelor
                 Graphics.Blit(halfTexture, bloomRT, PostMaterial, BoxDownPrefilterPass);
                 RenderTexture.ReleaseTemporary(halfTexture);
 
-                RenderTexture quaterRT = RenderTexture.GetTemporary(source.width / 4, source.height / 4, 0, RTFormatUsed);
+                RenderTexture quarterRT = RenderTexture.GetTemporary(source.width / 4, source.height / 4, 0, RTFormatUsed);
                 //Blur horizontal
                 PostMaterial.SetVector("uTexelSize", new Vector4(1.0f / bloomRT.width, 0f, 0f, 0f));
 
                 PostMaterial.SetTexture("_MainTex", bloomRT);
 
                 // Each level blurs horizontally while halving size, then vertically at that size.
-                Graphics.Blit(bloomRT, quaterRT, PostMaterial, BoxDownPass);
+                Graphics.Blit(bloomRT, quarterRT, PostMaterial, BoxDownPass);
 
                 RenderTexture.ReleaseTemporary(bloomRT);
 
                 //Blur Vertical
-                RenderTexture quaterRT2 = RenderTexture.GetTemporary(source.width / 4, source.height / 4, 0, RTFormatUsed); ;
+                RenderTexture quarterRT2 = RenderTexture.GetTemporary(source.width / 4, source.height / 4, 0, RTFormatUsed); ;
                 // The texel size comes from the larger texture of the previous level, not the one
                 // being sampled.
                 PostMaterial.SetVector("uTexelSize", new Vector4(0f, 1.0f / bloomRT.height, 0f, 0f));
 
-                PostMaterial.SetTexture("_MainTex", quaterRT);
+                PostMaterial.SetTexture("_MainTex", quarterRT);
 
-                Graphics.Blit(quaterRT, quaterRT2, PostMaterial, BoxDownPass);
+                Graphics.Blit(quarterRT, quarterRT2, PostMaterial, BoxDownPass);
 
 
-                RenderTexture.ReleaseTemporary(quaterRT);
+                RenderTexture.ReleaseTemporary(quarterRT);
 
                 RenderTexture eighthRT = RenderTexture.GetTemporary(source.width / 8, source.height / 8, 0, RTFormatUsed);
                 //Blur horizontal
-                PostMaterial.SetVector("uTexelSize", new Vector4(1.0f / quaterRT2.width, 0f, 0f, 0f));
+                PostMaterial.SetVector("uTexelSize", new Vector4(1.0f / quarterRT2.width, 0f, 0f, 0f));
 
-                PostMaterial.SetTexture("_MainTex", quaterRT2);
+                PostMaterial.SetTexture("_MainTex", quarterRT2);
 
-                Graphics.Blit(quaterRT2, eighthRT, PostMaterial, BoxDownPass);
+                Graphics.Blit(quarterRT2, eighthRT, PostMaterial, BoxDownPass);
 
                 RenderTexture eighthRT2 = RenderTexture.GetTemporary(source.width / 8, source.height / 8, 0, RTFormatUsed);
 
                 //Blur Vertical
-                PostMaterial.SetVector("uTexelSize", new Vector4(0f, 1.0f / quaterRT2.height, 0f, 0f));
+                PostMaterial.SetVector("uTexelSize", new Vector4(0f, 1.0f / quarterRT2.height, 0f, 0f));
 
                 PostMaterial.SetTexture("_MainTex", eighthRT);
 
@@ -274,7 +274,7 @@ namespace Dortelor
                 PostMaterial.SetTexture("_BloomTex32", thirtySecondRT2);
                 PostMaterial.SetTexture("_BloomTex16", sixteenthRT2);
                 PostMaterial.SetTexture("_BloomTex8", eighthRT2);
-                PostMaterial.SetTexture("_BloomTex4", quaterRT2);
+                PostMaterial.SetTexture("_BloomTex4", quarterRT2);
                 PostMaterial.SetFloat("uBloomStrength", BloomStrength);
                 PostMaterial.SetFloat("uExposure", Mathf.Pow(2f, CameraExposure));
 
@@ -297,7 +297,7 @@ namespace Dortelor
                 RenderTexture.ReleaseTemporary(thirtySecondRT2);
                 RenderTexture.ReleaseTemporary(sixteenthRT2);
                 RenderTexture.ReleaseTemporary(eighthRT2);
-                RenderTexture.ReleaseTemporary(quaterRT2);
+                RenderTexture.ReleaseTemporary(quarterRT2);
 
             }
             else
