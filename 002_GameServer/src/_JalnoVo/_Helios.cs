@@ -225,8 +225,8 @@ namespace _JalnoVo {
     /// </summary>
     public class _User {
         private AndroidJavaObject javaUser;
-        public _User(AndroidJavaObject javaEvent) {
-            this.javaUser = javaEvent;
+        public _User(AndroidJavaObject javaUser) {
+            this.javaUser = javaUser;
         }
 
         public string getUserId() {
