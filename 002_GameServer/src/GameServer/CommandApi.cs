@@ -1212,17 +1212,17 @@ namespace GameServer
 
 				tournament.Duration = tournamanetInfo.Duration;
 				var baseTime = new DateTime(2018, 11, 01);
-				var numIters = tournamanetInfo.StartTime;
-				if (numIters == default(DateTime)) {
-					numIters = baseTime;
+				var scheduleStart = tournamanetInfo.StartTime;
+				if (scheduleStart == default(DateTime)) {
+					scheduleStart = baseTime;
 				}
-				var elapsedTime = commandTime - numIters;
+				var elapsedTime = commandTime - scheduleStart;
 				var Iter = (int)(elapsedTime.Ticks / tournament.Duration.Ticks);
-				if (numIters == baseTime) {
+				if (scheduleStart == baseTime) {
 					tournament.StartTime = ServerTime.UtcNow;
 				}
 				else {
-					tournament.StartTime = numIters + TimeSpan.FromTicks(Iter * tournament.Duration.Ticks);
+					tournament.StartTime = scheduleStart + TimeSpan.FromTicks(Iter * tournament.Duration.Ticks);
 				}
 				tournament.EndTime = tournament.StartTime + tournament.Duration;
 				tournament.userRecord = new MatchRecord();
