@@ -12,7 +12,7 @@ public static class RandomExtensions {
   public static double Gaussian(this hhRandom r, GaussianParams p) {
     // Clamps rather than redraws, so out-of-range draws land exactly on min or max. If min exceeds
     // max, max wins.
-    double u = r.NextGauss((float)p.mu, (float)p.sigma);
+    double u = r.NextGauss(p.mu, p.sigma);
     u = p.min.HasValue? Math.Max(p.min.Value, u) : u;
     u = p.max.HasValue? Math.Min(p.max.Value, u) : u;
     return u;
