@@ -18,8 +18,7 @@ namespace GameServer
 
 		public static CrateFunctions Create( GameStateData gs, TuningData tuning )
 		{
-			CrateFunctions result = new CrateFunctions(gs, tuning); 
-			return result; 
+			return new CrateFunctions( gs, tuning );
 		}
 
 		#region Crate Add/Open
