@@ -110,8 +110,8 @@ namespace GameServer
         /// </summary>
         public override string ToString()
         {
-            string[] values = new string[3];
-            for (int i = 0; i < 3; i++)
+            string[] values = new string[(int)MatchResult.Count];
+            for (int i = 0; i < (int)MatchResult.Count; i++)
             {
                 values[i] = this[(MatchResult)i].ToString();
             }
@@ -127,7 +127,7 @@ namespace GameServer
             get
             {
                 int points = 0;
-                for (int i = 0; i < 3; i++)
+                for (int i = 0; i < (int)MatchResult.Count; i++)
                 {
                     points += MatchDefs.PointMap[(MatchResult)i] * this[(MatchResult)i];
                 }
