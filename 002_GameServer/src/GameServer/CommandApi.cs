@@ -1123,7 +1123,7 @@ namespace GameServer
 					throw new InvalidCommandException("Missing puzzle result rewards!");
 				}
 
-				CurrencyFunctions currenyFunctions = CurrencyFunctions.Create(gs, context.tuning);
+				CurrencyFunctions currencyFunctions = CurrencyFunctions.Create(gs, context.tuning);
 
 				if(gs.Puzzle.puzzleResult.lootRewards != null) {
 					GrantedRewards rewards = new GrantedRewards();
@@ -1131,7 +1131,7 @@ namespace GameServer
 					{
 						CurrencyDict currency = rewardItem.Currency;
 						if(currency != null) {
-							currenyFunctions.AddToBalance(context, currency);
+							currencyFunctions.AddToBalance(context, currency);
 						}
 
 						List<Tuple<string, int>> doctorsRewardItem = rewardItem.Doctors;
@@ -1204,15 +1204,15 @@ namespace GameServer
 				var tournament = new TournamentStateData.TournamentEntry(JObject.FromObject(context.r.GetState()));
 
 				var tournamentTuningKey = dailyTrophyType.ToString();
-				var tournamanetInfo = context.tuning.tournaments.Tournaments[tournamentTuningKey];
+				var tournamentInfo = context.tuning.tournaments.Tournaments[tournamentTuningKey];
 
 				tournament.tuningId = tournamentTuningKey;
 
 				tournament.dailyTrophyType = dailyTrophyType;
 
-				tournament.Duration = tournamanetInfo.Duration;
+				tournament.Duration = tournamentInfo.Duration;
 				var baseTime = new DateTime(2018, 11, 01);
-				var scheduleStart = tournamanetInfo.StartTime;
+				var scheduleStart = tournamentInfo.StartTime;
 				if (scheduleStart == default(DateTime)) {
 					scheduleStart = baseTime;
 				}
@@ -1227,7 +1227,7 @@ namespace GameServer
 				tournament.EndTime = tournament.StartTime + tournament.Duration;
 				tournament.userRecord = new MatchRecord();
 
-				var tournamentId = $"{dailyTrophyType}_{tournamanetInfo.StartTime}_{Iter}";
+				var tournamentId = $"{dailyTrophyType}_{tournamentInfo.StartTime}_{Iter}";
 
 				gs.WeeklyTournament.ActiveTournamentId = tournamentId;
 				gs.WeeklyTournament.tournaments.Add(tournamentId, tournament);

@@ -38,9 +38,9 @@ namespace GameServer.Util
         /// <summary>
         /// Failure throws InvalidCommandException, so callers see a failed command.
         /// </summary>
-        public static void Assert(bool conditon, string Message = "")
+        public static void Assert(bool condition, string Message = "")
         {
-            if (!conditon)
+            if (!condition)
             {
                 throw new InvalidCommandException(Message);
             }
