@@ -169,7 +169,7 @@ namespace GameServer
 			return waitTime.Ticks - timeDiff.Ticks; 
 		}
 
-		public float GetDestuctionCrateProgress( out int progress, out int target ) 
+		public float GetDestructionCrateProgress( out int progress, out int target ) 
 		{
 			CrateStateData crateData = gs.Crates;
 			CrateTuningData tuningData = tuning.crates;
