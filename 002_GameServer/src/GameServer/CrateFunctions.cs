@@ -18,8 +18,7 @@ namespace GameServer
 
 		public static CrateFunctions Create( GameStateData gs, TuningData tuning )
 		{
-			CrateFunctions result = new CrateFunctions(gs, tuning); 
-			return result; 
+			return new CrateFunctions( gs, tuning );
 		}
 
 		#region Crate Add/Open
@@ -170,7 +169,7 @@ namespace GameServer
 			return waitTime.Ticks - timeDiff.Ticks; 
 		}
 
-		public float GetDestuctionCrateProgress( out int progress, out int target ) 
+		public float GetDestructionCrateProgress( out int progress, out int target ) 
 		{
 			CrateStateData crateData = gs.Crates;
 			CrateTuningData tuningData = tuning.crates;
