@@ -203,12 +203,11 @@ public class GameServerManager : MonoBehaviour {
 		tuning.cards.CardsInOrder.Clear();
 
 		// Check if StarterCards is already loaded from server tuning server_tuning
-		bool hasServerStarterCards = false;
-		// Starter cards absent from server tuning means every card becomes a starter card; the
-		// flag name reads the other way round.
+		bool noServerStarterCards = false;
+		// Starter cards absent from server tuning means every card becomes a starter card.
 		if (tuning.cards.StarterCards == null)
 		{
-			hasServerStarterCards = true;
+			noServerStarterCards = true;
 			tuning.cards.StarterCards = new List<string>();
 		}
 
@@ -237,7 +236,7 @@ public class GameServerManager : MonoBehaviour {
 			tuning.cards.CardsInOrder.Add(all[i]);
 
 			// If StarterCards was not already loaded then add all
-			if (hasServerStarterCards)
+			if (noServerStarterCards)
 			{
 				tuning.cards.StarterCards.Add(all[i]);
 			}
