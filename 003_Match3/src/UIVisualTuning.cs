@@ -59,16 +59,16 @@ public class UIVisualTuning : ScriptableObject, ISerializationCallbackReceiver
         }
 
         /// <summary>
-        /// The argument is an index into the sorted list despite its name; values outside the list
-        /// throw.
+        /// The argument is a CurrencyType value, used as an index into the sorted list; values
+        /// outside the list throw.
         /// </summary>
-        public CurrencyVisualData GetVisualData(int rarity)
+        public CurrencyVisualData GetVisualData(int currencyType)
         {
-            return orderedCurrencies[rarity];
+            return orderedCurrencies[currencyType];
         }
-        internal Sprite GetCurrencySprite(int rarity)
+        internal Sprite GetCurrencySprite(int currencyType)
         {
-            return orderedCurrencies[rarity].sprite;
+            return orderedCurrencies[currencyType].sprite;
         }
     }
 
