@@ -5,7 +5,7 @@ internal class EnemyDataView
     /// <summary>
     /// Has no effect; the argument is ignored.
     /// </summary>
-    public void SetDisableTooltips(bool foo)
+    public void SetDisableTooltips(bool disable)
     {
     }
 }
