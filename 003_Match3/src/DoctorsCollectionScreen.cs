@@ -51,7 +51,7 @@ public class DoctorsCollectionScreen : GameMenu<DoctorsCollectionScreen>
         {
             var pip = colorTabPips[i];
             var candyType = (CandyColor)i;
-            pip._getPipCountDeletgate = () => gamestate.Doctors.GetNewDoctorsCount(candyType);
+            pip._getPipCountDelegate = () => gamestate.Doctors.GetNewDoctorsCount(candyType);
         }
     }
 

@@ -142,7 +142,7 @@ public class LootScreen : GameMenu<LootScreen>
             lootBox.interactable = enable;
     }
 
-    public void HiglightLootBoxesOpened()
+    public void HighlightLootBoxesOpened()
     {
         foreach (var lootBox in _lootBoxes)
             lootBox.HighlightOpened();

@@ -25,7 +25,7 @@ public class LootScreenTutorialView : BaseTutorialView
                     // once.
                     YieldedAction(() =>
                     {
-                        Menu<LootScreen>.Instance.HiglightLootBoxesOpened();
+                        Menu<LootScreen>.Instance.HighlightLootBoxesOpened();
                     }, 0.75f);
                     // Closing the tooltip with OK advances the step, then opens the saga map.
                     ShowTutorialTooltips(new Vector3(0, -725, 0), true, () =>

@@ -13,7 +13,7 @@ public class PipWidget : GameMenuWidget
     [SerializeField] private GameObject _pip;
     [SerializeField] private TMP_Text _countText;
 
-    public Func<int> _getPipCountDeletgate;
+    public Func<int> _getPipCountDelegate;
 
     protected override void OnOpen()
     {
@@ -27,7 +27,7 @@ public class PipWidget : GameMenuWidget
 
     public void UpdatePip()
     {
-        int count = _getPipCountDeletgate != null ? _getPipCountDeletgate() : 0;
+        int count = _getPipCountDelegate != null ? _getPipCountDelegate() : 0;
 
         _pip.SetActive(count > 0);
         if (_countText != null)
