@@ -24,7 +24,7 @@ namespace GameServer
         /// The incoming dict is copied so later changes by the caller don't reach the stored
         /// balance. The one-shot callback runs even when the event is suppressed.
         /// </summary>
-        internal void SetBalance(string teamid, CurrencyDict balance, bool fireChangedEvent, Action<string, CurrencyDict, CurrencyDict> onCurrencyBalaceChangedOneShot)
+        internal void SetBalance(string teamid, CurrencyDict balance, bool fireChangedEvent, Action<string, CurrencyDict, CurrencyDict> onCurrencyBalanceChangedOneShot)
         {
             var beforeBalance = new CurrencyDict(this.balance);
 
@@ -32,7 +32,7 @@ namespace GameServer
             this.balance = new CurrencyDict(balance);
             if (fireChangedEvent) { CurrencyBalanceChanged(teamid, beforeBalance, this.balance); }
 
-            if (onCurrencyBalaceChangedOneShot != null) { onCurrencyBalaceChangedOneShot(teamid, beforeBalance, this.balance); }
+            if (onCurrencyBalanceChangedOneShot != null) { onCurrencyBalanceChangedOneShot(teamid, beforeBalance, this.balance); }
         }
 
         /// <summary>
@@ -51,7 +51,7 @@ namespace GameServer
             SetBalance("", tuningBalance, false, null);
         }
 
-        internal void AddToBalance(string teamid, CurrencyDict currencyChange, bool fireChangedEvent = true, Action<string, CurrencyDict, CurrencyDict> onCurrencyBalaceChangedOneShot = null)
+        internal void AddToBalance(string teamid, CurrencyDict currencyChange, bool fireChangedEvent = true, Action<string, CurrencyDict, CurrencyDict> onCurrencyBalanceChangedOneShot = null)
         {
             // A null change is ignored and neither the event nor the callback fires.
             if (currencyChange == null) { return; }
@@ -60,16 +60,16 @@ namespace GameServer
             balance.AddCurrency(currencyChange);
             if (fireChangedEvent) { CurrencyBalanceChanged(teamid, beforeBalance, balance); }
 
-            if (onCurrencyBalaceChangedOneShot != null) { onCurrencyBalaceChangedOneShot(teamid, beforeBalance, balance); }
+            if (onCurrencyBalanceChangedOneShot != null) { onCurrencyBalanceChangedOneShot(teamid, beforeBalance, balance); }
         }
 
-        internal void SubtractFromBalance(string teamid, CurrencyDict currencyChange, bool fireChangedEvent = true, Action<string, CurrencyDict, CurrencyDict> onCurrencyBalaceChangedOneShot = null)
+        internal void SubtractFromBalance(string teamid, CurrencyDict currencyChange, bool fireChangedEvent = true, Action<string, CurrencyDict, CurrencyDict> onCurrencyBalanceChangedOneShot = null)
         {
             var beforeBalance = new CurrencyDict(balance);
             balance.SubtractCurrency(currencyChange);
             if (fireChangedEvent) { CurrencyBalanceChanged(teamid, beforeBalance, balance); }
 
-            if (onCurrencyBalaceChangedOneShot != null) { onCurrencyBalaceChangedOneShot(teamid, beforeBalance, balance); }
+            if (onCurrencyBalanceChangedOneShot != null) { onCurrencyBalanceChangedOneShot(teamid, beforeBalance, balance); }
         }
 
         /// <summary>
