@@ -194,7 +194,7 @@ public class MatchGameScreen : GameMenu<MatchGameScreen>
 
 		_levelText.SetText(string.Format("Episode {0}", MenuSystem.Menu<MatchGameScreen>.Instance.levelNum.ToString()));
 
-		EnaablePauseButton(true);
+		EnablePauseButton(true);
 	}
 
 	public void UpdateGameUI()
@@ -904,7 +904,7 @@ public class MatchGameScreen : GameMenu<MatchGameScreen>
 		_gameplayDebugLog.AddLog(text, color);
 	}
 
-	public void EnaablePauseButton(bool enable)
+	public void EnablePauseButton(bool enable)
 	{
 		_pauseButton.SetActive(enable);
 	}

@@ -156,7 +156,7 @@ public class MatchGameScreenTutorialView : BaseTutorialView
         switch (curSequence)
         {
             case "MatchBlocksIntro":
-                MenuSystem.Menu<MatchGameScreen>.Instance.EnaablePauseButton(false);
+                MenuSystem.Menu<MatchGameScreen>.Instance.EnablePauseButton(false);
                 focusBlocks = gamestate.Tutorial.GetTilePositionsToFocus(curSequence);
                 gameBoard.FocusBlocks(focusBlocks, 0.5f);
                 // This needs GetTilePositionsToFocus to return at least one index for the step, or
