@@ -2548,11 +2548,11 @@ namespace Match3
 
       SetGameBoardState(EGameBoardState.Match_ExplodeTiles);
 
-      List<GameObject> eplodingTiles = new List<GameObject>();
+      List<GameObject> explodingTiles = new List<GameObject>();
 
       foreach ( GameObject tile in explodedTiles )
       {
-        eplodingTiles.AddRange(ExplodeTileViaBooster(tile, destroyNeighbouringSpecialBlocks, explosionMode));
+        explodingTiles.AddRange(ExplodeTileViaBooster(tile, destroyNeighbouringSpecialBlocks, explosionMode));
       }
 
       if ( createTile != null )
@@ -2562,13 +2562,13 @@ namespace Match3
         {
           specialBlock.GetComponent<StripedCandy>().OnTapped(this, delegate ( List<GameObject> result ) {
             // explode the special's blast into the list of exploded tiles
-            result.ForEach( t => eplodingTiles.AddRange( ExplodeTileViaBooster( t, destroyNeighbouringSpecialBlocks, explosionMode ) ) );
+            result.ForEach( t => explodingTiles.AddRange( ExplodeTileViaBooster( t, destroyNeighbouringSpecialBlocks, explosionMode ) ) );
           } );
         }
         if ( specialBlock.GetComponent<ColorBomb>() )
         {
           specialBlock.GetComponent<ColorBomb>().OnTapped(this, delegate ( List<GameObject> result ) {
-            result.ForEach( t => eplodingTiles.AddRange( ExplodeTileViaBooster( t, destroyNeighbouringSpecialBlocks, explosionMode ) ) );
+            result.ForEach( t => explodingTiles.AddRange( ExplodeTileViaBooster( t, destroyNeighbouringSpecialBlocks, explosionMode ) ) );
           } );
         }
       }
@@ -2890,14 +2890,14 @@ namespace Match3
 
       if ( destroyNeighbouringSpecialBlocks )
       {
-        int coll = tile.GetComponent<Tile>().x;
+        int col = tile.GetComponent<Tile>().x;
         int row = tile.GetComponent<Tile>().y;
-        GameObject leftTile = GetTile(coll - 1, row);
-        GameObject rightTile = GetTile(coll + 1, row);
+        GameObject leftTile = GetTile(col - 1, row);
+        GameObject rightTile = GetTile(col + 1, row);
         // Rows grow downward, so row + 1 is below the tile even though the variable is named top.
         // Both vertical neighbours are checked, so the naming does not change the result.
-        GameObject topTile = GetTile(coll, row + 1);
-        GameObject bottomTile = GetTile(coll, row - 1);
+        GameObject topTile = GetTile(col, row + 1);
+        GameObject bottomTile = GetTile(col, row - 1);
 
         List<GameObject> neighbours = new List<GameObject>();
         neighbours.Add(leftTile);
@@ -3626,10 +3626,10 @@ namespace Match3
 
       Sequence s = DOTween.Sequence();
       s.SetDelay( delay );
-      float tagretTime = Tuning.game.goalCollectingTime / 2;
+      float targetTime = Tuning.game.goalCollectingTime / 2;
 
-      s.Append( tile.transform.DOScale( Tuning.game.goalMoveMaxScale, tagretTime ) );
-      s.Append( tile.transform.DOScale( 1f, tagretTime ) );
+      s.Append( tile.transform.DOScale( Tuning.game.goalMoveMaxScale, targetTime ) );
+      s.Append( tile.transform.DOScale( 1f, targetTime ) );
 
       if( doGoalUIAnim )
       {
@@ -4296,7 +4296,7 @@ namespace Match3
     /// after the last counted tween of the current phase has finished. Each branch starts work that
     /// bumps the counter again, and that is what keeps the loop going.
     /// </summary>
-    void OnTilePresentationComplete(TilePresentationCompleteEvent e, object targetd)
+    void OnTilePresentationComplete(TilePresentationCompleteEvent e, object target)
     {
       --numTilesPresenting;
       // A Match state with nothing presenting means a swap, shuffle or cascade has just settled,
@@ -4535,7 +4535,7 @@ namespace Match3
     /// Splits the bonus rewards for createdTileCount tiles into that many per-tile bundles,
     /// shuffled. Returns null for zero tiles; the caller then runs no loop body.
     /// </summary>
-    List<CurrencyDict> CalculcateRewardsList( int createdTileCount )
+    List<CurrencyDict> CalculateRewardsList( int createdTileCount )
     {
       if ( createdTileCount == 0 )
       {
@@ -4727,7 +4727,7 @@ namespace Match3
       int currencyStepsIdx = 0;
       Action<int> useCurrencyStep = delta => { currencyStepsIdx += delta; };
 
-      var currencySteps = CalculcateRewardsList( createdTiles.Count );
+      var currencySteps = CalculateRewardsList( createdTiles.Count );
 
       // start exploding special tiles, no matching allowed
       HashSet<GameObject> trackedGOs = new HashSet<GameObject>();
@@ -5347,9 +5347,9 @@ namespace Match3
             // A one-cell run may still form a line with a gap: X ? X. If the cell two over has the
             // same colour and the middle cell is swappable, its other same-colour neighbours can
             // fill the gap.
-            int coll = firstItem % stride + 2;
+            int col = firstItem % stride + 2;
             int index = firstItem + 2;
-            if ( coll < stride )
+            if ( col < stride )
             {
               if ( colorLookupTable.ContainsKey(index) && colorLookupTable[ index ] == color )
               {
@@ -5472,9 +5472,9 @@ namespace Match3
             // Single-cell vertical runs are checked for the same gap shapes as the horizontal
             // singles, so each gap can produce the same Swap twice. Duplicates only add weight to
             // the suggestion pick.
-            int coll = firstItem % stride + 2;
+            int col = firstItem % stride + 2;
             int index = firstItem + 2;
-            if ( coll < stride )
+            if ( col < stride )
             {
               if ( colorLookupTable.ContainsKey(index) && colorLookupTable[ index ] == color )
               {
