@@ -816,14 +816,14 @@ namespace Match3
           }
           else if ( tile != null && tile.elementType == ElementType.MonsterPart0 )
           {
-            var syrup = tilePool.monsterpart0Pool.GetObject();
-            syrup.transform.position = tilePositions[col + row * level.width];
-            syrup.GetComponent<SpriteRenderer>().sortingOrder = -1;
+            var monsterPart = tilePool.monsterpart0Pool.GetObject();
+            monsterPart.transform.position = tilePositions[col + row * level.width];
+            monsterPart.GetComponent<SpriteRenderer>().sortingOrder = -1;
             ices.Add(null);
             honeys.Add(null);
             syrups1.Add(null);
             syrups2.Add(null);
-            monsterparts0.Add(syrup);
+            monsterparts0.Add(monsterPart);
             monsterparts1.Add(null);
             monsterparts2.Add(null);
 
@@ -835,15 +835,15 @@ namespace Match3
           }
           else if ( tile != null && tile.elementType == ElementType.MonsterPart1 )
           {
-            var syrup = tilePool.monsterpart1Pool.GetObject();
-            syrup.transform.position = tilePositions[col + row * level.width];
-            syrup.GetComponent<SpriteRenderer>().sortingOrder = -1;
+            var monsterPart = tilePool.monsterpart1Pool.GetObject();
+            monsterPart.transform.position = tilePositions[col + row * level.width];
+            monsterPart.GetComponent<SpriteRenderer>().sortingOrder = -1;
             ices.Add(null);
             honeys.Add(null);
             syrups1.Add(null);
             syrups2.Add(null);
             monsterparts0.Add(null);
-            monsterparts1.Add(syrup);
+            monsterparts1.Add(monsterPart);
             monsterparts2.Add(null);
 
             if ( remainingMonsterParts.ContainsKey( tile.monsterPartType ) )
@@ -857,16 +857,16 @@ namespace Match3
           }
           else if ( tile != null && tile.elementType == ElementType.MonsterPart2 )
           {
-            var syrup = tilePool.monsterpart2Pool.GetObject();
-            syrup.transform.position = tilePositions[col + row * level.width];
-            syrup.GetComponent<SpriteRenderer>().sortingOrder = -1;
+            var monsterPart = tilePool.monsterpart2Pool.GetObject();
+            monsterPart.transform.position = tilePositions[col + row * level.width];
+            monsterPart.GetComponent<SpriteRenderer>().sortingOrder = -1;
             ices.Add(null);
             honeys.Add(null);
             syrups1.Add(null);
             syrups2.Add(null);
             monsterparts0.Add(null);
             monsterparts1.Add(null);
-            monsterparts2.Add(syrup);
+            monsterparts2.Add(monsterPart);
 
             if ( remainingMonsterParts.ContainsKey( tile.monsterPartType ) )
             {
@@ -1888,10 +1888,10 @@ namespace Match3
         RaycastHit2D hit =
           Physics2D.Raycast(gameCamera.ScreenToWorldPoint(Input.mousePosition), Vector2.zero);
 
-        GameObject colliderGame = hit.collider != null ? hit.collider.gameObject : null;
-        if ( hit.collider != null && IsTileMovable( colliderGame ) )
+        GameObject hitObject = hit.collider != null ? hit.collider.gameObject : null;
+        if ( hit.collider != null && IsTileMovable( hitObject ) )
         {
-          selectedTile = colliderGame;
+          selectedTile = hitObject;
         }
         else if ( hit.collider == null )
         {
@@ -2585,7 +2585,7 @@ namespace Match3
     /// </summary>
     public List<GameObject> ExplodeTileViaBooster(GameObject tile, bool destroyNeighbouringSpecialBlocks, ExplosionMode explosionMode = ExplosionMode.Layering)
     {
-      List<GameObject> explosioninfos = new List<GameObject>();
+      List<GameObject> explodedCandies = new List<GameObject>();
 
       List<GameObject> explodedTiles = new List<GameObject>();
       ExplodeTileRecursive(tile, explodedTiles);
@@ -2615,7 +2615,7 @@ namespace Match3
 
             if( candy != null ){
               CandyColor color = candy.color;
-              explosioninfos.Add( explodedTile );
+              explodedCandies.Add( explodedTile );
               explosionInfoList.Add( new Exploding( color, explodedTile.transform.position ) );
             }
           }
@@ -2623,7 +2623,7 @@ namespace Match3
       }
 
       UpdateScore( scoreAdd );
-      return explosioninfos;
+      return explodedCandies;
     }
 
     /// <summary>
@@ -3079,13 +3079,13 @@ namespace Match3
           break;
         }
 
-        GameObject leftTile = GetTile( index );
-        if ( leftTile == null || leftTile.GetComponent<Candy>() == null || leftTile.GetComponent<Candy>().color != color )
+        GameObject rightTile = GetTile( index );
+        if ( rightTile == null || rightTile.GetComponent<Candy>() == null || rightTile.GetComponent<Candy>().color != color )
         {
           break;
         }
 
-        resultsHoriz.Add( leftTile );
+        resultsHoriz.Add( rightTile );
       }
 
       // Left and right share one list, so one tile on each side counts as a line of 2.
@@ -3104,13 +3104,13 @@ namespace Match3
           break;
         }
 
-        GameObject leftTile = GetTile( index );
-        if ( leftTile == null || leftTile.GetComponent<Candy>() == null || leftTile.GetComponent<Candy>().color != color )
+        GameObject topTile = GetTile( index );
+        if ( topTile == null || topTile.GetComponent<Candy>() == null || topTile.GetComponent<Candy>().color != color )
         {
           break;
         }
 
-        resultsVert.Add( leftTile );
+        resultsVert.Add( topTile );
       }
       index = tileIndex;
       for ( int col = tileIndex + stride; col < boardSize; col += stride )
@@ -3121,13 +3121,13 @@ namespace Match3
           break;
         }
 
-        GameObject leftTile = GetTile( index );
-        if ( leftTile == null || leftTile.GetComponent<Candy>() == null || leftTile.GetComponent<Candy>().color != color )
+        GameObject bottomTile = GetTile( index );
+        if ( bottomTile == null || bottomTile.GetComponent<Candy>() == null || bottomTile.GetComponent<Candy>().color != color )
         {
           break;
         }
 
-        resultsVert.Add( leftTile );
+        resultsVert.Add( bottomTile );
       }
 
       if( resultsVert.Count >= 2 )
@@ -3164,11 +3164,11 @@ namespace Match3
           bool foundMatch = false;
 
           foreach(Match aggregatedMatch in aggregatedMatches) {
-            GameObject ss = horizontalMatch.tiles.Find(x => {
+            GameObject sharedTile = horizontalMatch.tiles.Find(x => {
                 return aggregatedMatch.tiles.Contains(x);
               });
 
-            if(ss != null) {
+            if(sharedTile != null) {
               foundMatch = true;
               break;
             }
@@ -3183,11 +3183,11 @@ namespace Match3
           bool foundMatch = false;
 
           foreach(Match aggregatedMatch in aggregatedMatches) {
-            GameObject ss = verticalMatch.tiles.Find(x => {
+            GameObject sharedTile = verticalMatch.tiles.Find(x => {
               return aggregatedMatch.tiles.Contains(x);
             });
 
-            if(ss != null) {
+            if(sharedTile != null) {
               foundMatch = true;
               break;
             }
@@ -3205,11 +3205,11 @@ namespace Match3
           bool foundMatch = false;
 
           foreach(Match horizontalMatch in horizontalMatches) {
-            GameObject ss = verticalMatch.tiles.Find(x => {
+            GameObject sharedTile = verticalMatch.tiles.Find(x => {
               return horizontalMatch.tiles.Contains(x);
             });
 
-            if(ss != null) {
+            if(sharedTile != null) {
               foundMatch = true;
               break;
             }
@@ -4132,42 +4132,42 @@ namespace Match3
     {
       var rand = UnityEngine.Random.Range(0, swaps.Count);
 
-      var tile = swaps[ rand ];
-      if ( tile.tileA == null || !tile.tileA.activeSelf || tile.tileB == null || !tile.tileB.activeSelf )
+      var swap = swaps[ rand ];
+      if ( swap.tileA == null || !swap.tileA.activeSelf || swap.tileB == null || !swap.tileB.activeSelf )
       {
         return;
       }
 
-      int coll = tile.tileA.GetComponent<Tile>().x;
-      int row = tile.tileA.GetComponent<Tile>().y;
-      int indexA = coll + row * level.width;
+      int colA = swap.tileA.GetComponent<Tile>().x;
+      int rowA = swap.tileA.GetComponent<Tile>().y;
+      int indexA = colA + rowA * level.width;
 
-      int xx = tile.tileB.GetComponent<Tile>().x;
-      int yy = tile.tileB.GetComponent<Tile>().y;
-      int indexB = xx + yy * level.width;
+      int colB = swap.tileB.GetComponent<Tile>().x;
+      int rowB = swap.tileB.GetComponent<Tile>().y;
+      int indexB = colB + rowB * level.width;
 
       List<GameObject> suggsA = null;
-      if ( tile.tileA.GetComponent<Candy>() != null )
+      if ( swap.tileA.GetComponent<Candy>() != null )
       {
-        CandyColor c = tile.tileA.GetComponent<Candy>().color;
+        CandyColor c = swap.tileA.GetComponent<Candy>().color;
         suggsA = FindColoredCandiesToHighlight( c, indexB, new List<int> { indexA } );
       }
 
       if ( suggsA != null && suggsA.Count > 0 )
       {
-        suggsA.Add(tile.tileA);
+        suggsA.Add(swap.tileA);
       }
       else
       {
-        if ( tile.tileB.GetComponent<Candy>() != null )
+        if ( swap.tileB.GetComponent<Candy>() != null )
         {
-          CandyColor c = tile.tileB.GetComponent<Candy>().color;
+          CandyColor c = swap.tileB.GetComponent<Candy>().color;
           suggsA = FindColoredCandiesToHighlight( c, indexA, new List<int> { indexB } );
         }
 
         if ( suggsA != null && suggsA.Count > 0 )
         {
-          suggsA.Add(tile.tileB);
+          suggsA.Add(swap.tileB);
         }
       }
 
@@ -4565,13 +4565,13 @@ namespace Match3
 
       List<float> valueScalers = new List<float>();
       float valueScaleSum = 0;
-      int maxIdx = int.MinValue;
+      int maxValue = int.MinValue;
       int maxIndex = -1;
       for ( int i = 0; i < fromData.Count; ++i )
       {
-        if ( fromData[ i ].Item2 > maxIdx )
+        if ( fromData[ i ].Item2 > maxValue )
         {
-          maxIdx = fromData[ i ].Item2;
+          maxValue = fromData[ i ].Item2;
           maxIndex = i;
         }
 
