@@ -2529,8 +2529,6 @@ namespace Match3
                    ExplosionMode mode = ExplosionMode.Layering,
                    bool fxEnabled = true)
     {
-      List<Exploding> explosioninfos = new List<Exploding>();
-
       var explodedTiles = new List<GameObject>();
       ExplodeTileRecursive(tile, explodedTiles);
 
