@@ -731,19 +731,19 @@ public class MatchGameScreen : GameMenu<MatchGameScreen>
 
 	private IEnumerator ShowPuzzleResultsScreenAsync()
 	{
-		yield return BetterCoroutines.WaitForSeconds(0.75f);
+		yield return BetterCoroutines.WaitForSeconds(GameplayConstants.EndGamePopupDelay);
 		PuzzleResultsScreen.Show();
 	}
 
 	private IEnumerator OpenWinPopupAsync()
 	{
-		yield return BetterCoroutines.WaitForSeconds(0.75f);
+		yield return BetterCoroutines.WaitForSeconds(GameplayConstants.EndGamePopupDelay);
 		OpenWinPopup();
 	}
 
 	private IEnumerator OpenLossPopupAsync()
 	{
-		yield return BetterCoroutines.WaitForSeconds(0.75f);
+		yield return BetterCoroutines.WaitForSeconds(GameplayConstants.EndGamePopupDelay);
 		OpenLossPopup();
 	}
 
