@@ -816,14 +816,14 @@ namespace Match3
           }
           else if ( tile != null && tile.elementType == ElementType.MonsterPart0 )
           {
-            var syrup = tilePool.monsterpart0Pool.GetObject();
-            syrup.transform.position = tilePositions[col + row * level.width];
-            syrup.GetComponent<SpriteRenderer>().sortingOrder = -1;
+            var monsterPart = tilePool.monsterpart0Pool.GetObject();
+            monsterPart.transform.position = tilePositions[col + row * level.width];
+            monsterPart.GetComponent<SpriteRenderer>().sortingOrder = -1;
             ices.Add(null);
             honeys.Add(null);
             syrups1.Add(null);
             syrups2.Add(null);
-            monsterparts0.Add(syrup);
+            monsterparts0.Add(monsterPart);
             monsterparts1.Add(null);
             monsterparts2.Add(null);
 
@@ -835,15 +835,15 @@ namespace Match3
           }
           else if ( tile != null && tile.elementType == ElementType.MonsterPart1 )
           {
-            var syrup = tilePool.monsterpart1Pool.GetObject();
-            syrup.transform.position = tilePositions[col + row * level.width];
-            syrup.GetComponent<SpriteRenderer>().sortingOrder = -1;
+            var monsterPart = tilePool.monsterpart1Pool.GetObject();
+            monsterPart.transform.position = tilePositions[col + row * level.width];
+            monsterPart.GetComponent<SpriteRenderer>().sortingOrder = -1;
             ices.Add(null);
             honeys.Add(null);
             syrups1.Add(null);
             syrups2.Add(null);
             monsterparts0.Add(null);
-            monsterparts1.Add(syrup);
+            monsterparts1.Add(monsterPart);
             monsterparts2.Add(null);
 
             if ( remainingMonsterParts.ContainsKey( tile.monsterPartType ) )
@@ -857,16 +857,16 @@ namespace Match3
           }
           else if ( tile != null && tile.elementType == ElementType.MonsterPart2 )
           {
-            var syrup = tilePool.monsterpart2Pool.GetObject();
-            syrup.transform.position = tilePositions[col + row * level.width];
-            syrup.GetComponent<SpriteRenderer>().sortingOrder = -1;
+            var monsterPart = tilePool.monsterpart2Pool.GetObject();
+            monsterPart.transform.position = tilePositions[col + row * level.width];
+            monsterPart.GetComponent<SpriteRenderer>().sortingOrder = -1;
             ices.Add(null);
             honeys.Add(null);
             syrups1.Add(null);
             syrups2.Add(null);
             monsterparts0.Add(null);
             monsterparts1.Add(null);
-            monsterparts2.Add(syrup);
+            monsterparts2.Add(monsterPart);
 
             if ( remainingMonsterParts.ContainsKey( tile.monsterPartType ) )
             {
@@ -1888,10 +1888,10 @@ namespace Match3
         RaycastHit2D hit =
           Physics2D.Raycast(gameCamera.ScreenToWorldPoint(Input.mousePosition), Vector2.zero);
 
-        GameObject colliderGame = hit.collider != null ? hit.collider.gameObject : null;
-        if ( hit.collider != null && IsTileMovable( colliderGame ) )
+        GameObject hitObject = hit.collider != null ? hit.collider.gameObject : null;
+        if ( hit.collider != null && IsTileMovable( hitObject ) )
         {
-          selectedTile = colliderGame;
+          selectedTile = hitObject;
         }
         else if ( hit.collider == null )
         {
@@ -2529,8 +2529,6 @@ namespace Match3
                    ExplosionMode mode = ExplosionMode.Layering,
                    bool fxEnabled = true)
     {
-      List<Exploding> explosioninfos = new List<Exploding>();
-
       var explodedTiles = new List<GameObject>();
       ExplodeTileRecursive(tile, explodedTiles);
 
@@ -2548,11 +2546,11 @@ namespace Match3
 
       SetGameBoardState(EGameBoardState.Match_ExplodeTiles);
 
-      List<GameObject> eplodingTiles = new List<GameObject>();
+      List<GameObject> explodingTiles = new List<GameObject>();
 
       foreach ( GameObject tile in explodedTiles )
       {
-        eplodingTiles.AddRange(ExplodeTileViaBooster(tile, destroyNeighbouringSpecialBlocks, explosionMode));
+        explodingTiles.AddRange(ExplodeTileViaBooster(tile, destroyNeighbouringSpecialBlocks, explosionMode));
       }
 
       if ( createTile != null )
@@ -2562,13 +2560,13 @@ namespace Match3
         {
           specialBlock.GetComponent<StripedCandy>().OnTapped(this, delegate ( List<GameObject> result ) {
             // explode the special's blast into the list of exploded tiles
-            result.ForEach( t => eplodingTiles.AddRange( ExplodeTileViaBooster( t, destroyNeighbouringSpecialBlocks, explosionMode ) ) );
+            result.ForEach( t => explodingTiles.AddRange( ExplodeTileViaBooster( t, destroyNeighbouringSpecialBlocks, explosionMode ) ) );
           } );
         }
         if ( specialBlock.GetComponent<ColorBomb>() )
         {
           specialBlock.GetComponent<ColorBomb>().OnTapped(this, delegate ( List<GameObject> result ) {
-            result.ForEach( t => eplodingTiles.AddRange( ExplodeTileViaBooster( t, destroyNeighbouringSpecialBlocks, explosionMode ) ) );
+            result.ForEach( t => explodingTiles.AddRange( ExplodeTileViaBooster( t, destroyNeighbouringSpecialBlocks, explosionMode ) ) );
           } );
         }
       }
@@ -2585,7 +2583,7 @@ namespace Match3
     /// </summary>
     public List<GameObject> ExplodeTileViaBooster(GameObject tile, bool destroyNeighbouringSpecialBlocks, ExplosionMode explosionMode = ExplosionMode.Layering)
     {
-      List<GameObject> explosioninfos = new List<GameObject>();
+      List<GameObject> explodedCandies = new List<GameObject>();
 
       List<GameObject> explodedTiles = new List<GameObject>();
       ExplodeTileRecursive(tile, explodedTiles);
@@ -2615,7 +2613,7 @@ namespace Match3
 
             if( candy != null ){
               CandyColor color = candy.color;
-              explosioninfos.Add( explodedTile );
+              explodedCandies.Add( explodedTile );
               explosionInfoList.Add( new Exploding( color, explodedTile.transform.position ) );
             }
           }
@@ -2623,7 +2621,7 @@ namespace Match3
       }
 
       UpdateScore( scoreAdd );
-      return explosioninfos;
+      return explodedCandies;
     }
 
     /// <summary>
@@ -2890,14 +2888,14 @@ namespace Match3
 
       if ( destroyNeighbouringSpecialBlocks )
       {
-        int coll = tile.GetComponent<Tile>().x;
+        int col = tile.GetComponent<Tile>().x;
         int row = tile.GetComponent<Tile>().y;
-        GameObject leftTile = GetTile(coll - 1, row);
-        GameObject rightTile = GetTile(coll + 1, row);
+        GameObject leftTile = GetTile(col - 1, row);
+        GameObject rightTile = GetTile(col + 1, row);
         // Rows grow downward, so row + 1 is below the tile even though the variable is named top.
         // Both vertical neighbours are checked, so the naming does not change the result.
-        GameObject topTile = GetTile(coll, row + 1);
-        GameObject bottomTile = GetTile(coll, row - 1);
+        GameObject topTile = GetTile(col, row + 1);
+        GameObject bottomTile = GetTile(col, row - 1);
 
         List<GameObject> neighbours = new List<GameObject>();
         neighbours.Add(leftTile);
@@ -3079,13 +3077,13 @@ namespace Match3
           break;
         }
 
-        GameObject leftTile = GetTile( index );
-        if ( leftTile == null || leftTile.GetComponent<Candy>() == null || leftTile.GetComponent<Candy>().color != color )
+        GameObject rightTile = GetTile( index );
+        if ( rightTile == null || rightTile.GetComponent<Candy>() == null || rightTile.GetComponent<Candy>().color != color )
         {
           break;
         }
 
-        resultsHoriz.Add( leftTile );
+        resultsHoriz.Add( rightTile );
       }
 
       // Left and right share one list, so one tile on each side counts as a line of 2.
@@ -3104,13 +3102,13 @@ namespace Match3
           break;
         }
 
-        GameObject leftTile = GetTile( index );
-        if ( leftTile == null || leftTile.GetComponent<Candy>() == null || leftTile.GetComponent<Candy>().color != color )
+        GameObject topTile = GetTile( index );
+        if ( topTile == null || topTile.GetComponent<Candy>() == null || topTile.GetComponent<Candy>().color != color )
         {
           break;
         }
 
-        resultsVert.Add( leftTile );
+        resultsVert.Add( topTile );
       }
       index = tileIndex;
       for ( int col = tileIndex + stride; col < boardSize; col += stride )
@@ -3121,13 +3119,13 @@ namespace Match3
           break;
         }
 
-        GameObject leftTile = GetTile( index );
-        if ( leftTile == null || leftTile.GetComponent<Candy>() == null || leftTile.GetComponent<Candy>().color != color )
+        GameObject bottomTile = GetTile( index );
+        if ( bottomTile == null || bottomTile.GetComponent<Candy>() == null || bottomTile.GetComponent<Candy>().color != color )
         {
           break;
         }
 
-        resultsVert.Add( leftTile );
+        resultsVert.Add( bottomTile );
       }
 
       if( resultsVert.Count >= 2 )
@@ -3164,11 +3162,11 @@ namespace Match3
           bool foundMatch = false;
 
           foreach(Match aggregatedMatch in aggregatedMatches) {
-            GameObject ss = horizontalMatch.tiles.Find(x => {
+            GameObject sharedTile = horizontalMatch.tiles.Find(x => {
                 return aggregatedMatch.tiles.Contains(x);
               });
 
-            if(ss != null) {
+            if(sharedTile != null) {
               foundMatch = true;
               break;
             }
@@ -3183,11 +3181,11 @@ namespace Match3
           bool foundMatch = false;
 
           foreach(Match aggregatedMatch in aggregatedMatches) {
-            GameObject ss = verticalMatch.tiles.Find(x => {
+            GameObject sharedTile = verticalMatch.tiles.Find(x => {
               return aggregatedMatch.tiles.Contains(x);
             });
 
-            if(ss != null) {
+            if(sharedTile != null) {
               foundMatch = true;
               break;
             }
@@ -3205,11 +3203,11 @@ namespace Match3
           bool foundMatch = false;
 
           foreach(Match horizontalMatch in horizontalMatches) {
-            GameObject ss = verticalMatch.tiles.Find(x => {
+            GameObject sharedTile = verticalMatch.tiles.Find(x => {
               return horizontalMatch.tiles.Contains(x);
             });
 
-            if(ss != null) {
+            if(sharedTile != null) {
               foundMatch = true;
               break;
             }
@@ -3626,10 +3624,10 @@ namespace Match3
 
       Sequence s = DOTween.Sequence();
       s.SetDelay( delay );
-      float tagretTime = Tuning.game.goalCollectingTime / 2;
+      float targetTime = Tuning.game.goalCollectingTime / 2;
 
-      s.Append( tile.transform.DOScale( Tuning.game.goalMoveMaxScale, tagretTime ) );
-      s.Append( tile.transform.DOScale( 1f, tagretTime ) );
+      s.Append( tile.transform.DOScale( Tuning.game.goalMoveMaxScale, targetTime ) );
+      s.Append( tile.transform.DOScale( 1f, targetTime ) );
 
       if( doGoalUIAnim )
       {
@@ -4132,42 +4130,42 @@ namespace Match3
     {
       var rand = UnityEngine.Random.Range(0, swaps.Count);
 
-      var tile = swaps[ rand ];
-      if ( tile.tileA == null || !tile.tileA.activeSelf || tile.tileB == null || !tile.tileB.activeSelf )
+      var swap = swaps[ rand ];
+      if ( swap.tileA == null || !swap.tileA.activeSelf || swap.tileB == null || !swap.tileB.activeSelf )
       {
         return;
       }
 
-      int coll = tile.tileA.GetComponent<Tile>().x;
-      int row = tile.tileA.GetComponent<Tile>().y;
-      int indexA = coll + row * level.width;
+      int colA = swap.tileA.GetComponent<Tile>().x;
+      int rowA = swap.tileA.GetComponent<Tile>().y;
+      int indexA = colA + rowA * level.width;
 
-      int xx = tile.tileB.GetComponent<Tile>().x;
-      int yy = tile.tileB.GetComponent<Tile>().y;
-      int indexB = xx + yy * level.width;
+      int colB = swap.tileB.GetComponent<Tile>().x;
+      int rowB = swap.tileB.GetComponent<Tile>().y;
+      int indexB = colB + rowB * level.width;
 
       List<GameObject> suggsA = null;
-      if ( tile.tileA.GetComponent<Candy>() != null )
+      if ( swap.tileA.GetComponent<Candy>() != null )
       {
-        CandyColor c = tile.tileA.GetComponent<Candy>().color;
+        CandyColor c = swap.tileA.GetComponent<Candy>().color;
         suggsA = FindColoredCandiesToHighlight( c, indexB, new List<int> { indexA } );
       }
 
       if ( suggsA != null && suggsA.Count > 0 )
       {
-        suggsA.Add(tile.tileA);
+        suggsA.Add(swap.tileA);
       }
       else
       {
-        if ( tile.tileB.GetComponent<Candy>() != null )
+        if ( swap.tileB.GetComponent<Candy>() != null )
         {
-          CandyColor c = tile.tileB.GetComponent<Candy>().color;
+          CandyColor c = swap.tileB.GetComponent<Candy>().color;
           suggsA = FindColoredCandiesToHighlight( c, indexA, new List<int> { indexB } );
         }
 
         if ( suggsA != null && suggsA.Count > 0 )
         {
-          suggsA.Add(tile.tileB);
+          suggsA.Add(swap.tileB);
         }
       }
 
@@ -4296,7 +4294,7 @@ namespace Match3
     /// after the last counted tween of the current phase has finished. Each branch starts work that
     /// bumps the counter again, and that is what keeps the loop going.
     /// </summary>
-    void OnTilePresentationComplete(TilePresentationCompleteEvent e, object targetd)
+    void OnTilePresentationComplete(TilePresentationCompleteEvent e, object target)
     {
       --numTilesPresenting;
       // A Match state with nothing presenting means a swap, shuffle or cascade has just settled,
@@ -4535,7 +4533,7 @@ namespace Match3
     /// Splits the bonus rewards for createdTileCount tiles into that many per-tile bundles,
     /// shuffled. Returns null for zero tiles; the caller then runs no loop body.
     /// </summary>
-    List<CurrencyDict> CalculcateRewardsList( int createdTileCount )
+    List<CurrencyDict> CalculateRewardsList( int createdTileCount )
     {
       if ( createdTileCount == 0 )
       {
@@ -4565,13 +4563,13 @@ namespace Match3
 
       List<float> valueScalers = new List<float>();
       float valueScaleSum = 0;
-      int maxIdx = int.MinValue;
+      int maxValue = int.MinValue;
       int maxIndex = -1;
       for ( int i = 0; i < fromData.Count; ++i )
       {
-        if ( fromData[ i ].Item2 > maxIdx )
+        if ( fromData[ i ].Item2 > maxValue )
         {
-          maxIdx = fromData[ i ].Item2;
+          maxValue = fromData[ i ].Item2;
           maxIndex = i;
         }
 
@@ -4727,7 +4725,7 @@ namespace Match3
       int currencyStepsIdx = 0;
       Action<int> useCurrencyStep = delta => { currencyStepsIdx += delta; };
 
-      var currencySteps = CalculcateRewardsList( createdTiles.Count );
+      var currencySteps = CalculateRewardsList( createdTiles.Count );
 
       // start exploding special tiles, no matching allowed
       HashSet<GameObject> trackedGOs = new HashSet<GameObject>();
@@ -5347,9 +5345,9 @@ namespace Match3
             // A one-cell run may still form a line with a gap: X ? X. If the cell two over has the
             // same colour and the middle cell is swappable, its other same-colour neighbours can
             // fill the gap.
-            int coll = firstItem % stride + 2;
+            int col = firstItem % stride + 2;
             int index = firstItem + 2;
-            if ( coll < stride )
+            if ( col < stride )
             {
               if ( colorLookupTable.ContainsKey(index) && colorLookupTable[ index ] == color )
               {
@@ -5472,9 +5470,9 @@ namespace Match3
             // Single-cell vertical runs are checked for the same gap shapes as the horizontal
             // singles, so each gap can produce the same Swap twice. Duplicates only add weight to
             // the suggestion pick.
-            int coll = firstItem % stride + 2;
+            int col = firstItem % stride + 2;
             int index = firstItem + 2;
-            if ( coll < stride )
+            if ( col < stride )
             {
               if ( colorLookupTable.ContainsKey(index) && colorLookupTable[ index ] == color )
               {
